@@ -1,0 +1,28 @@
+namespace MelriLor.PCubed.Tasks
+{
+    using MelriLor.PCubed.Services;
+    using MelriLor.PCubed;
+
+    public class UserLoginCheckTokenFailureTask : ServerTask
+    {
+        public UserLoginCheckTokenFailureTask()
+        {
+        }
+
+        public override void Start(ServerTaskMachine runner)
+        {
+            base.Start(runner);
+
+            // Succeeds only on the Facebook or Google invalid-token errors; any other status leads
+            // down the failure branch.
+            if (runner.RelevantRequestStatus.PCubedError == Error.InvalidFacebookToken || runner.RelevantRequestStatus.PCubedError == Error.InvalidGoogleToken)
+            {
+                CurrentState = State.Success;
+            }
+            else
+            {
+                CurrentState = State.Failure;
+            }
+        }
+    }
+}
