@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using MelriLor.Core;
 using MelriLor.Core.Storage;
-using MelriLor.PCubed.Requests;
 
 
 namespace MelriLor.PCubed.Services

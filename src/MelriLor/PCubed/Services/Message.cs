@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using MelriLor.PCubed.Services.Deprecated.V1;
 
 namespace MelriLor.PCubed.Services
 {
@@ -83,7 +84,8 @@ namespace MelriLor.PCubed.Services
         {
             App,
             User,
-            Alliance
+            Alliance,
+            None
         }
 
         /// <summary>

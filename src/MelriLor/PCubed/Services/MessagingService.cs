@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using MelriLor.Core;
-using MelriLor.PCubed.Requests;
+using MelriLor.PCubed.Services.Deprecated.V1;
 
 namespace MelriLor.PCubed.Services
 {
@@ -71,7 +71,7 @@ namespace MelriLor.PCubed.Services
             m_userService = serviceManager.GetService<UserService>();
         }
 
-        public MelriLor.Core.AsyncPCubedOperation<bool> RefreshMessages(Action<bool> messageDataReceived=null)
+        public AsyncPCubedOperation<bool> RefreshMessages(Action<bool> messageDataReceived=null)
         {
             Request request = new Request(GetServiceURL("get"), m_userService.CurrentUser);
             var op = new AsyncPCubedOperation<bool>(request);
@@ -86,7 +86,7 @@ namespace MelriLor.PCubed.Services
         /// Returns null for messages with no recipient type. Anything that is not a User message,
         /// App included, goes to the alliance endpoint.
         /// </summary>
-        public MelriLor.Core.AsyncPCubedOperation<bool> MarkMessageRead(Message message, System.Action<bool,int,MelriLor.PCubed.Services.Message.MessageRecipientType> messageMarkedRead=null)
+        public AsyncPCubedOperation<bool> MarkMessageRead(Message message, System.Action<bool,int,MelriLor.PCubed.Services.Message.MessageRecipientType> messageMarkedRead=null)
         {
             if (message.RecipientType == Message.MessageRecipientType.None)
                 return null;
@@ -110,7 +110,7 @@ namespace MelriLor.PCubed.Services
         /// The value passed here as expiryDays is forwarded unchanged as the expiryMinutes argument
         /// of SendUserMessageWithPush.
         /// </summary>
-        public MelriLor.Core.AsyncPCubedOperation<bool> SendUserMessage(long destinationUserId, IDictionary<string,object> content, int messageType, int expiryDays, Action<bool,long> messageSentCallback = null)
+        public AsyncPCubedOperation<bool> SendUserMessage(long destinationUserId, IDictionary<string,object> content, int messageType, int expiryDays, Action<bool,long> messageSentCallback = null)
         {
             return SendUserMessageWithPush(destinationUserId, content, messageType, expiryDays, null, null, null, messageSentCallback);
         }
@@ -119,7 +119,7 @@ namespace MelriLor.PCubed.Services
         /// The push alert is attached only when both title and message are non-empty. The deeplink
         /// is optional and is ignored without them.
         /// </summary>
-        public MelriLor.Core.AsyncPCubedOperation<bool> SendUserMessageWithPush(long destinationUserId, IDictionary<string,object> content, int messageType, int expiryMinutes, string pushTitle = null, string pushMessage = null, string pushDeeplink = null, Action<bool,long> messageSentCallback = null)
+        public AsyncPCubedOperation<bool> SendUserMessageWithPush(long destinationUserId, IDictionary<string,object> content, int messageType, int expiryMinutes, string pushTitle = null, string pushMessage = null, string pushDeeplink = null, Action<bool,long> messageSentCallback = null)
         {
             Request request = new Request(GetServiceURL("/send_message/user"), m_userService.CurrentUser);
             AsyncPCubedOperation<bool> op = new AsyncPCubedOperation<bool>(request);
