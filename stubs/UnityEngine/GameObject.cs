@@ -246,3 +246,6 @@ public class Transform : Component, IEnumerable
     // Over a copy, so the loop body may reparent or destroy children.
     public IEnumerator GetEnumerator() => m_children.ToArray().GetEnumerator();
 }
+
+// Nothing is drawn or simulated: a particle system is only a component the scene can hold.
+public sealed class ParticleSystem : Component { }

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine): the small value types (Vector2, Vector3, Quaternion, Color).
+// Stand-in for the Unity engine (UnityEngine): the small value types (Vector2, Vector3, Quaternion, Color) and Mathf.
+using System;
 using System.Globalization;
 
 namespace UnityEngine;
@@ -41,4 +42,12 @@ public struct Color
     public float r, g, b, a;
     public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
     public Color(float r, float g, float b) : this(r, g, b, 1f) { }
+}
+
+public static class Mathf
+{
+    public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
+    // A half goes to the even neighbour (332.5 gives 332), as the store's callers expect.
+    public static float Round(float f) => (float)Math.Round(f, MidpointRounding.ToEven);
+    public static int FloorToInt(float f) => (int)Math.Floor(f);
 }

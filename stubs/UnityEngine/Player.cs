@@ -14,11 +14,12 @@ public static class Player
     public static int FrameSleepMilliseconds { get; set; } = 5;   // pause between frames of RunFor/RunUntil
     public static bool IsQuitting { get; private set; }
 
-    // One frame: scene loads, Start, FixedUpdate, Update, coroutines and Invokes, LateUpdate, end of frame, Destroys.
+    // One frame: scene loads, posted messages, Start, FixedUpdate, Update, coroutines and Invokes, LateUpdate, end of frame, Destroys.
     public static void Step()
     {
         Time.BeginFrame();
         SceneManager.ProcessLoads();
+        RunPosted();
         Engine.RunStarts();
         Engine.RunFixed();
         Engine.Each("Update");
@@ -45,11 +46,29 @@ public static class Player
 
     static void Pause() { if (FrameSleepMilliseconds > 0) Thread.Sleep(FrameSleepMilliseconds); }
 
+    static readonly List<Action> s_posted = new();
+
+    // A message from outside the engine (a native callback): it runs early in the next frame, never re-entrantly.
+    internal static void Post(Action message) { lock (s_posted) s_posted.Add(message); }
+
+    static void RunPosted()
+    {
+        Action[] due;
+        lock (s_posted) { due = s_posted.ToArray(); s_posted.Clear(); }
+        foreach (Action message in due)
+        {
+            try { message(); }
+            catch (Exception e) { Debug.LogException(e); }
+        }
+    }
+
     // Back to a fresh start for the next test: every object dropped (no messages), scenes, coroutines,
-    // registered resources, time and the in-memory PlayerPrefs.
+    // registered resources, time, the in-memory PlayerPrefs, posted messages and the Android settings.
     public static void Reset()
     {
         Engine.Reset();
+        lock (s_posted) s_posted.Clear();
+        AndroidJavaObject.ResetSettings();
         Scheduler.Clear();
         SceneManager.Reset();
         Resources.Reset();
