@@ -122,6 +122,12 @@ namespace PCubedServer
             });
         }
 
+        /// <summary>Read-only, for tests: a copy of what a user's device registration holds, null when none.</summary>
+        public IReadOnlyDictionary<string, object> Device(long userId, string deviceIdentifier)
+        {
+            lock (m_gate) return m_users.TryGetValue(userId, out UserRec u) && u.Devices.TryGetValue(deviceIdentifier, out var d) ? new Dictionary<string, object>(d) : null;
+        }
+
         static Dictionary<string, object> StateTree(UserRec u) => Obj("version", u.StateVersion, "data", u.StateData);
 
         /// <summary>
