@@ -98,7 +98,7 @@ namespace MelriLor.PCubed.Services
 		private void OnLoginChanged( User user )
 		{
 			// Logouts or unauthenticated changes send nothing.
-			if( user.IsAuthenticated )
+			if( user != null && user.IsAuthenticated )
 			{
 				RegisterDeviceInformation();
 			}
