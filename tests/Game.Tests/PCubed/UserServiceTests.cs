@@ -44,7 +44,7 @@ namespace Game.Tests.PCubed
             return m;
         }
 
-        static ServerTaskMachine AutoLogin()
+        internal static ServerTaskMachine AutoLogin()
         {
             // As TIRPCubedManager.CreateAutoLogin links them.
             ServerTask getUser = new UserGetUserForAutoLoginTask(), auth = new UserAuthTask(), login = new UserLoginTask(),
@@ -58,7 +58,7 @@ namespace Game.Tests.PCubed
             return m;
         }
 
-        static ServerTaskMachine Run(ServerTaskMachine machine, Dictionary<string, object> metaData)
+        internal static ServerTaskMachine Run(ServerTaskMachine machine, Dictionary<string, object> metaData)
         {
             ServerTaskMachine finished = null;
             machine.Begin(m => finished = m, metaData);
