@@ -160,7 +160,7 @@ public class AdvertisingManager : SingletonInstance<AdvertisingManager>
         return null;
     }
 
-    public static void SetGameObjectActive(GameObject parent, string name, int index, bool active)
+    public static void SetGameObjectActive(GameObject parent, string name, int index, bool active = false)
     {
         GameObject go = FindGameObject(parent, name, index);
         if (go != null)
@@ -213,6 +213,11 @@ public class AdvertisingManager : SingletonInstance<AdvertisingManager>
     #endregion
 
     #region 与安卓交互定义的方法
+    public static class adType
+    {
+        public const int ad_interstitial = 0;
+    }
+
     //Banner ---1/横幅广告 
     //0/插屏广告 
     //1/激励视频

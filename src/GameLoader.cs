@@ -113,6 +113,9 @@ public class GameLoader : Singleton<GameLoader>
         Singleton<TIRPCubedManager>.Instance.Connect();
         yield return StartCoroutine(Singleton<TIRPCubedManager>.Instance.WaitForPCubedConnection());
         Singleton<TIRPCubedManager>.Instance.LoginToPCubed(null);
+        Singleton<TIRPCubedManager>.Instance.RemoteConfigManager.OnRemoteConfigLoaded += OnRemoteConfigLoaded;
+        Singleton<TIRPCubedManager>.Instance.RemoteConfigManager.LoadConfigs();
+        yield return new WaitUntil(() => m_remoteConfigDataLoaded);
 
         Log.Debug("Loading game data from server");
         // m_remoteConfigJson is only set by OnRemoteConfigLoaded; if it is still empty here, the
@@ -158,7 +161,7 @@ public class GameLoader : Singleton<GameLoader>
 
     void LoadJSONData(string json)
     {
-        Dictionary<string, object> root = MiniJsonEL.Json.Deserialize(json) as Dictionary<string, object>;
+        Dictionary<string, object> root = Json.Deserialize(json) as Dictionary<string, object>;
 
         List<object> parseData = root["results"] as List<object>;
         m_gameConfigData = new Dictionary<string, List<object>>();

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
-using MelriLor.Samplers;
-using MelriLor.Timers;
-using MelriLor.Twitter;
 using MelriLor.Core;
 using UnityEngine;
-using MelriLor.Rewards;
 
 /// <summary>
 /// Holds the piggy bank balance, which stays between DefaultGoldAmount and MaxGold once both the

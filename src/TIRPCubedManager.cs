@@ -100,7 +100,7 @@ public class TIRPCubedManager : Singleton<TIRPCubedManager>
 	public IEnumerator WaitForPCubedConnection()
 	{
         //Let the client go ahead before doing anything else
-        if (NetworkState.CurrentState == NetworkStates.Online)
+        if (NetworkState.CurrentState == ReachabilityState.Online)
         {
             yield return new WaitForSeconds(1.0f);
         }
@@ -115,7 +115,7 @@ public class TIRPCubedManager : Singleton<TIRPCubedManager>
             
             // While online each attempt lasts only one frame, so the attempt count is spent
             // quickly. Otherwise each attempt waits up to m_secondsBetweenOnlineCheck seconds.
-            if (NetworkState.CurrentState == NetworkStates.Online)
+            if (NetworkState.CurrentState == ReachabilityState.Online)
             {
                 yield return new WaitForEndOfFrame();
             }
@@ -174,7 +174,7 @@ public class TIRPCubedManager : Singleton<TIRPCubedManager>
                     connectionSuccessfulCallback(machine.TaskResult == ServerTaskMachine.Result.Success);
                 }
             },
-            extraVariables, ignoreIfLocked: true);
+            extraVariables);
     }
 
     /// <summary>
@@ -272,7 +272,7 @@ public class TIRPCubedManager : Singleton<TIRPCubedManager>
                     connectionSuccessfulCallback(machine.TaskResult == ServerTaskMachine.Result.Success);
                 }
             },
-            new Dictionary<string, object>() { {"service", "facebook" } }, ignoreIfLocked:true);
+            new Dictionary<string, object>() { {"service", "facebook" } });
     }
 
     private void OnPCubedLoggedInEvent(bool success, Action<bool> connectionSuccessfulCallback)

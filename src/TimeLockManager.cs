@@ -2,7 +2,6 @@ using MelriLor.Core;
 using UnityEngine;
 using System;
 
-using MelriLor.Matchmaking;
 using MelriLor.PCubed;
 using MelriLor.Core.Storage;
 

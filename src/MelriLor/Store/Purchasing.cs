@@ -1,7 +1,6 @@
 using System;
 
 using MelriLor.Core;
-using MelriLor.Core.iOS.Bindings;
 
 namespace MelriLor.Store
 {

@@ -111,6 +111,14 @@ namespace MelriLor.Store
 
 			m_iapManager.RestorePurchasesFailed += OnRestorePurchasesFailed;
 			m_iapManager.RestorePurchasesFinished += OnRestorePurchasesFinished;
+			m_iapManager.UpdatePromotedProductVisibilitySuccess += OnUpdatePromotedProductVisibilitySuccess;
+			m_iapManager.UpdatePromotedProductVisibilityFail += OnUpdatePromotedProductVisibilityFail;
+			m_iapManager.FetchPromotedProductVisibilitySuccess += OnFetchPromotedProductVisibilitySuccess;
+			m_iapManager.FetchPromotedProductVisibilityFail += OnFetchPromotedProductVisibilityFail;
+			m_iapManager.UpdatePromotedProductOrderSuccess += OnUpdatePromotedProductOrderSuccess;
+			m_iapManager.UpdatePromotedProductOrderFail += OnUpdatePromotedProductOrderFail;
+			m_iapManager.FetchPromotedProductOrderSuccess += OnFetchPromotedProductOrderSuccess;
+			m_iapManager.FetchPromotedProductOrderFail += OnFetchPromotedProductOrderFail;
 			m_iapManager.Init();
 		}
 		

@@ -1,0 +1,26 @@
+using UnityEngine;
+
+/// <summary>
+/// The game's analytics reports; the analytics service is outside, so each report goes to the log.
+/// </summary>
+public class ClickerAnalytics : MonoBehaviour
+{
+    static ClickerAnalytics s_instance;
+
+    public static ClickerAnalytics Instance
+    {
+        get
+        {
+            if (s_instance == null)
+            {
+                s_instance = FindObjectOfType<ClickerAnalytics>();
+            }
+            return s_instance;
+        }
+    }
+
+    public void ReportIVIComplete()
+    {
+        Debug.Log("Analytics: IVI complete");
+    }
+}

@@ -1,0 +1,130 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using MelriLor.Core;
+using MelriLor.Core.Storage;
+using UnityEngine;
+
+/// <summary>
+/// The game's controller: once the loader has the game data it hands each manager its table, loads
+/// the save (or starts a new profile), and only then reports GoodToGo. The save is one JSON text in
+/// KeyValueStorage.
+/// </summary>
+public class ClickerGameController : MonoBehaviour
+{
+    public const string SaveKey = "ClickerSave";
+
+    static ClickerGameController s_instance;
+
+    public ClickerUIController _clickerUIController;
+
+    public static ClickerGameController Instance
+    {
+        get
+        {
+            if (s_instance == null)
+            {
+                s_instance = FindObjectOfType<ClickerGameController>();
+            }
+            return s_instance;
+        }
+    }
+
+    public bool GoodToGo { get; private set; }
+    public double CurrentGoldTotal { get; private set; }
+    public double CurrentCashTotal { get; private set; }
+    public int LifeTimeResets { get; private set; }
+    public int LifeTimeGoldPurchaseCount { get; set; }
+    public bool HasBoughtGold { get; set; }
+
+    /// <summary>
+    /// Actions since the last save; SaveData sets it back to 0.
+    /// </summary>
+    public int SaveableActions { get; set; }
+
+    IEnumerator Start()
+    {
+        yield return new WaitUntil(() => GameLoader.Instance != null && GameLoader.Instance.GameConfigData != null);
+        Setup(GameLoader.Instance.GameConfigData);
+        LoadData();
+        GoodToGo = true;
+    }
+
+    void Setup(Dictionary<string, List<object>> configData)
+    {
+        SettingsManager.Instance.Setup(Table(configData, "Settings"));
+        TutorialManager.Instance.Setup(Table(configData, "Unlockables"));
+        PiggybankManager.Instance.LoadData(Table(configData, "Piggybank"));
+        ShopManager.Instance.Setup(Table(configData, "Shop"));
+        ShopManager.Instance.SetupCoinCloner(Table(configData, "CoinCloner"));
+    }
+
+    static List<object> Table(Dictionary<string, List<object>> configData, string name)
+    {
+        List<object> table;
+        return configData.TryGetValue(name, out table) ? table : null;
+    }
+
+    public void AddGold(double amount)
+    {
+        CurrentGoldTotal += amount;
+    }
+
+    void LoadData()
+    {
+        string saved;
+        var data = KeyValueStorage.TryGetValue(SaveKey, out saved) ? Json.Deserialize(saved) as Dictionary<string, object> : null;
+        if (data == null)
+        {
+            PiggybankManager.Instance.OnNewProfile();
+            ShopManager.Instance.Reset();
+            TutorialManager.Instance.OnNewProfile();
+            return;
+        }
+        CurrentGoldTotal = JSONTools.ReadDouble(Read(data, "Gold", 0));
+        CurrentCashTotal = JSONTools.ReadDouble(Read(data, "Cash", 0));
+        LifeTimeResets = JSONTools.ReadInt(Read(data, "LifeTimeResets", 0));
+        LifeTimeGoldPurchaseCount = JSONTools.ReadInt(Read(data, "LifeTimeGoldPurchaseCount", 0));
+        HasBoughtGold = Convert.ToBoolean(Read(data, "HasBoughtGold", false));
+        PiggybankManager.Instance.FromDictionary(Section(data, "Piggybank"));
+        ShopManager.Instance.FromDictionary(Section(data, "Shop"));
+        TutorialManager.Instance.FromDictionary(Section(data, "Tutorials"));
+        DogCompanionManager.Instance.FromDictionary(Section(data, "DogCompanion"));
+    }
+
+    static object Read(Dictionary<string, object> data, string key, object defaultValue)
+    {
+        object value;
+        return data.TryGetValue(key, out value) && value != null ? value : defaultValue;
+    }
+
+    static Dictionary<string, object> Section(Dictionary<string, object> data, string key)
+    {
+        return Read(data, key, null) as Dictionary<string, object> ?? new Dictionary<string, object>();
+    }
+
+    /// <summary>
+    /// Writes the save; with flush it goes to disc at once, otherwise with the next flush.
+    /// </summary>
+    public void SaveData(bool flush = true)
+    {
+        var data = new Dictionary<string, object>
+        {
+            { "Gold", CurrentGoldTotal },
+            { "Cash", CurrentCashTotal },
+            { "LifeTimeResets", LifeTimeResets },
+            { "LifeTimeGoldPurchaseCount", LifeTimeGoldPurchaseCount },
+            { "HasBoughtGold", HasBoughtGold },
+            { "Piggybank", PiggybankManager.Instance.ToDictionary() },
+            { "Shop", ShopManager.Instance.ToDictionary() },
+            { "Tutorials", TutorialManager.Instance.ToDictionary() },
+            { "DogCompanion", DogCompanionManager.Instance.ToDictionary() }
+        };
+        KeyValueStorage.SetValue(SaveKey, Json.Serialize(data));
+        SaveableActions = 0;
+        if (flush)
+        {
+            KeyValueStorage.Flush();
+        }
+    }
+}

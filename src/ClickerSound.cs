@@ -1,0 +1,9 @@
+/// <summary>
+/// The game's sounds, by name.
+/// </summary>
+public enum ClickerSound
+{
+    selection,
+    piggyBankAddGold,
+    piggyBankBuyAllAddGold
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// The game screen's controls.
+/// </summary>
+public class ClickerUIController : MonoBehaviour
+{
+}

@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Plays the game's sounds. There is no audio device: each sound gets its own AudioSource, whose
+/// state is kept, and playing it is logged.
+/// </summary>
+public class SoundManager : MonoBehaviour
+{
+    static SoundManager s_instance;
+
+    readonly Dictionary<ClickerSound, AudioSource> m_sources = new Dictionary<ClickerSound, AudioSource>();
+
+    public static SoundManager Instance
+    {
+        get
+        {
+            if (s_instance == null)
+            {
+                s_instance = FindObjectOfType<SoundManager>();
+            }
+            return s_instance;
+        }
+    }
+
+    public AudioSource PlaySoundType(ClickerSound sound, float volume = 1, bool loop = false, bool flag = false)
+    {
+        AudioSource source;
+        if (!m_sources.TryGetValue(sound, out source))
+        {
+            source = gameObject.AddComponent<AudioSource>();
+            m_sources[sound] = source;
+        }
+        source.volume = volume;
+        source.loop = loop;
+        source.isPlaying = true;
+        Debug.Log(string.Format("Sound: {0} (volume {1})", sound, volume));
+        return source;
+    }
+
+    public void ClearSounds()
+    {
+        foreach (var source in m_sources.Values)
+        {
+            source.isPlaying = false;
+        }
+    }
+}
