@@ -62,7 +62,7 @@ public static class Player
         }
     }
 
-    // Back to a fresh start for the next test: every object dropped (no messages), scenes, coroutines,
+    // Back to a fresh start for the next test: every object destroyed (OnDisable, OnDestroy), scenes, coroutines,
     // registered resources, time, the in-memory PlayerPrefs, posted messages and the Android settings.
     public static void Reset()
     {
@@ -372,9 +372,10 @@ static class Engine
         }
     }
 
+    // Every object is destroyed as on quitting, so scripts get OnDisable and OnDestroy.
     internal static void Reset()
     {
-        MarkDestroyed(s_roots.ToArray().SelectMany(Subtree));
+        foreach (GameObject root in s_roots.ToArray()) DestroyNow(root);
         s_roots.Clear();
         s_live.Clear();
         s_destroys.Clear();
