@@ -70,6 +70,8 @@ namespace GamePlayer
                 case "send" when words.Length >= 3:
                     var target = UnityEngine.Player.Find(words[1]);
                     if (target == null) { Console.WriteLine("> no object " + words[1]); return; }
+                    // Billing answers unpaid: a paid answer comes only from the Android side, never typed.
+                    if (words[2] == "OnPaySuccess") { Console.WriteLine("> billing answers only from the Android side"); return; }
                     if (words.Length == 3) target.SendMessage(words[2]);
                     else target.SendMessage(words[2], Argument(target, words[2], words[3]));
                     UnityEngine.Player.Step();
