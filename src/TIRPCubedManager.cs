@@ -227,7 +227,9 @@ public class TIRPCubedManager : Singleton<TIRPCubedManager>
                 if (PCubedManager != null && PCubedManager.GetService<UserService>() != null)
                 {
                     User currentLoggedInUser = PCubedManager.GetService<UserService>().CurrentUser;
-                    if (currentLoggedInUser.IsAuthenticated && currentLoggedInUser.IsAnonymous)
+                    // Mended: with nobody logged in (the start's login had failed) this threw, so
+                    // the re-login and the caller's callback never came.
+                    if (currentLoggedInUser != null && currentLoggedInUser.IsAuthenticated && currentLoggedInUser.IsAnonymous)
                     {
                         WriteUserCredentials(currentLoggedInUser);
                         KeyValueStorage.Flush();
