@@ -5,6 +5,8 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -26,20 +28,31 @@ public class WWW : CustomYieldInstruction, IDisposable
     public WWW(string url) : this(url, null, null) { }
 
     // A POST when postData is given; a "content-type" header sets the body's type.
-    public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+    public WWW(string url, byte[] postData, Dictionary<string, string> headers) : this(url, postData, headers, null) { }
+
+    WWW(string url, byte[] postData, Dictionary<string, string> headers, string cacheFile)
     {
         this.url = url;
         var sent = headers == null ? null : new Dictionary<string, string>(headers);
-        Task.Run(() => Fetch(postData, sent));
+        Task.Run(() => Fetch(postData, sent, cacheFile));
     }
 
-    // No cache is kept: each call downloads afresh.
-    public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) => new WWW(url);
+    // Unity's bundle cache: a download is kept by URL and version under the app's data folder, and a later call
+    // for the same URL and version (in this run or the next) takes it from there without the network.
+    // The CRC is not checked.
+    public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) => new WWW(url, null, null,
+        Path.Combine(Application.persistentDataPath, "BundleCache", Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(url))) + "." + version));
 
-    async Task Fetch(byte[] postData, Dictionary<string, string> headers)
+    async Task Fetch(byte[] postData, Dictionary<string, string> headers, string cacheFile)
     {
         try
         {
+            if (cacheFile != null && File.Exists(cacheFile))
+            {
+                m_bytes = File.ReadAllBytes(cacheFile);
+                m_done = true;
+                return;
+            }
             using var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
             if (postData != null)
             {
@@ -63,6 +76,11 @@ public class WWW : CustomYieldInstruction, IDisposable
             received["STATUS"] = "HTTP/" + response.Version + " " + status;
             m_headers = received;
             if (!response.IsSuccessStatusCode) m_error = status;
+            else if (cacheFile != null)
+            {
+                try { Directory.CreateDirectory(Path.GetDirectoryName(cacheFile)); File.WriteAllBytes(cacheFile, m_bytes); }
+                catch (IOException) { }   // not kept this time: the download itself stands
+            }
         }
         catch (OperationCanceledException) when (m_cancel.IsCancellationRequested) { m_error = "Request aborted"; }
         catch (Exception e) { m_error = e.Message; }
