@@ -295,6 +295,9 @@ namespace MelriLor.Store
 				// seconds past its Expires time.
 				yield return new WaitForSeconds(60.0f);
 			}	
+			// Mended: when the first check already disabled the only sale, DisableSale ran before
+			// StartCoroutine returned, so m_saleUpdater kept this finished coroutine and no later sale expired.
+			m_saleUpdater = null;
 		}
 
 		public void DisableSale(SaleInformation sale)
