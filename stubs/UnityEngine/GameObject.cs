@@ -63,6 +63,7 @@ public sealed class GameObject : Object
         if (type.IsInstanceOfType(m_transform)) return m_transform;
         Transform old = m_transform, t = (Transform)Activator.CreateInstance(type, true);
         t.localPosition = old.localPosition;
+        t.localRotation = old.localRotation;
         t.localScale = old.localScale;
         t.m_parent = old.m_parent;
         if (old.m_parent != null) old.m_parent.m_children[old.m_parent.m_children.IndexOf(old)] = t;
@@ -184,7 +185,8 @@ public class Transform : Component, IEnumerable
     internal Transform m_parent;
     internal readonly List<Transform> m_children = new();
 
-    public Vector3 localPosition { get; set; }
+    public virtual Vector3 localPosition { get; set; }
+    public Quaternion localRotation { get; set; } = Quaternion.identity;
     public Vector3 localScale { get; set; } = Vector3.one;
 
     public Transform parent { get => m_parent; set => SetParent(value, true); }
@@ -195,24 +197,42 @@ public class Transform : Component, IEnumerable
         for (Transform t = parent; t != null; t = t.m_parent)
             if (ReferenceEquals(t, this)) { Debug.LogError("Cannot make " + name + " a child of itself or of its own child"); return; }
         Vector3 pos = position, scale = lossyScale;
+        Quaternion rot = rotation;
         if (m_parent != null) m_parent.m_children.Remove(this); else Engine.RemoveRoot(gameObject);
         m_parent = parent;
         if (parent != null) parent.m_children.Add(this); else Engine.AddRoot(gameObject);
         if (worldPositionStays)
         {
             position = pos;
+            rotation = rot;
             localScale = parent == null ? scale : Vector3.Divide(scale, parent.lossyScale);
         }
         Engine.Sync(gameObject);
     }
 
-    // World values from the parents' positions and scales (no rotation is kept yet).
+    // World values through the parents' positions, rotations and scales (lossyScale leaves rotation out).
     public Vector3 position
     {
-        get => m_parent == null ? localPosition : m_parent.position + Vector3.Scale(m_parent.lossyScale, localPosition);
-        set => localPosition = m_parent == null ? value : Vector3.Divide(value - m_parent.position, m_parent.lossyScale);
+        get => m_parent == null ? localPosition : m_parent.TransformPoint(localPosition);
+        set => localPosition = m_parent == null ? value : m_parent.InverseTransformPoint(value);
     }
+    public Quaternion rotation
+    {
+        get => m_parent == null ? localRotation : m_parent.rotation * localRotation;
+        set => localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value;
+    }
+    public Vector3 forward => rotation * Vector3.forward;
     public Vector3 lossyScale => m_parent == null ? localScale : Vector3.Scale(m_parent.lossyScale, localScale);
+    public Vector3 TransformPoint(Vector3 p)
+    {
+        Vector3 inParent = localPosition + localRotation * Vector3.Scale(localScale, p);
+        return m_parent == null ? inParent : m_parent.TransformPoint(inParent);
+    }
+    internal Vector3 InverseTransformPoint(Vector3 world)
+    {
+        Vector3 inParent = m_parent == null ? world : m_parent.InverseTransformPoint(world);
+        return Vector3.Divide(Quaternion.Inverse(localRotation) * (inParent - localPosition), localScale);
+    }
 
     public Transform root
     {

@@ -96,6 +96,7 @@ static class Cloner
         go.m_activeSelf = src.m_activeSelf;
         Transform t = src.transform.GetType() == typeof(Transform) ? go.transform : go.ReplaceTransform(src.transform.GetType());
         t.localPosition = src.transform.localPosition;
+        t.localRotation = src.transform.localRotation;
         t.localScale = src.transform.localScale;
         map[src] = go;
         map[src.transform] = t;

@@ -63,10 +63,11 @@ public static class Player
     }
 
     // Back to a fresh start for the next test: every object destroyed (OnDisable, OnDestroy), scenes, coroutines,
-    // registered resources, time, the in-memory PlayerPrefs, posted messages and the Android settings.
+    // registered resources, time, the in-memory PlayerPrefs, posted messages, the Android settings and the screen size.
     public static void Reset()
     {
         Engine.Reset();
+        Screen.Reset();
         lock (s_posted) s_posted.Clear();
         AndroidJavaObject.ResetSettings();
         Scheduler.Clear();
