@@ -35,12 +35,19 @@ public class ClickerGameController : MonoBehaviour
     public double CurrentCashTotal { get; private set; }
     public int LifeTimeResets { get; private set; }
     public int LifeTimeGoldPurchaseCount { get; set; }
+
+    /// <summary>
+    /// The earnings per second: the output of every generator.
+    /// </summary>
+    public double CashPerSecond { get { return CurrencyGeneratorManager.Instance.TotalOutput; } }
     public bool HasBoughtGold { get; set; }
 
     /// <summary>
     /// Actions since the last save; SaveData sets it back to 0.
     /// </summary>
     public int SaveableActions { get; set; }
+
+    double m_startingCash;
 
     IEnumerator Start()
     {
@@ -50,6 +57,14 @@ public class ClickerGameController : MonoBehaviour
         GoodToGo = true;
     }
 
+    void Update()
+    {
+        if (GoodToGo)
+        {
+            CurrentCashTotal += CashPerSecond * Time.deltaTime;
+        }
+    }
+
     void Setup(Dictionary<string, List<object>> configData)
     {
         SettingsManager.Instance.Setup(Table(configData, "Settings"));
@@ -57,6 +72,17 @@ public class ClickerGameController : MonoBehaviour
         PiggybankManager.Instance.LoadData(Table(configData, "Piggybank"));
         ShopManager.Instance.Setup(Table(configData, "Shop"));
         ShopManager.Instance.SetupCoinCloner(Table(configData, "CoinCloner"));
+        CurrencyGeneratorManager.Instance.Setup(Table(configData, "Generators"), Table(configData, "GeneratorLevels"));
+        OddballManager.Instance.Setup(Table(configData, "Oddballs"));
+        m_startingCash = 0;
+        foreach (var item in Table(configData, "Profile") ?? new List<object>())
+        {
+            var row = item as Dictionary<string, object>;
+            if (row != null && Convert.ToString(Read(row, "Key", "")) == "StartingCash")
+            {
+                m_startingCash = JSONTools.ReadDouble(row["Value"]);
+            }
+        }
     }
 
     static List<object> Table(Dictionary<string, List<object>> configData, string name)
@@ -70,6 +96,11 @@ public class ClickerGameController : MonoBehaviour
         CurrentGoldTotal += amount;
     }
 
+    public void RemoveCash(double amount)
+    {
+        CurrentCashTotal -= amount;
+    }
+
     void LoadData()
     {
         string saved;
@@ -79,6 +110,8 @@ public class ClickerGameController : MonoBehaviour
             PiggybankManager.Instance.OnNewProfile();
             ShopManager.Instance.Reset();
             TutorialManager.Instance.OnNewProfile();
+            OddballManager.Instance.FromDictionary(new Dictionary<string, object>());
+            CurrentCashTotal = m_startingCash;
             return;
         }
         CurrentGoldTotal = JSONTools.ReadDouble(Read(data, "Gold", 0));
@@ -90,6 +123,8 @@ public class ClickerGameController : MonoBehaviour
         ShopManager.Instance.FromDictionary(Section(data, "Shop"));
         TutorialManager.Instance.FromDictionary(Section(data, "Tutorials"));
         DogCompanionManager.Instance.FromDictionary(Section(data, "DogCompanion"));
+        CurrencyGeneratorManager.Instance.FromDictionary(Section(data, "Generators"));
+        OddballManager.Instance.FromDictionary(Section(data, "Oddballs"));
     }
 
     static object Read(Dictionary<string, object> data, string key, object defaultValue)
@@ -118,7 +153,9 @@ public class ClickerGameController : MonoBehaviour
             { "Piggybank", PiggybankManager.Instance.ToDictionary() },
             { "Shop", ShopManager.Instance.ToDictionary() },
             { "Tutorials", TutorialManager.Instance.ToDictionary() },
-            { "DogCompanion", DogCompanionManager.Instance.ToDictionary() }
+            { "DogCompanion", DogCompanionManager.Instance.ToDictionary() },
+            { "Generators", CurrencyGeneratorManager.Instance.ToDictionary() },
+            { "Oddballs", OddballManager.Instance.ToDictionary() }
         };
         KeyValueStorage.SetValue(SaveKey, Json.Serialize(data));
         SaveableActions = 0;

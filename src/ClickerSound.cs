@@ -5,5 +5,6 @@ public enum ClickerSound
 {
     selection,
     piggyBankAddGold,
-    piggyBankBuyAllAddGold
+    piggyBankBuyAllAddGold,
+    roomPurchase
 }

@@ -1,9 +1,39 @@
 using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
 
 public static class GameExtensions
 {
     public static T Last<T>(this List<T> list)
     {
         return list[list.Count - 1];
+    }
+
+    public static Vector2 SetX(this Vector2 v, float x)
+    {
+        v.x = x;
+        return v;
+    }
+
+    public static Vector3 SetX(this Vector3 v, float x)
+    {
+        v.x = x;
+        return v;
+    }
+
+    /// <summary>
+    /// Moves the object under another parent, keeping its local layout.
+    /// </summary>
+    public static void Reparent(this GameObject go, Transform parent)
+    {
+        go.transform.SetParent(parent, false);
+    }
+
+    /// <summary>
+    /// The graphic's draw order under its canvas; later is in front.
+    /// </summary>
+    public static int realDepth(this Graphic graphic)
+    {
+        return graphic.depth;
     }
 }

@@ -1,0 +1,20 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// A character's art: its named definitions, its animation and how its figure sits in the UI.
+/// </summary>
+public class Character : ScriptableObject
+{
+    [Serializable]
+    public class Definition
+    {
+        public string Name;
+    }
+
+    public Definition[] Definitions = new Definition[0];
+    public AnimationClip Animation;
+    public Vector3 UIBoundingBoxCenter;
+    public Vector3 UIBoundingBoxSize = Vector3.one;
+    public float UIScaleFactor = 1f;
+}
