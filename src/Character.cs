@@ -10,6 +10,8 @@ public class Character : ScriptableObject
     public class Definition
     {
         public string Name;
+        // The art of this definition, each sprite named after the rig node it goes on.
+        public Sprite[] Sprites = new Sprite[0];
     }
 
     public Definition[] Definitions = new Definition[0];

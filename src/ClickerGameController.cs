@@ -74,6 +74,7 @@ public class ClickerGameController : MonoBehaviour
         ShopManager.Instance.SetupCoinCloner(Table(configData, "CoinCloner"));
         CurrencyGeneratorManager.Instance.Setup(Table(configData, "Generators"), Table(configData, "GeneratorLevels"));
         OddballManager.Instance.Setup(Table(configData, "Oddballs"));
+        OddballPool.Instance.Initialise();
         m_startingCash = 0;
         foreach (var item in Table(configData, "Profile") ?? new List<object>())
         {
