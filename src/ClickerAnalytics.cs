@@ -19,6 +19,11 @@ public class ClickerAnalytics : MonoBehaviour
         }
     }
 
+    public void ReportCTAEvent(bool cta, string adNetwork, string section, string type)
+    {
+        Debug.Log(string.Format("Analytics: CTA {0} ({1}, {2}, {3})", cta, adNetwork, section, type));
+    }
+
     public void ReportIVIComplete()
     {
         Debug.Log("Analytics: IVI complete");

@@ -6,5 +6,7 @@ public enum ClickerSound
     selection,
     piggyBankAddGold,
     piggyBankBuyAllAddGold,
-    roomPurchase
+    roomPurchase,
+    droneExplode,
+    droneFlying
 }

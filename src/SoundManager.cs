@@ -38,6 +38,24 @@ public class SoundManager : MonoBehaviour
         return source;
     }
 
+    /// <summary>
+    /// Plays the sound at the target volume, looping if asked.
+    /// </summary>
+    public AudioSource PlaySoundType(ClickerSound sound, bool loop, float target)
+    {
+        return PlaySoundType(sound, target, loop);
+    }
+
+    public void StopSound(ClickerSound sound)
+    {
+        AudioSource source;
+        if (m_sources.TryGetValue(sound, out source) && source.isPlaying)
+        {
+            source.isPlaying = false;
+            Debug.Log(string.Format("Sound stopped: {0}", sound));
+        }
+    }
+
     public void ClearSounds()
     {
         foreach (var source in m_sources.Values)
