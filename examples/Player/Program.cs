@@ -107,7 +107,7 @@ namespace GamePlayer
         }
 
         /// <summary>
-        /// The typed argument as the receiving method takes it (text, a number or a flag).
+        /// The typed argument as the receiving method takes it (text, a number, a flag or an enum value).
         /// </summary>
         static object Argument(GameObject target, string method, string text)
         {
@@ -117,7 +117,8 @@ namespace GamePlayer
                 var parameters = info == null ? null : info.GetParameters();
                 if (parameters != null && parameters.Length == 1 && parameters[0].ParameterType != typeof(string))
                 {
-                    return Convert.ChangeType(text, parameters[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture);
+                    var type = parameters[0].ParameterType;
+                    return type.IsEnum ? Enum.Parse(type, text) : Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             return text;
