@@ -81,7 +81,8 @@ public class OddballManager : MonoBehaviour
         if (oddball != null && oddball.NumOwned > 0)
         {
             oddball.NumOwned--;
-            if (OnOddballRemoved != null)
+            // Raised when the last copy goes, as the perks follow the roomie being owned at all.
+            if (oddball.NumOwned == 0 && OnOddballRemoved != null)
             {
                 OnOddballRemoved(oddball);
             }

@@ -36,8 +36,13 @@ public class RoomUI : MonoBehaviour
         ExperienceText.text = next == null ? "MAX" : string.Format("{0}/{1}", Generator.Count, next.Purchases);
     }
 
+    /// <summary>
+    /// The unbought panel or the bought one, with its button usable while the cash is there.
+    /// </summary>
     public void RefreshPurchaseableState()
     {
+        LockedGroup.SetActive(!Generator.IsPurchased);
+        PurchasedGroup.SetActive(Generator.IsPurchased);
         PurchaseButton.interactable = Generator.CanAfford;
         PurchaseMoreButton.interactable = Generator.CanAfford;
     }
@@ -46,12 +51,11 @@ public class RoomUI : MonoBehaviour
     {
         LevelText.text = "Level " + newLevel;
         RefreshExperience();
+        GetComponent<Room>().SetRarityAnimationState();
     }
 
     public void OnPurchased(bool isUnlocked, bool isPurchase)
     {
-        LockedGroup.SetActive(!Generator.IsPurchased);
-        PurchasedGroup.SetActive(Generator.IsPurchased);
         RefreshData();
         RefreshPurchaseableState();
     }
