@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using MelriLor.Core;
 using MelriLor.Core.Storage;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 /// <summary>
 /// The game's controller: once the loader has the game data it hands each manager its table, loads
@@ -34,6 +35,14 @@ public class ClickerGameController : MonoBehaviour
     public double CurrentGoldTotal { get; private set; }
     public double CurrentCashTotal { get; private set; }
     public int LifeTimeResets { get; private set; }
+
+    /// <summary>
+    /// Cash earned this session, and in the profile's whole life.
+    /// </summary>
+    public double CurrentSessionCashTotal { get; private set; }
+    public double LifeTimeEarnings { get; private set; }
+    public bool HasBought4xWheel { get; set; }
+    public DateTime WelcomeBackVideoNextAvailable { get; set; }
     public int LifeTimeGoldPurchaseCount { get; set; }
 
     /// <summary>
@@ -48,6 +57,8 @@ public class ClickerGameController : MonoBehaviour
     public int SaveableActions { get; set; }
 
     double m_startingCash;
+    DateTime m_lastSaveTime = DateTime.UtcNow;
+    double m_lastSaveCashPerSecond;
 
     IEnumerator Start()
     {
@@ -61,14 +72,76 @@ public class ClickerGameController : MonoBehaviour
     {
         if (GoodToGo)
         {
-            CurrentCashTotal += CashPerSecond * Time.deltaTime;
+            AddCash(CashPerSecond * Time.deltaTime, true);
         }
+    }
+
+    /// <summary>
+    /// Saves when the app goes to the background.
+    /// </summary>
+    void OnApplicationPause(bool paused)
+    {
+        if (paused && GoodToGo)
+        {
+            SaveData();
+        }
+    }
+
+    /// <summary>
+    /// Adds cash; earned cash also counts toward the session's and the lifetime earnings.
+    /// </summary>
+    public void AddCash(double amount, bool earned)
+    {
+        CurrentCashTotal += amount;
+        if (earned)
+        {
+            CurrentSessionCashTotal += amount;
+            LifeTimeEarnings += amount;
+        }
+    }
+
+    public double SecondsSinceLastSave()
+    {
+        return Math.Max(0, (DateTime.UtcNow - m_lastSaveTime).TotalSeconds);
+    }
+
+    /// <summary>
+    /// What the generators earned since the last save: at the rate they had when it was saved, or at
+    /// the current rate.
+    /// </summary>
+    public double EarningsSinceLastSave(bool atSavedRate)
+    {
+        return (atSavedRate ? m_lastSaveCashPerSecond : CashPerSecond) * SecondsSinceLastSave();
+    }
+
+    /// <summary>
+    /// Signs in to the phone's game service; silent asks without showing its sign-in screen.
+    /// </summary>
+    public void DoSocialSignIn(bool silent, Action<bool> onComplete)
+    {
+        Social.localUser.Authenticate(success =>
+        {
+            if (onComplete != null)
+            {
+                onComplete(success);
+            }
+        });
+    }
+
+    /// <summary>
+    /// Wipes the save and starts the game again from the loader.
+    /// </summary>
+    public void HardResetGame()
+    {
+        KeyValueStorage.Remove(SaveKey);
+        KeyValueStorage.Flush();
+        SceneManager.LoadScene("Loader");
     }
 
     void Setup(Dictionary<string, List<object>> configData)
     {
         SettingsManager.Instance.Setup(Table(configData, "Settings"));
-        TutorialManager.Instance.Setup(Table(configData, "Unlockables"));
+        TutorialManager.Instance.Setup(Table(configData, "Unlockables"), Table(configData, "Tutorials"));
         PiggybankManager.Instance.LoadData(Table(configData, "Piggybank"));
         ShopManager.Instance.Setup(Table(configData, "Shop"));
         ShopManager.Instance.SetupCoinCloner(Table(configData, "CoinCloner"));
@@ -120,6 +193,12 @@ public class ClickerGameController : MonoBehaviour
         LifeTimeResets = JSONTools.ReadInt(Read(data, "LifeTimeResets", 0));
         LifeTimeGoldPurchaseCount = JSONTools.ReadInt(Read(data, "LifeTimeGoldPurchaseCount", 0));
         HasBoughtGold = Convert.ToBoolean(Read(data, "HasBoughtGold", false));
+        HasBought4xWheel = Convert.ToBoolean(Read(data, "HasBought4xWheel", false));
+        LifeTimeEarnings = JSONTools.ReadDouble(Read(data, "LifeTimeEarnings", 0));
+        InvestorManager.Instance.LifeTimeInvestorsEarned = JSONTools.ReadDouble(Read(data, "LifeTimeInvestorsEarned", 0));
+        m_lastSaveTime = new DateTime(Convert.ToInt64(Read(data, "LastSave", DateTime.UtcNow.Ticks)), DateTimeKind.Utc);
+        m_lastSaveCashPerSecond = JSONTools.ReadDouble(Read(data, "CashPerSecond", 0));
+        WelcomeBackVideoNextAvailable = new DateTime(Convert.ToInt64(Read(data, "WelcomeBackVideoNextAvailable", 0L)));
         PiggybankManager.Instance.FromDictionary(Section(data, "Piggybank"));
         ShopManager.Instance.FromDictionary(Section(data, "Shop"));
         TutorialManager.Instance.FromDictionary(Section(data, "Tutorials"));
@@ -144,6 +223,8 @@ public class ClickerGameController : MonoBehaviour
     /// </summary>
     public void SaveData(bool flush = true)
     {
+        m_lastSaveTime = DateTime.UtcNow;
+        m_lastSaveCashPerSecond = CashPerSecond;
         var data = new Dictionary<string, object>
         {
             { "Gold", CurrentGoldTotal },
@@ -151,6 +232,12 @@ public class ClickerGameController : MonoBehaviour
             { "LifeTimeResets", LifeTimeResets },
             { "LifeTimeGoldPurchaseCount", LifeTimeGoldPurchaseCount },
             { "HasBoughtGold", HasBoughtGold },
+            { "HasBought4xWheel", HasBought4xWheel },
+            { "LifeTimeEarnings", LifeTimeEarnings },
+            { "LifeTimeInvestorsEarned", InvestorManager.Instance.LifeTimeInvestorsEarned },
+            { "LastSave", m_lastSaveTime.Ticks },
+            { "CashPerSecond", m_lastSaveCashPerSecond },
+            { "WelcomeBackVideoNextAvailable", WelcomeBackVideoNextAvailable.Ticks },
             { "Piggybank", PiggybankManager.Instance.ToDictionary() },
             { "Shop", ShopManager.Instance.ToDictionary() },
             { "Tutorials", TutorialManager.Instance.ToDictionary() },

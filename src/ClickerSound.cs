@@ -8,5 +8,10 @@ public enum ClickerSound
     piggyBankBuyAllAddGold,
     roomPurchase,
     droneExplode,
-    droneFlying
+    droneFlying,
+    wheelSpinCrazy,
+    wheelBigWin,
+    wheelSpin,
+    nufPopup,
+    breakPiggy
 }

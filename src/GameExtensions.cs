@@ -30,6 +30,19 @@ public static class GameExtensions
     }
 
     /// <summary>
+    /// Sets the label to the localised text of a key; text that is no key shows as it is.
+    /// </summary>
+    public static void SetText(this Text text, string keyOrText)
+    {
+        text.text = LocalizationManager.Instance.GetLocalizedText(keyOrText, keyOrText);
+    }
+
+    public static T GetRandom<T>(this T[] array)
+    {
+        return array[Random.Range(0, array.Length)];
+    }
+
+    /// <summary>
     /// The graphic's draw order under its canvas; later is in front.
     /// </summary>
     public static int realDepth(this Graphic graphic)

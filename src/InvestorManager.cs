@@ -20,4 +20,9 @@ public class InvestorManager : MonoBehaviour
     }
 
     public float Bonus { get; set; }
+
+    /// <summary>
+    /// Investors the profile has earned in its whole life; kept in the save.
+    /// </summary>
+    public double LifeTimeInvestorsEarned { get; set; }
 }

@@ -1,5 +1,8 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using MelriLor.PCubed;
+using MelriLor.PCubed.Services;
 using UnityEngine;
 
 /// <summary>
@@ -109,6 +112,31 @@ public class OddballManager : MonoBehaviour
         if (OnOddballProfileLoaded != null)
         {
             OnOddballProfileLoaded();
+        }
+    }
+
+    /// <summary>
+    /// Sends the player's public state (investors, resets and lifetime earnings, as text) for friends to
+    /// see; nothing when no one is logged in.
+    /// </summary>
+    public IEnumerator UpdateUserState()
+    {
+        var services = CoreObjectManager.ServiceManager;
+        if (services == null || services.GetService<UserService>().CurrentUser == null)
+        {
+            yield break;
+        }
+        var game = ClickerGameController.Instance;
+        var state = new Dictionary<string, object>
+        {
+            { "investors", InvestorManager.Instance.LifeTimeInvestorsEarned.ToString(System.Globalization.CultureInfo.InvariantCulture) },
+            { "resets", game.LifeTimeResets.ToString(System.Globalization.CultureInfo.InvariantCulture) },
+            { "earnings", game.LifeTimeEarnings.ToString(System.Globalization.CultureInfo.InvariantCulture) }
+        };
+        var op = services.GetService<PublicUserStateService>().SetCurrentUserState(MelriLor.Core.Json.Serialize(state));
+        while (!op.IsComplete)
+        {
+            yield return null;
         }
     }
 }

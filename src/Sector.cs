@@ -8,6 +8,7 @@ public class Sector : SingletonInstance<Sector>
 {
     public Room[] Rooms = new Room[0];
     public Transform IviLocator;
+    public DogIAPController DogIAPController;
 
     [SerializeField]
     int m_sectorIndex;

@@ -56,6 +56,14 @@ public class SoundManager : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Plays a clip that is not one of the named sounds, such as a bark.
+    /// </summary>
+    public void PlaySound(AudioClip clip, float volume)
+    {
+        Debug.Log(string.Format("Sound: {0} (volume {1})", clip != null ? clip.name : "none", volume));
+    }
+
     public void ClearSounds()
     {
         foreach (var source in m_sources.Values)

@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Tutorial state as data: which parts of the game are unlocked. A new profile starts with those the
-/// "Unlockables" table marks UnlockedOnNewProfile.
+/// Tutorial state as data: which parts of the game are unlocked and which tutorials are done. A new
+/// profile starts with the unlockables the "Unlockables" table marks UnlockedOnNewProfile and the
+/// tutorials the "Tutorials" table marks CompleteOnNewProfile. A tutorial has no steps here: starting
+/// one that is not done completes it at once.
 /// </summary>
 public class TutorialManager : MonoBehaviour
 {
@@ -17,6 +19,22 @@ public class TutorialManager : MonoBehaviour
 
     readonly HashSet<Unlockable> m_newProfileUnlocks = new HashSet<Unlockable>();
     readonly HashSet<Unlockable> m_unlocked = new HashSet<Unlockable>();
+    readonly HashSet<Tutorial.TutorialType> m_newProfileTutorials = new HashSet<Tutorial.TutorialType>();
+    readonly HashSet<Tutorial.TutorialType> m_completed = new HashSet<Tutorial.TutorialType>();
+
+    public event Action<Tutorial> OnTutorialEnded;
+
+    /// <summary>
+    /// The tutorial running now; with no tutorial steps, none ever is.
+    /// </summary>
+    public Tutorial CurrentTutorial { get; private set; }
+
+    /// <summary>
+    /// Set while the welcome-back greeting is up.
+    /// </summary>
+    public bool WelcomeBack { get; set; }
+
+    public bool WelcomeBackShown { get; set; }
 
     public static TutorialManager Instance
     {
@@ -32,8 +50,20 @@ public class TutorialManager : MonoBehaviour
 
     public bool VideoPlaying { get; set; }
 
-    public void Setup(List<object> gameData)
+    public void Setup(List<object> gameData, List<object> tutorials)
     {
+        m_newProfileTutorials.Clear();
+        foreach (var item in tutorials ?? new List<object>())
+        {
+            var row = item as Dictionary<string, object>;
+            object name, complete;
+            Tutorial.TutorialType type;
+            if (row != null && row.TryGetValue("Tutorial", out name) && Enum.TryParse(Convert.ToString(name), out type) &&
+                row.TryGetValue("CompleteOnNewProfile", out complete) && Convert.ToBoolean(complete))
+            {
+                m_newProfileTutorials.Add(type);
+            }
+        }
         m_newProfileUnlocks.Clear();
         foreach (var item in gameData ?? new List<object>())
         {
@@ -52,6 +82,27 @@ public class TutorialManager : MonoBehaviour
     {
         m_unlocked.Clear();
         m_unlocked.UnionWith(m_newProfileUnlocks);
+        m_completed.Clear();
+        m_completed.UnionWith(m_newProfileTutorials);
+    }
+
+    public bool IsComplete(Tutorial.TutorialType type)
+    {
+        return m_completed.Contains(type);
+    }
+
+    public void StartTutorial(Tutorial.TutorialType type)
+    {
+        if (IsComplete(type))
+        {
+            return;
+        }
+        Debug.Log("Tutorial: " + type);
+        m_completed.Add(type);
+        if (OnTutorialEnded != null)
+        {
+            OnTutorialEnded(new Tutorial(type));
+        }
     }
 
     public bool IsUnlocked(Unlockable unlockable)
@@ -66,7 +117,12 @@ public class TutorialManager : MonoBehaviour
         {
             unlocked.Add(unlockable.ToString());
         }
-        return new Dictionary<string, object> { { "Unlocked", unlocked } };
+        var completed = new List<object>();
+        foreach (var type in m_completed)
+        {
+            completed.Add(type.ToString());
+        }
+        return new Dictionary<string, object> { { "Unlocked", unlocked }, { "Completed", completed } };
     }
 
     public void FromDictionary(Dictionary<string, object> data)
@@ -84,6 +140,16 @@ public class TutorialManager : MonoBehaviour
             if (Enum.TryParse(Convert.ToString(name), out unlockable))
             {
                 m_unlocked.Add(unlockable);
+            }
+        }
+        m_completed.Clear();
+        object completed;
+        foreach (var name in data.TryGetValue("Completed", out completed) && completed is List<object> ? (List<object>)completed : new List<object>())
+        {
+            Tutorial.TutorialType type;
+            if (Enum.TryParse(Convert.ToString(name), out type))
+            {
+                m_completed.Add(type);
             }
         }
     }

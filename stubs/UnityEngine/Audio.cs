@@ -7,3 +7,7 @@ public sealed class AudioSource : Behaviour
     public bool loop;
     public bool isPlaying;
 }
+
+public sealed class AudioClip : Object
+{
+}

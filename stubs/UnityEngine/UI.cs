@@ -80,6 +80,11 @@ namespace UnityEngine.UI
 
     public class Button : Selectable { }
 
+    public class Toggle : Selectable
+    {
+        public bool isOn;
+    }
+
     // Finds the graphics of its canvas under the pointer, frontmost first. Nothing blocks them (no physics scene).
     [RequireComponent(typeof(Canvas))]
     public class GraphicRaycaster : BaseRaycaster
