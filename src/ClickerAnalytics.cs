@@ -24,6 +24,11 @@ public class ClickerAnalytics : MonoBehaviour
         Debug.Log(string.Format("Analytics: CTA {0} ({1}, {2}, {3})", cta, adNetwork, section, type));
     }
 
+    public void RecordWheelSpin()
+    {
+        Debug.Log("Analytics: wheel spin");
+    }
+
     public void ReportIVIComplete()
     {
         Debug.Log("Analytics: IVI complete");

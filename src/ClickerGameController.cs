@@ -46,9 +46,9 @@ public class ClickerGameController : MonoBehaviour
     public int LifeTimeGoldPurchaseCount { get; set; }
 
     /// <summary>
-    /// The earnings per second: the output of every generator.
+    /// The earnings per second: the output of every generator, times the active ad boosts.
     /// </summary>
-    public double CashPerSecond { get { return CurrencyGeneratorManager.Instance.TotalOutput; } }
+    public double CashPerSecond { get { return CurrencyGeneratorManager.Instance.TotalOutput * AdBoostManager.Instance.TotalMultiplier; } }
     public bool HasBoughtGold { get; set; }
 
     /// <summary>
@@ -204,6 +204,7 @@ public class ClickerGameController : MonoBehaviour
         TutorialManager.Instance.FromDictionary(Section(data, "Tutorials"));
         DogCompanionManager.Instance.FromDictionary(Section(data, "DogCompanion"));
         CurrencyGeneratorManager.Instance.FromDictionary(Section(data, "Generators"));
+        AdBoostManager.Instance.FromDictionary(Section(data, "AdBoost"));
         OddballManager.Instance.FromDictionary(Section(data, "Oddballs"));
     }
 
@@ -243,6 +244,7 @@ public class ClickerGameController : MonoBehaviour
             { "Tutorials", TutorialManager.Instance.ToDictionary() },
             { "DogCompanion", DogCompanionManager.Instance.ToDictionary() },
             { "Generators", CurrencyGeneratorManager.Instance.ToDictionary() },
+            { "AdBoost", AdBoostManager.Instance.ToDictionary() },
             { "Oddballs", OddballManager.Instance.ToDictionary() }
         };
         KeyValueStorage.SetValue(SaveKey, Json.Serialize(data));
