@@ -105,12 +105,16 @@ public sealed class GameObject : Object
     public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
 
     // Calls the method (public or not) on every script of this object. Unlike Unity it also reaches an
-    // inactive object, so the start can poke a closed popup.
+    // inactive object, so the start can poke a closed popup. A method that returns IEnumerator starts as a
+    // coroutine, as in Unity.
     public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
     {
         bool received = false;
         foreach (MonoBehaviour mb in m_components.OfType<MonoBehaviour>().ToArray())
-            received |= Engine.Call(mb, methodName, value, out _);
+        {
+            received |= Engine.Call(mb, methodName, value, out object result);
+            if (result is IEnumerator routine) mb.StartCoroutine(routine);
+        }
         if (!received && options == SendMessageOptions.RequireReceiver)
             Debug.LogError("SendMessage " + methodName + " has no receiver! (" + name + ")");
     }
