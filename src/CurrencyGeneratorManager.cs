@@ -83,6 +83,11 @@ public class CurrencyGeneratorManager : MonoBehaviour
         {
             OnCurrencyGeneratorPurchasedEvent(generator);
         }
+        // Each purchase-more of a bought room puts its reward in the piggy bank.
+        if (!info.IsUnlocked)
+        {
+            PiggybankManager.Instance.AddGold(PiggybankManager.RewardMoment.RoomPerkPurchase, 1, generator);
+        }
         ClickerGameController.Instance.SaveableActions++;
     }
 

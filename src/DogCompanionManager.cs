@@ -10,6 +10,11 @@ public class DogCompanionManager : SingletonInstance<DogCompanionManager>
 
     public bool HasDog { get; private set; }
 
+    /// <summary>
+    /// The companion is for sale until it is owned.
+    /// </summary>
+    public bool IsEnabled { get { return !HasDog; } }
+
     public void OnPurchased()
     {
         HasDog = true;

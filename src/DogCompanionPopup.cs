@@ -84,7 +84,7 @@ public class DogCompanionPopup : SingletonInstance<DogCompanionPopup>
     {
         AdvertisingManager.mLog("DogCompanionPopup");
         // Also shown when the product lookup failed.
-        if (!m_validPurchase || NetworkState.CurrentState == NetworkState.NetworkStateEnum.INACTIVE)
+        if (!m_validPurchase || NetworkState.CurrentState == ReachabilityState.Offline)
         {
             MessagePopup.ShowOfflineMessage();
             return;

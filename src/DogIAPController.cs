@@ -5,5 +5,6 @@ using UnityEngine;
 /// </summary>
 public class DogIAPController : MonoBehaviour
 {
-    public AudioClip[] BarkSounds = new AudioClip[0];
+    public AudioClip[] barkAudio = new AudioClip[0];
+    public float barkVolume = 1f;
 }

@@ -9,6 +9,13 @@ using UnityEngine;
 /// </summary>
 public class IAPStoreController : MonoBehaviour
 {
+    /// <summary>
+    /// An image the store screen hands to its entries with their product.
+    /// </summary>
+    public class IAPImage
+    {
+    }
+
     bool m_registered;
 
     public void RegisterToStoreEvents()

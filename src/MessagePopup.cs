@@ -3,6 +3,11 @@
 /// </summary>
 public static class MessagePopup
 {
+    public static void ShowOfflineMessage()
+    {
+        ShowErrorMessage("Dialog_Offline", "Dialog_Title_Error");
+    }
+
     public static void ShowErrorMessage(string messageKey, string titleKey)
     {
         string title = LocalizationManager.Instance.GetLocalizedText(titleKey, titleKey);

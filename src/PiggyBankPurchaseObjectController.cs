@@ -107,7 +107,7 @@ public class PiggyBankPurchaseObjectController : IAPPurchaseObjectController
     /// </summary>
     public override void OnPurchase()
     {
-        if (NetworkState.CurrentState == ConnectionState.Offline)
+        if (NetworkState.CurrentState == ReachabilityState.Offline)
         {
             MessagePopup.ShowOfflineMessage();
             return;

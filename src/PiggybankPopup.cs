@@ -88,7 +88,7 @@ public class PiggybankPopup : SingletonInstance<PiggybankPopup>
     public void Buy()
     {
         AdvertisingManager.mLog("PiggybankPopup");
-        if (!m_validPurchase || NetworkState.CurrentState == ConnectionState.Offline)
+        if (!m_validPurchase || NetworkState.CurrentState == ReachabilityState.Offline)
         {
             MessagePopup.ShowOfflineMessage();
             return;

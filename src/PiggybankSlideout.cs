@@ -116,6 +116,8 @@ public class PiggybankSlideout : MonoBehaviour
     {
         int label = m_goldLabelValue + m_plusgoldValue;
         Refresh(label);
+        // Mended: the gain folded here was added again at the next event, so the label ran ahead of the bank.
+        ResetPlusGold();
     }
 
     public void ResetPlusGold()
