@@ -18,6 +18,7 @@ public class ClickerGameController : MonoBehaviour
     static ClickerGameController s_instance;
 
     public ClickerUIController _clickerUIController;
+    public WelcomeBackController _welcomeBackController;
 
     public static ClickerGameController Instance
     {
@@ -66,6 +67,7 @@ public class ClickerGameController : MonoBehaviour
         Setup(GameLoader.Instance.GameConfigData);
         LoadData();
         GoodToGo = true;
+        _welcomeBackController.Show();
     }
 
     void Update()
@@ -77,13 +79,17 @@ public class ClickerGameController : MonoBehaviour
     }
 
     /// <summary>
-    /// Saves when the app goes to the background.
+    /// Saves when the app goes to the background, and greets the player when it comes back.
     /// </summary>
     void OnApplicationPause(bool paused)
     {
         if (paused && GoodToGo)
         {
             SaveData();
+        }
+        else if (GoodToGo)
+        {
+            _welcomeBackController.Show();
         }
     }
 

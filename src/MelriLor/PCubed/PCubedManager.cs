@@ -26,6 +26,7 @@ namespace MelriLor.PCubed
         public void Connect(ConnectionConfig config)
         {
             m_requestManager = new WWWRequestManager(config, SHA256.Create(), this) { RequestTimeout = RequestTimeout, LogLevel = LogLevel };
+            Core.Links.Setup(config.ServerURL, config.AppKey);
             m_services.Clear();
             var services = new OnlineService[]
             {
