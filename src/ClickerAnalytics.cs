@@ -33,4 +33,12 @@ public class ClickerAnalytics : MonoBehaviour
     {
         Debug.Log("Analytics: IVI complete");
     }
+
+    /// <summary>
+    /// A gold shop purchase, by the item's 1-based place in the shop list.
+    /// </summary>
+    public void ReportGoldShopPurchase(int index)
+    {
+        Debug.Log("Analytics: gold shop purchase " + index);
+    }
 }

@@ -35,4 +35,24 @@ public static class ClickerConstants
     {
         Video
     }
+
+    /// <summary>
+    /// What a shop item does (the shop table's "Type").
+    /// </summary>
+    public enum UpgradeType
+    {
+        InvestorClaim,
+        TimeWarp7,
+        Multiplier3x,
+        Wheel4x
+    }
+
+    /// <summary>
+    /// The currency a price is paid in.
+    /// </summary>
+    public enum CashType
+    {
+        Cash,
+        Gold
+    }
 }

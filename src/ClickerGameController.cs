@@ -151,6 +151,7 @@ public class ClickerGameController : MonoBehaviour
         PiggybankManager.Instance.LoadData(Table(configData, "Piggybank"));
         ShopManager.Instance.Setup(Table(configData, "Shop"));
         ShopManager.Instance.SetupCoinCloner(Table(configData, "CoinCloner"));
+        InvestorManager.Instance.Setup(Table(configData, "Investors"));
         CurrencyGeneratorManager.Instance.Setup(Table(configData, "Generators"), Table(configData, "GeneratorLevels"));
         OddballManager.Instance.Setup(Table(configData, "Oddballs"));
         OddballPool.Instance.Initialise();
@@ -179,6 +180,29 @@ public class ClickerGameController : MonoBehaviour
     public void RemoveCash(double amount)
     {
         CurrentCashTotal -= amount;
+    }
+
+    public void RemoveGold(double amount)
+    {
+        CurrentGoldTotal -= amount;
+    }
+
+    /// <summary>
+    /// What the generators earn in that many seconds at the current rate.
+    /// </summary>
+    public double EarningsInTimePeriod(double seconds)
+    {
+        return CashPerSecond * seconds;
+    }
+
+    /// <summary>
+    /// Claims the investors a restart would bring, without the restart: they join the lifetime
+    /// investors, and cash, rooms and resets stay as they are.
+    /// </summary>
+    public void InvestorsClaimed()
+    {
+        InvestorManager.Instance.LifeTimeInvestorsEarned += InvestorManager.Instance.InvestorsGainedOnRestart;
+        SaveableActions++;
     }
 
     void LoadData()

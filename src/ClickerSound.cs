@@ -13,5 +13,6 @@ public enum ClickerSound
     wheelBigWin,
     wheelSpin,
     nufPopup,
-    breakPiggy
+    breakPiggy,
+    buyUpgrade
 }

@@ -1,11 +1,16 @@
+using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The investors: each gives the bonus share of earnings.
+/// The investors: each gives the bonus share of earnings. One investor comes with each
+/// EarningsPerInvestor of lifetime earnings (the "Investors" table).
 /// </summary>
 public class InvestorManager : MonoBehaviour
 {
     static InvestorManager s_instance;
+
+    double m_earningsPerInvestor;
 
     public static InvestorManager Instance
     {
@@ -25,4 +30,35 @@ public class InvestorManager : MonoBehaviour
     /// Investors the profile has earned in its whole life; kept in the save.
     /// </summary>
     public double LifeTimeInvestorsEarned { get; set; }
+
+    /// <summary>
+    /// The investors a restart would bring: one per EarningsPerInvestor of lifetime earnings, less
+    /// those already earned.
+    /// </summary>
+    public double InvestorsGainedOnRestart
+    {
+        get
+        {
+            if (m_earningsPerInvestor <= 0)
+            {
+                return 0;
+            }
+            return Math.Max(0, Math.Floor(ClickerGameController.Instance.LifeTimeEarnings / m_earningsPerInvestor) - LifeTimeInvestorsEarned);
+        }
+    }
+
+    /// <summary>
+    /// Reads the "Investors" table (Key, Value).
+    /// </summary>
+    public void Setup(List<object> table)
+    {
+        foreach (var item in table ?? new List<object>())
+        {
+            var row = item as Dictionary<string, object>;
+            if (row != null && Convert.ToString(row["Key"]) == "EarningsPerInvestor")
+            {
+                m_earningsPerInvestor = JSONTools.ReadDouble(row["Value"]);
+            }
+        }
+    }
 }

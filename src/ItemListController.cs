@@ -36,7 +36,7 @@ public class ItemListController : MonoBehaviour
 
 /// <summary>
 /// A list whose cells are made from data: one copy of the cell prefab per row (the one prefab serves
-/// every cell type).
+/// every cell type), named after the row's ObjectId when it has one.
 /// </summary>
 public class DCListController : ItemListController
 {
@@ -53,10 +53,15 @@ public class DCListController : ItemListController
         {
             var cell = Instantiate(CellPrefab);
             cell.transform.SetParent(transform, false);
+            var values = row as Dictionary<string, object>;
+            if (values != null && values.ContainsKey("ObjectId"))
+            {
+                cell.name = values["ObjectId"].ToString();
+            }
             var listItem = cell.GetComponent<IListItem>();
             if (listItem != null)
             {
-                listItem.SetData(row as Dictionary<string, object>);
+                listItem.SetData(values);
                 Items.Add(listItem);
             }
         }
