@@ -24,6 +24,11 @@ public class ClickerAnalytics : MonoBehaviour
         Debug.Log(string.Format("Analytics: CTA {0} ({1}, {2}, {3})", cta, adNetwork, section, type));
     }
 
+    public void ReportSocialShare(string destination, string type)
+    {
+        Debug.Log(string.Format("Analytics: social share {0} to {1}", type, destination));
+    }
+
     public void RecordWheelSpin()
     {
         Debug.Log("Analytics: wheel spin");

@@ -47,7 +47,12 @@ public static class ClickerHelpers
 
     public static void PrettyPrintDoubleWithLabelStrippingZeros(double value, Text label, int decimals = 2)
     {
-        label.text = PrettyPrintDouble(value, decimals, true);
+        label.text = PrettyPrintDoubleWithLabelStrippingZeros(value, decimals);
+    }
+
+    public static string PrettyPrintDoubleWithLabelStrippingZeros(double value, int decimals)
+    {
+        return PrettyPrintDouble(value, decimals, true);
     }
 
     /// <summary>

@@ -42,6 +42,11 @@ public static class GameExtensions
         return array[Random.Range(0, array.Length)];
     }
 
+    public static T GetRandom<T>(this List<T> list)
+    {
+        return list[Random.Range(0, list.Count)];
+    }
+
     /// <summary>
     /// The graphic's draw order under its canvas; later is in front.
     /// </summary>

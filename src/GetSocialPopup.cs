@@ -6,11 +6,16 @@ public class GetSocialPopup : MelriLor.Core.Singleton<GetSocialPopup> {
     public GameObject ButtonsTemplate;
     public GameObject ButtonsHolder;
     public Image ShareImage; 
+    // Mended: Awake and Initialise were empty and nothing called InitialiseProvider, so the popup had no
+    // destination buttons; now one button is made per provider, once.
+    public string[] Providers;
 
     private void Awake() {
+        Initialise();
     }
 
     public void Initialise() {
+        foreach (string provider in Providers) InitialiseProvider(provider);
     }
 
     void Update() {

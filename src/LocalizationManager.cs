@@ -13,6 +13,11 @@ public class LocalizationManager : MonoBehaviour
 
     readonly Dictionary<string, string> m_texts = new Dictionary<string, string>();
 
+    /// <summary>
+    /// Raised each time a table of texts is loaded.
+    /// </summary>
+    public Action onLocalizationLoaded;
+
     public static LocalizationManager Instance
     {
         get
@@ -41,6 +46,10 @@ public class LocalizationManager : MonoBehaviour
             {
                 m_texts[Convert.ToString(key)] = Convert.ToString(value);
             }
+        }
+        if (onLocalizationLoaded != null)
+        {
+            onLocalizationLoaded();
         }
     }
 

@@ -29,6 +29,16 @@ public class OddballData
     public OddballPerkData PerkData;
     public Character Resource;
 
+    /// <summary>
+    /// The text key of the roomie's description.
+    /// </summary>
+    public string Description { get { return Name + "_Description"; } }
+
+    /// <summary>
+    /// The name its art is kept under in Resources (its share picture: "OddballShareImages/" + this).
+    /// </summary>
+    public string ResourcesName { get { return Name; } }
+
     public string DebugName { get { return string.Format("{0} ({1}, {2})", Name, Environment, Room); } }
 
     public static OddballData FromRow(Dictionary<string, object> row)

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): the small value types (Vector2, Vector3, Quaternion, Color, Rect), Mathf and Random.
+// Stand-in for the Unity engine (UnityEngine): the small value types (Vector2, Vector3, Quaternion, Color, Color32, Rect), Mathf and Random.
 using System;
 using System.Globalization;
 
@@ -12,6 +12,7 @@ public struct Vector2
     public static Vector2 one => new Vector2(1f, 1f);
     public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
     public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
+    public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
     public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
 }
 
@@ -66,6 +67,13 @@ public struct Color
     public Color(float r, float g, float b) : this(r, g, b, 1f) { }
 }
 
+// A colour in bytes, as pixels are stored.
+public struct Color32
+{
+    public byte r, g, b, a;
+    public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+}
+
 // A rectangle from its lower left corner (x, y) and its size.
 public struct Rect
 {
@@ -76,6 +84,7 @@ public struct Rect
 public static class Mathf
 {
     public static float Abs(float f) => Math.Abs(f);
+    public static float Min(float a, float b) => a < b ? a : b;
     public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
     // Zero counts as positive, as in Unity.
     public static float Sign(float f) => f >= 0f ? 1f : -1f;

@@ -204,14 +204,45 @@ public class Texture : Object
     public virtual int height { get; set; }
 }
 
+public enum TextureFormat { RGB24 = 3 }
+
+// Holds its pixels, row by row from the bottom left; nothing is uploaded to a graphics card, so Apply has no work.
 public sealed class Texture2D : Texture
 {
+    Color32[] m_pixels;
+
     public Texture2D(int width, int height) { this.width = width; this.height = height; }
+    public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height) { }
+
+    Color32[] Pixels => m_pixels != null && m_pixels.Length == width * height ? m_pixels : m_pixels = new Color32[width * height];
+
+    public Color32[] GetPixels32() => (Color32[])Pixels.Clone();
+
+    public void SetPixels32(Color32[] colors)
+    {
+        if (colors.Length < width * height) throw new ArgumentException("Array size must be at least width*height");
+        Array.Copy(colors, Pixels, width * height);
+    }
+
+    // Nothing is drawn, so the screen is blank: every pixel read is opaque black. The part of the source that fits
+    // the texture from (destX, destY) is written.
+    public void ReadPixels(Rect source, int destX, int destY)
+    {
+        Color32[] pixels = Pixels;
+        for (int y = destY; y < Math.Min(height, destY + (int)source.height); y++)
+            for (int x = destX; x < Math.Min(width, destX + (int)source.width); x++)
+                pixels[x + width * y] = new Color32(0, 0, 0, 255);
+    }
+
+    public void Apply() { }
 }
 
 public sealed class Sprite : Object
 {
     public Texture2D texture { get; set; }
+
+    // A sprite showing the texture, named after it; the part and pivot given change nothing that is not drawn.
+    public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { name = texture.name, texture = texture };
 }
 
 [AttributeUsage(AttributeTargets.Field)]

@@ -109,6 +109,8 @@ public sealed class RectTransform : Transform
 public static class RectTransformUtility
 {
     // World x, y are screen pixels for every canvas (see Camera), so the camera changes nothing. Edges are inside.
+    public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => new Vector2(worldPoint.x, worldPoint.y);
+
     public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
     {
         var c = new Vector3[4];

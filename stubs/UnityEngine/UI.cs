@@ -56,6 +56,9 @@ namespace UnityEngine.UI
             }
         }
 
+        // Marks the graphic for redrawing; nothing is drawn, so there is nothing to do.
+        public virtual void SetAllDirty() { }
+
         public virtual bool Raycast(Vector2 sp, Camera eventCamera) =>
             isActiveAndEnabled && RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera);
     }
@@ -70,7 +73,16 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
+        Sprite m_overrideSprite;
+
         public Sprite sprite { get; set; }
+
+        // Shown instead of sprite while set; reading it gives the sprite shown.
+        public Sprite overrideSprite
+        {
+            get { return m_overrideSprite != null ? m_overrideSprite : sprite; }
+            set { m_overrideSprite = value; }
+        }
     }
 
     public class Selectable : UIBehaviour
