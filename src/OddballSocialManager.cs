@@ -123,6 +123,11 @@ public class OddballSocialManager :  MonoBehaviour
 
 	private void Start ()
 	{
+		// Mended: Start was empty, so pcubed and friendsData stayed null and nothing heard logins or friends.
+		pcubed = Singleton<TIRPCubedManager>.Instance.PCubedManager;
+		friendsData = new Dictionary<long, FacebookFriend>();
+		pcubed.GetService<UserService>().LoginChanged += OnPCubedLogin;
+		pcubed.GetService<UserService>().FriendsUpdated += OnPCubedFriendUpdated;
 	}
 
 

@@ -1,7 +1,9 @@
 // Stand-in for the Facebook SDK for Unity (Facebook.Unity): sign-in gives one user, whose token comes from
 // a setting (FB.StandInToken, or the FACEBOOK_TOKEN environment variable); with no token set, sign-in fails.
+// The Graph API has no pictures here: every query is answered at once with a blank placeholder picture.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace Facebook.Unity
 {
@@ -30,6 +32,23 @@ namespace Facebook.Unity
         public string UserId { get; private set; }
 
         public static AccessToken CurrentAccessToken { get; internal set; }
+    }
+
+    public interface IGraphResult : IResult
+    {
+        Texture2D Texture { get; }
+    }
+
+    public enum HttpMethod
+    {
+        GET
+    }
+
+    class GraphResult : IGraphResult
+    {
+        public string Error { get; set; }
+        public bool Cancelled { get; set; }
+        public Texture2D Texture { get; set; }
     }
 
     class LoginResult : ILoginResult
@@ -61,6 +80,15 @@ namespace Facebook.Unity
             if (callback != null)
             {
                 callback(result);
+            }
+        }
+
+        /// <summary>A Graph API query: answered at once with a blank picture named after the query's path.</summary>
+        public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null)
+        {
+            if (callback != null)
+            {
+                callback(new GraphResult { Texture = new Texture2D(1, 1) { name = query.Split('?')[0] } });
             }
         }
 
