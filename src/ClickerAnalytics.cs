@@ -33,4 +33,9 @@ public class ClickerAnalytics : MonoBehaviour
     {
         Debug.Log("Analytics: IVI complete");
     }
+
+    public void ReportCurrencyGained(int amount, string source, string currency)
+    {
+        Debug.Log(string.Format("Analytics: {0} {1} gained from {2}", amount, currency, source));
+    }
 }

@@ -103,6 +103,7 @@ public class ClickerGameController : MonoBehaviour
         {
             CurrentSessionCashTotal += amount;
             LifeTimeEarnings += amount;
+            MissionType.Count(MissionType.Measure.CashEarned, amount);
         }
     }
 
@@ -191,6 +192,7 @@ public class ClickerGameController : MonoBehaviour
             ShopManager.Instance.Reset();
             TutorialManager.Instance.OnNewProfile();
             OddballManager.Instance.FromDictionary(new Dictionary<string, object>());
+            MissionManager.Instance.WaitForReady();
             CurrentCashTotal = m_startingCash;
             return;
         }
@@ -212,6 +214,7 @@ public class ClickerGameController : MonoBehaviour
         CurrencyGeneratorManager.Instance.FromDictionary(Section(data, "Generators"));
         AdBoostManager.Instance.FromDictionary(Section(data, "AdBoost"));
         OddballManager.Instance.FromDictionary(Section(data, "Oddballs"));
+        MissionManager.Instance.FromDictionary(Section(data, "Missions"));
     }
 
     static object Read(Dictionary<string, object> data, string key, object defaultValue)
@@ -251,7 +254,8 @@ public class ClickerGameController : MonoBehaviour
             { "DogCompanion", DogCompanionManager.Instance.ToDictionary() },
             { "Generators", CurrencyGeneratorManager.Instance.ToDictionary() },
             { "AdBoost", AdBoostManager.Instance.ToDictionary() },
-            { "Oddballs", OddballManager.Instance.ToDictionary() }
+            { "Oddballs", OddballManager.Instance.ToDictionary() },
+            { "Missions", MissionManager.Instance.ToDictionary() }
         };
         KeyValueStorage.SetValue(SaveKey, Json.Serialize(data));
         SaveableActions = 0;

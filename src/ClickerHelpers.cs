@@ -51,6 +51,15 @@ public static class ClickerHelpers
     }
 
     /// <summary>
+    /// A countdown as hours, minutes and seconds: "01:05:09"; never below zero.
+    /// </summary>
+    public static string DoubleToTime(double seconds)
+    {
+        var span = TimeSpan.FromSeconds(Math.Max(0, seconds));
+        return string.Format("{0:00}:{1:00}:{2:00}", (int)span.TotalHours, span.Minutes, span.Seconds);
+    }
+
+    /// <summary>
     /// A time span in words, its two largest parts: "2 hours 5 minutes", "45 seconds".
     /// </summary>
     public static string DoubleToTimeLongVersion(float seconds)

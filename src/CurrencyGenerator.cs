@@ -150,6 +150,11 @@ public class CurrencyGenerator
         {
             OnLevelUp(this, oldLevel, CurrentLevel.Level);
         }
+        // Each level past the first is a higher rarity.
+        if (CurrentLevel.Level != oldLevel && oldLevel > 0)
+        {
+            MissionType.Count(MissionType.Measure.RarityUpgrades, 1);
+        }
         if (OnPurchased != null)
         {
             OnPurchased(this, info);

@@ -107,6 +107,7 @@ public class CurrencyGeneratorManager : MonoBehaviour
     /// </summary>
     public void ResetData()
     {
+        MissionType.Count(MissionType.Measure.Resets, 1);
         foreach (var generator in m_generators.Values)
         {
             generator.ResetData();

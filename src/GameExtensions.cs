@@ -42,6 +42,25 @@ public static class GameExtensions
         return array[Random.Range(0, array.Length)];
     }
 
+    public static T GetRandom<T>(this List<T> list)
+    {
+        return list[Random.Range(0, list.Count)];
+    }
+
+    /// <summary>
+    /// Puts the list in a random order, each order as likely (Fisher-Yates).
+    /// </summary>
+    public static void Shuffle<T>(this List<T> list)
+    {
+        for (int i = list.Count - 1; i > 0; i--)
+        {
+            int j = Random.Range(0, i + 1);
+            T item = list[i];
+            list[i] = list[j];
+            list[j] = item;
+        }
+    }
+
     /// <summary>
     /// The graphic's draw order under its canvas; later is in front.
     /// </summary>

@@ -104,6 +104,7 @@ public class IVIPresent : FairiePresent
 				{
 					Kill( true );
 					m_state = IVIState.Done;
+					MissionType.Count( MissionType.Measure.DronesShot, 1 );
 					PlayDroneFlyingSFX( false );
 
 					SoundManager.Instance.PlaySoundType(ClickerSound.droneExplode, 0.2f, false, false);
@@ -194,6 +195,7 @@ public class IVIPresent : FairiePresent
 			// Idle is not handled in UpdatePresent, so the drone keeps still until SetState moves
 			// it on.
 			m_state = IVIState.Idle; // Prevent shooting and freeze in place whilst popup is open.
+			MissionType.Count( MissionType.Measure.DroneTaps, 1 );
 
 			SingletonInstance<IviPopup>.Instance.SetIviPresent( this );
 			SingletonInstance<IviPopup>.Instance.ShowIviPopup();

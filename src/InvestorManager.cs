@@ -21,8 +21,19 @@ public class InvestorManager : MonoBehaviour
 
     public float Bonus { get; set; }
 
+    double m_lifeTimeInvestorsEarned;
+
     /// <summary>
-    /// Investors the profile has earned in its whole life; kept in the save.
+    /// Investors the profile has earned in its whole life; kept in the save. A gain counts for the
+    /// missions that count mutants, which are the investors here.
     /// </summary>
-    public double LifeTimeInvestorsEarned { get; set; }
+    public double LifeTimeInvestorsEarned
+    {
+        get { return m_lifeTimeInvestorsEarned; }
+        set
+        {
+            MissionType.Count(MissionType.Measure.MutantsGained, value - m_lifeTimeInvestorsEarned);
+            m_lifeTimeInvestorsEarned = value;
+        }
+    }
 }

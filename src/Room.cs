@@ -468,6 +468,8 @@ public class Room : MonoBehaviour
         // This is counted before the controller check, so a click while no controller is set still
         // moves the count toward the next ad.
         LoadInterAd();
+        MissionType.Count(MissionType.Measure.PurchaseMoreTaps, 1);
+        MissionType.Count(MissionType.Measure.IncidentTaps, this.RoomIncident.Active ? 1 : 0);
         if (this.Controller != null)
         {
             this.Controller.PurchaseMore();
