@@ -48,6 +48,20 @@ public static class GameExtensions
     }
 
     /// <summary>
+    /// Puts the list in a random order, each order as likely (Fisher-Yates).
+    /// </summary>
+    public static void Shuffle<T>(this List<T> list)
+    {
+        for (int i = list.Count - 1; i > 0; i--)
+        {
+            int j = Random.Range(0, i + 1);
+            T item = list[i];
+            list[i] = list[j];
+            list[j] = item;
+        }
+    }
+
+    /// <summary>
     /// The graphic's draw order under its canvas; later is in front.
     /// </summary>
     public static int realDepth(this Graphic graphic)
