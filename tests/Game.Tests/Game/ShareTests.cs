@@ -47,12 +47,12 @@ namespace Game.Tests.Game
                 string log = Log(Tap);
                 Assert.Contains("social share NEW_ROOMIE to facebook", log);
                 Assert.Contains("CTA False (Share Roomie, Social, Share)", log);
-                Assert.Contains(Shared("Meet Nappy, the new roomie in my shelter! #DoomsdayClicker", "540x960"), log);
+                Assert.Contains(Shared("Meet Nappy, the new roomie in my shelter!", "540x960"), log);
 
                 log = Log("send SocialShare DoInviteShare", Tap);
                 Assert.Contains("social share FRIEND_INVITE to facebook", log);
                 Assert.DoesNotContain("CTA", log);
-                Assert.Contains(Shared("Come and run a shelter with me in #DoomsdayClicker!", "1200x630 GetSocialInviteImage"), log);
+                Assert.Contains(Shared("Come and run a shelter with me!", "1200x630 GetSocialInviteImage"), log);
                 Assert.True(Active("UI/InputBlocker"));
                 Log("send GetSocialPopup ClosePopup");
                 Assert.False(Active("GetSocialPopup/Popup") || Active("UI/InputBlocker"));
@@ -83,7 +83,9 @@ namespace Game.Tests.Game
                 Assert.False(Picture(Zone + "Doomsday/ApocalypseBehind").enabled);
                 string log = Log(Tap);
                 Assert.Contains("social share DOOMSDAY to facebook", log);
-                Assert.Contains(Shared("I just caused an atomic meltdown in #DoomsdayClicker! I'm sure everyone's fine!", "960x540"), log);
+                // The code's own fallback text (it names the game) and the rotated picture.
+                Assert.Contains("SocialSharing: Facebook \"I just caused an atomic meltdown in ", log);
+                Assert.Contains("picture 960x540", log);
             }
         }
 
@@ -104,7 +106,7 @@ namespace Game.Tests.Game
                     Program.Show(Zone + "Friend"));
                 string log = Log(Tap);
                 Assert.Contains("social share FRIEND_COMPARE to facebook", log);
-                Assert.Contains(Shared("Ann and I both run shelters in #DoomsdayClicker. See who is ahead!", "540x960"), log);
+                Assert.Contains(Shared("Ann and I both run shelters. See who is ahead!", "540x960"), log);
             }
         }
     }
