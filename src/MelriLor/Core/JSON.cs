@@ -31,23 +31,12 @@ namespace MelriLor.Core
             }
         }
 
+        /// <summary>
+        /// The reading is MiniJSON's, which the app ships with the Facebook SDK.
+        /// </summary>
         public static object Deserialise(string json)
         {
-            if (string.IsNullOrEmpty(json))
-            {
-                return null;
-            }
-            try
-            {
-                using (var doc = JsonDocument.Parse(json))
-                {
-                    return Read(doc.RootElement);
-                }
-            }
-            catch (JsonException)
-            {
-                return null;
-            }
+            return Facebook.MiniJSON.Json.Deserialize(json);
         }
 
         static void Write(Utf8JsonWriter writer, object obj)
@@ -84,34 +73,6 @@ namespace MelriLor.Core
                     writer.WriteEndArray();
                     break;
                 default: writer.WriteStringValue(obj.ToString()); break;
-            }
-        }
-
-        static object Read(JsonElement element)
-        {
-            switch (element.ValueKind)
-            {
-                case JsonValueKind.Object:
-                    var dict = new Dictionary<string, object>();
-                    foreach (var property in element.EnumerateObject())
-                    {
-                        dict[property.Name] = Read(property.Value);
-                    }
-                    return dict;
-                case JsonValueKind.Array:
-                    var list = new List<object>();
-                    foreach (var item in element.EnumerateArray())
-                    {
-                        list.Add(Read(item));
-                    }
-                    return list;
-                case JsonValueKind.String: return element.GetString();
-                case JsonValueKind.Number:
-                    long l;
-                    return element.TryGetInt64(out l) ? (object)l : element.GetDouble();
-                case JsonValueKind.True: return true;
-                case JsonValueKind.False: return false;
-                default: return null;
             }
         }
     }
