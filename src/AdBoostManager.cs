@@ -7,10 +7,8 @@ using UnityEngine;
 /// Each lasts the settings' ad-boost minutes from when it was set, then falls back to 1; the earnings
 /// are multiplied by both. The boosts and whether the wheel was ever spun are kept in the save.
 /// </summary>
-public class AdBoostManager : MonoBehaviour
+public class AdBoostManager : MelriLor.Core.Singleton<AdBoostManager>
 {
-    static AdBoostManager s_instance;
-
     public Action onMultiplierChanged;
     public Action onExtraMultiplierChanged;
 
@@ -23,18 +21,6 @@ public class AdBoostManager : MonoBehaviour
     DateTime m_multiplierExpires;
     int m_extraMultiplier = 1;
     DateTime m_extraMultiplierExpires;
-
-    public static AdBoostManager Instance
-    {
-        get
-        {
-            if (s_instance == null)
-            {
-                s_instance = FindObjectOfType<AdBoostManager>();
-            }
-            return s_instance;
-        }
-    }
 
     /// <summary>
     /// The wheel's multiplier while it lasts, otherwise 1.

@@ -3,22 +3,8 @@ using UnityEngine;
 /// <summary>
 /// The game's analytics reports; the analytics service is outside, so each report goes to the log.
 /// </summary>
-public class ClickerAnalytics : MonoBehaviour
+public class ClickerAnalytics : MelriLor.Core.Singleton<ClickerAnalytics>
 {
-    static ClickerAnalytics s_instance;
-
-    public static ClickerAnalytics Instance
-    {
-        get
-        {
-            if (s_instance == null)
-            {
-                s_instance = FindObjectOfType<ClickerAnalytics>();
-            }
-            return s_instance;
-        }
-    }
-
     public void ReportCTAEvent(bool cta, string adNetwork, string section, string type)
     {
         Debug.Log(string.Format("Analytics: CTA {0} ({1}, {2}, {3})", cta, adNetwork, section, type));

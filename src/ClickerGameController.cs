@@ -11,26 +11,12 @@ using UnityEngine.SceneManagement;
 /// the save (or starts a new profile), and only then reports GoodToGo. The save is one JSON text in
 /// KeyValueStorage.
 /// </summary>
-public class ClickerGameController : MonoBehaviour
+public class ClickerGameController : MelriLor.Core.Singleton<ClickerGameController>
 {
     public const string SaveKey = "ClickerSave";
 
-    static ClickerGameController s_instance;
-
     public ClickerUIController _clickerUIController;
     public WelcomeBackController _welcomeBackController;
-
-    public static ClickerGameController Instance
-    {
-        get
-        {
-            if (s_instance == null)
-            {
-                s_instance = FindObjectOfType<ClickerGameController>();
-            }
-            return s_instance;
-        }
-    }
 
     public bool GoodToGo { get; private set; }
     public double CurrentGoldTotal { get; private set; }

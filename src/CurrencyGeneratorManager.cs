@@ -7,23 +7,9 @@ using UnityEngine;
 /// CostGrowth, Output) with the levels of the "GeneratorLevels" table. Their output is the game's
 /// earnings per second.
 /// </summary>
-public class CurrencyGeneratorManager : MonoBehaviour
+public class CurrencyGeneratorManager : MelriLor.Core.Singleton<CurrencyGeneratorManager>
 {
-    static CurrencyGeneratorManager s_instance;
-
     readonly Dictionary<KeyValuePair<int, int>, CurrencyGenerator> m_generators = new Dictionary<KeyValuePair<int, int>, CurrencyGenerator>();
-
-    public static CurrencyGeneratorManager Instance
-    {
-        get
-        {
-            if (s_instance == null)
-            {
-                s_instance = FindObjectOfType<CurrencyGeneratorManager>();
-            }
-            return s_instance;
-        }
-    }
 
     public event Action<CurrencyGenerator> OnCurrencyGeneratorPurchasedEvent;
 

@@ -6,23 +6,9 @@ using UnityEngine;
 /// The investors: each gives the bonus share of earnings. One investor comes with each
 /// EarningsPerInvestor of lifetime earnings (the "Investors" table).
 /// </summary>
-public class InvestorManager : MonoBehaviour
+public class InvestorManager : MelriLor.Core.Singleton<InvestorManager>
 {
-    static InvestorManager s_instance;
-
     double m_earningsPerInvestor;
-
-    public static InvestorManager Instance
-    {
-        get
-        {
-            if (s_instance == null)
-            {
-                s_instance = FindObjectOfType<InvestorManager>();
-            }
-            return s_instance;
-        }
-    }
 
     public float Bonus { get; set; }
 

@@ -5,10 +5,8 @@ using UnityEngine;
 /// <summary>
 /// The game's texts by key, from a "Localizations_xx" table of Key and Value rows.
 /// </summary>
-public class LocalizationManager : MonoBehaviour
+public class LocalizationManager : MelriLor.Core.Singleton<LocalizationManager>
 {
-    static LocalizationManager s_instance;
-
     public string DefaultLocalizationCode = "en";
 
     readonly Dictionary<string, string> m_texts = new Dictionary<string, string>();
@@ -17,18 +15,6 @@ public class LocalizationManager : MonoBehaviour
     /// Raised each time a table of texts is loaded.
     /// </summary>
     public Action onLocalizationLoaded;
-
-    public static LocalizationManager Instance
-    {
-        get
-        {
-            if (s_instance == null)
-            {
-                s_instance = FindObjectOfType<LocalizationManager>();
-            }
-            return s_instance;
-        }
-    }
 
     public string DefaultLocalization
     {

@@ -9,22 +9,8 @@ public enum MusicTrackType
 /// <summary>
 /// The game's music: the track playing and whether it is muted are kept, and changes are logged.
 /// </summary>
-public class MusicManager : MonoBehaviour
+public class MusicManager : MelriLor.Core.Singleton<MusicManager>
 {
-    static MusicManager s_instance;
-
-    public static MusicManager Instance
-    {
-        get
-        {
-            if (s_instance == null)
-            {
-                s_instance = FindObjectOfType<MusicManager>();
-            }
-            return s_instance;
-        }
-    }
-
     public bool Muted { get; private set; }
 
     public MusicTrackType CurrentTrack { get; private set; }

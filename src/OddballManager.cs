@@ -9,25 +9,11 @@ using UnityEngine;
 /// The roomies: defined by the game data, owned by the player (kept in the save). Adding and removing
 /// one raises the events the perks follow.
 /// </summary>
-public class OddballManager : MonoBehaviour
+public class OddballManager : MelriLor.Core.Singleton<OddballManager>
 {
-    static OddballManager s_instance;
-
     public OddballResourceLibrary ResourceLibrary;
 
     readonly List<Oddball> m_oddballs = new List<Oddball>();
-
-    public static OddballManager Instance
-    {
-        get
-        {
-            if (s_instance == null)
-            {
-                s_instance = FindObjectOfType<OddballManager>();
-            }
-            return s_instance;
-        }
-    }
 
     public event Action<Oddball> OnOddballAdded;
     public event Action<Oddball> OnOddballRemoved;

@@ -5,23 +5,9 @@ using UnityEngine;
 /// Plays the game's sounds. There is no audio device: each sound gets its own AudioSource, whose
 /// state is kept, and playing it is logged.
 /// </summary>
-public class SoundManager : MonoBehaviour
+public class SoundManager : MelriLor.Core.Singleton<SoundManager>
 {
-    static SoundManager s_instance;
-
     readonly Dictionary<ClickerSound, AudioSource> m_sources = new Dictionary<ClickerSound, AudioSource>();
-
-    public static SoundManager Instance
-    {
-        get
-        {
-            if (s_instance == null)
-            {
-                s_instance = FindObjectOfType<SoundManager>();
-            }
-            return s_instance;
-        }
-    }
 
     public AudioSource PlaySoundType(ClickerSound sound, float volume = 1, bool loop = false, bool flag = false)
     {

@@ -8,14 +8,12 @@ using UnityEngine;
 /// tutorials the "Tutorials" table marks CompleteOnNewProfile. A tutorial has no steps here: starting
 /// one that is not done completes it at once.
 /// </summary>
-public class TutorialManager : MonoBehaviour
+public class TutorialManager : MelriLor.Core.Singleton<TutorialManager>
 {
     public enum Unlockable
     {
         ShopScreen
     }
-
-    static TutorialManager s_instance;
 
     readonly HashSet<Unlockable> m_newProfileUnlocks = new HashSet<Unlockable>();
     readonly HashSet<Unlockable> m_unlocked = new HashSet<Unlockable>();
@@ -35,18 +33,6 @@ public class TutorialManager : MonoBehaviour
     public bool WelcomeBack { get; set; }
 
     public bool WelcomeBackShown { get; set; }
-
-    public static TutorialManager Instance
-    {
-        get
-        {
-            if (s_instance == null)
-            {
-                s_instance = FindObjectOfType<TutorialManager>();
-            }
-            return s_instance;
-        }
-    }
 
     public bool VideoPlaying { get; set; }
 

@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// Switches set for this player, from the scene.
 /// </summary>
-public class UserConfigManager : MonoBehaviour
+public class UserConfigManager : MelriLor.Core.Singleton<UserConfigManager>
 {
     [Serializable]
     public class UserConfig
@@ -12,19 +12,6 @@ public class UserConfigManager : MonoBehaviour
         public bool EnablePiggybank;
     }
 
-    static UserConfigManager s_instance;
-
     public UserConfig CurrentConfig = new UserConfig();
 
-    public static UserConfigManager Instance
-    {
-        get
-        {
-            if (s_instance == null)
-            {
-                s_instance = FindObjectOfType<UserConfigManager>();
-            }
-            return s_instance;
-        }
-    }
 }
