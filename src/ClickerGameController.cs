@@ -192,6 +192,19 @@ public class ClickerGameController : MelriLor.Core.Singleton<ClickerGameControll
         SaveableActions++;
     }
 
+    /// <summary>
+    /// The doomsday restarts the run: the investors it brings are claimed, cash goes back to the
+    /// profile's starting cash, the rooms are unbought again and the reset is counted; then it saves.
+    /// </summary>
+    public void CauseDoomsday()
+    {
+        InvestorsClaimed();
+        CurrentCashTotal = m_startingCash;
+        CurrencyGeneratorManager.Instance.ResetData();
+        LifeTimeResets++;
+        SaveData();
+    }
+
     void LoadData()
     {
         string saved;

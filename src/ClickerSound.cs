@@ -14,5 +14,16 @@ public enum ClickerSound
     wheelSpin,
     nufPopup,
     breakPiggy,
-    buyUpgrade
+    buyUpgrade,
+    redButton,
+    siren,
+    nuke,
+    tsunami,
+    volcano,
+    meteor,
+    ufo,
+    locusts,
+    monkeyDoomsday,
+    zombies,
+    robots
 }

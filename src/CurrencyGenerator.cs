@@ -77,7 +77,8 @@ public class CurrencyGenerator
 
     /// <summary>
     /// Cash per second: base output per purchase, times the level's multiplier, the coin cloner
-    /// multiplier and the room's roomie perks (bonus output and the global room boost).
+    /// multiplier, the room's roomie perks (bonus output and the global room boost) and the investors'
+    /// bonus (each investor adds Bonus percent).
     /// </summary>
     public double Output
     {
@@ -90,7 +91,9 @@ public class CurrencyGenerator
             var perk = OddballManager.Instance != null ? OddballManager.Instance.PerksManager.GetRoomPerk(GeneratorListIndex, (int)ItemTopic) : null;
             double perkBonus = perk != null ? perk.BonusOutput + perk.BonusUpgrade : 0;
             double cloner = ShopManager.Instance != null ? ShopManager.Instance.CoinClonerMultiplier : 1;
-            return BaseOutput * Count * CurrentLevel.OutputMultiplier * cloner * (1 + perkBonus);
+            var investors = InvestorManager.Instance;
+            double investorBonus = investors != null ? investors.LifeTimeInvestorsEarned * investors.Bonus / 100 : 0;
+            return BaseOutput * Count * CurrentLevel.OutputMultiplier * cloner * (1 + perkBonus) * (1 + investorBonus);
         }
     }
 

@@ -16,7 +16,7 @@ public class InvestorManager : MelriLor.Core.Singleton<InvestorManager>
 
     /// <summary>
     /// Investors the profile has earned in its whole life; kept in the save. A gain counts for the
-    /// missions that count mutants, which are the investors here.
+    /// missions that count mutants, which are the investors here; the rooms redraw with their bonus.
     /// </summary>
     public double LifeTimeInvestorsEarned
     {
@@ -25,6 +25,10 @@ public class InvestorManager : MelriLor.Core.Singleton<InvestorManager>
         {
             MissionType.Count(MissionType.Measure.MutantsGained, value - m_lifeTimeInvestorsEarned);
             m_lifeTimeInvestorsEarned = value;
+            if (CurrencyGeneratorManager.Instance != null)
+            {
+                CurrencyGeneratorManager.Instance.Refresh();
+            }
         }
     }
 
