@@ -7,7 +7,8 @@ using UnityEngine.UI;
 /// <summary>
 /// Sends the IVI drone over the sector: once the game is ready, a drone comes from the template
 /// after the spawn delay, whenever none is flying and a video is available, with the alive time of
-/// the "Drone" table. It also makes a prize's hit particles.
+/// the "Drone" table, which also gives the multiplier of a watched drone's prize. It also makes a
+/// prize's hit particles.
 /// </summary>
 public class FairieManager : MonoBehaviour
 {
@@ -19,6 +20,8 @@ public class FairieManager : MonoBehaviour
     bool m_ready;
     float m_timer;
     IVIPresent m_present;
+
+    public int DroneMultiplier { get; private set; }
 
     IEnumerator Start()
     {
@@ -44,6 +47,10 @@ public class FairieManager : MonoBehaviour
             else if (key == "SpawnDelaySeconds")
             {
                 m_spawnDelay = (float)JSONTools.ReadDouble(row["Value"]);
+            }
+            else if (key == "Multiplier")
+            {
+                DroneMultiplier = JSONTools.ReadInt(row["Value"]);
             }
         }
         m_ready = true;

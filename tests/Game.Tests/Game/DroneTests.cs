@@ -94,6 +94,38 @@ namespace Game.Tests.Game
         }
 
         [Fact]
+        public void WatchingTheVideoGivesTheTablesMultiplierTimesAcesPerkAndExplodesTheDroneWithTheSupercharger()
+        {
+            using (var h = new GameHarness(false))
+            {
+                RoomTests.StartWithCash(h, 1e7);
+                Program.Run("send Sector/Armory OnPurchaseButtonClicked");
+                Program.Run("send OddballManager AddOddball Ace");
+                var drone = NextDrone();
+                Program.Run("send IVIPresent(Clone) OnTapPrize");
+                Program.Run("send IviPopup OnWatchClicked");
+                Assert.Equal(4, AdBoostManager.Instance.ExtraMultiplier);
+                Assert.False(Popup);
+                Assert.Equal("UltraMega SuperCharger!", drone.ParticlesLocator.GetComponentInChildren<UnityEngine.UI.Text>().text);
+                Assert.True(Player.RunUntil(() => drone == null, 5));
+            }
+        }
+
+        [Fact]
+        public void CloseLetsTheDroneFlyOffWithNoPrize()
+        {
+            using (new GameHarness(false))
+            {
+                var drone = NextDrone();
+                drone.OnTapPrize();
+                Program.Run("send IviPopup OnCloseClicked");
+                Assert.False(Popup);
+                Assert.True(Fly(drone, 2000).Last().x < -0.2f && drone == null);
+                Assert.Equal(1, AdBoostManager.Instance.ExtraMultiplier);
+            }
+        }
+
+        [Fact]
         public void KillPlaysTheExplosionAndMakesTheParticlesWithTheSuperchargerTextWhenAsked()
         {
             using (new GameHarness(false))
