@@ -1,11 +1,14 @@
+using System.Collections.Generic;
 using MelriLor.Core;
 using MelriLor.Store;
 using UnityEngine;
 
 /// <summary>
-/// The store screen's controller. It is the store's purchase listener: a bought product is granted as
-/// its kind says (gold for a gem pack, the bank's gold for the piggy bank, the dog for the dog
-/// companion), and the game is saved.
+/// The store screen's controller: while open it lists the catalogue's gem packs (one entry each, made
+/// from the template) and the piggy bank's entry, again whenever the catalogue or a sale changes. It is
+/// the store's purchase listener: a bought product is granted as its kind says (gold for a gem pack,
+/// the sale amount while on sale, the bank's gold for the piggy bank, the dog for the dog companion),
+/// and the game is saved.
 /// </summary>
 public class IAPStoreController : MonoBehaviour
 {
@@ -16,7 +19,57 @@ public class IAPStoreController : MonoBehaviour
     {
     }
 
+    public IAPPurchaseObjectController GemPackTemplate;
+    public Transform GemPacks;
+    public PiggyBankPurchaseObjectController PiggybankEntry;
+    public List<IAPImage> Images = new List<IAPImage>();
+
+    readonly List<IAPPurchaseObjectController> m_gemPacks = new List<IAPPurchaseObjectController>();
     bool m_registered;
+
+    void OnEnable()
+    {
+        StoreManager.StoreUpdated += Populate;
+        StoreManager.ProductSaleUpdated += OnProductSaleUpdated;
+        Populate();
+    }
+
+    void OnDisable()
+    {
+        StoreManager.StoreUpdated -= Populate;
+        StoreManager.ProductSaleUpdated -= OnProductSaleUpdated;
+    }
+
+    void OnProductSaleUpdated(StoreProduct product, bool onSale)
+    {
+        Populate();
+    }
+
+    void Populate()
+    {
+        ProductCatalogue catalogue = Singleton<StoreManager>.Instance.Catalogue;
+        List<StoreProduct> products = catalogue.GetPremiumCurrencyStoreProducts();
+        while (m_gemPacks.Count < products.Count)
+        {
+            IAPPurchaseObjectController entry = Instantiate(GemPackTemplate);
+            entry.name = "GemPack" + (m_gemPacks.Count + 1);
+            entry.transform.SetParent(GemPacks, false);
+            m_gemPacks.Add(entry);
+        }
+        for (int i = 0; i < m_gemPacks.Count; i++)
+        {
+            m_gemPacks[i].gameObject.SetActive(i < products.Count);
+            if (i < products.Count)
+            {
+                m_gemPacks[i].SetData(products[i], Images);
+            }
+        }
+        StoreProduct piggybank;
+        if (catalogue.TryGetProduct(PiggybankManager.PiggybankProductID, out piggybank))
+        {
+            PiggybankEntry.SetData(piggybank, Images);
+        }
+    }
 
     public void RegisterToStoreEvents()
     {
@@ -27,11 +80,16 @@ public class IAPStoreController : MonoBehaviour
         }
     }
 
-    void OnDestroy()
+    /// <summary>
+    /// The shop manager that registered it unregisters it as it goes: a store screen that was never
+    /// opened gets no OnDestroy of its own.
+    /// </summary>
+    public void UnregisterFromStoreEvents()
     {
         if (m_registered)
         {
             StoreManager.PurchaseSucceeded -= OnPurchaseSucceeded;
+            m_registered = false;
         }
     }
 
@@ -42,7 +100,7 @@ public class IAPStoreController : MonoBehaviour
         if (product.Category == "PremiumCurrency")
         {
             clicker.LifeTimeGoldPurchaseCount++;
-            clicker.AddGold(product.GetSalesAmountForProductIdentifier(product.Identifier));
+            clicker.AddGold(product.OnSale ? product.GetPremiumCurrency() : product.GetSalesAmountForProductIdentifier(product.Identifier));
             clicker.HasBoughtGold = true;
         }
         else if (product.Identifier == PiggybankManager.PiggybankProductID)

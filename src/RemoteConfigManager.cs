@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using MelriLor.PCubed;
 using MelriLor.Core;
 using MelriLor.PCubed.Services;
+using MelriLor.Store;
 
 /// <summary>
 /// Throttled download of remote game data: the next fetch comes 300 s after success or 10 s after
@@ -17,6 +20,7 @@ public class RemoteConfigManager
 
     public const string RemoteConfigResourceName = "GameData";
     public const string SpecialEnemyResourceName = "SpecialEnemy";
+    public const string SalesResourceName = "Sales";
 
     private AsyncPCubedOperation<bool> m_pcubedOperation;
     private float m_nextRefreshTime;
@@ -93,6 +97,12 @@ public class RemoteConfigManager
                 Singleton<TIRPCubedManager>.Instance.transform.GetComponent<SpecialEnemyMessageHandler>().ProcessAssetBundle(specialEnemyResource);
             }
 
+            RemoteConfigResource salesResource = remoteConfigService.GetResource(SalesResourceName);
+            if (salesResource != null && salesResource.Payload != null && salesResource.Payload.assetBundle != null)
+            {
+                EnableSales(salesResource.Payload.assetBundle);
+            }
+
         }
         else
         {
@@ -116,6 +126,32 @@ public class RemoteConfigManager
         if (OnRemoteConfigLoaded != null)
         {
             OnRemoteConfigLoaded(remoteConfigJSON);
+        }
+    }
+
+    /// <summary>
+    /// The Sales asset is a JSON list of sales with SaleInformation's fields (Expires in UTC); each sale
+    /// that has not expired is handed to the store.
+    /// </summary>
+    private static void EnableSales(AssetBundle bundle)
+    {
+        TextAsset salesAsset = bundle.LoadAsset<TextAsset>(SalesResourceName);
+        List<object> sales = salesAsset != null ? Json.Deserialize(salesAsset.text) as List<object> : null;
+        bundle.Unload(true);
+        foreach (Dictionary<string, object> data in sales ?? new List<object>())
+        {
+            SaleInformation sale = new SaleInformation
+            {
+                Name = (string)data["Name"],
+                Priority = Convert.ToInt64(data["Priority"]),
+                Expires = DateTime.Parse((string)data["Expires"], CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal),
+                ProductsIdentifiers = ((List<object>)data["ProductsIdentifiers"]).ConvertAll(Convert.ToString),
+                Data = (Dictionary<string, object>)data["Data"]
+            };
+            if (sale.Expires > DateTime.UtcNow)
+            {
+                Singleton<StoreManager>.Instance.EnableSale(sale);
+            }
         }
     }
 

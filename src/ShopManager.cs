@@ -94,6 +94,12 @@ public class ShopManager : MonoBehaviour {
 		CoinClonerCosts = new List<CoinClonerCost>();
 	}
 
+	void OnDestroy() {
+		if(iapController != null) {
+			iapController.UnregisterFromStoreEvents();
+		}
+	}
+
 	void OnPurchaseFailed(string error) {
 		MessagePopup.ShowErrorMessage("Dialog_PurchaseFailed", "Dialog_Title_Error");
 	}

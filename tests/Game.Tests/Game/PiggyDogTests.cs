@@ -90,7 +90,8 @@ namespace Game.Tests.Game
         {
             using (new GameHarness())
             {
-                var entry = Player.Find("Shop/IAPStore/Piggybank").GetComponent<PiggyBankPurchaseObjectController>();
+                Run("send /Shop OnGetMoreGold");
+                var entry = Player.Find("IAPStore/Piggybank").GetComponent<PiggyBankPurchaseObjectController>();
                 var product = StoreManager.Instance.Catalogue[PiggybankManager.PiggybankProductID];
                 BankOn();
                 entry.SetData(product, null);
@@ -103,10 +104,10 @@ namespace Game.Tests.Game
                 product.Properties["HotDeal"] = "1";
                 entry.SetData(product, null);
                 string gold = 1250.ToString("N0");
-                Assert.EndsWith("bank | Title: " + gold + " | Title: " + gold + " | Price: 2元", Program.Show("Shop/IAPStore/Piggybank"));
+                Assert.EndsWith("bank | Title: " + gold + " | Title: " + gold + " | Price: 2元", Program.Show("IAPStore/Piggybank"));
                 Assert.True(entry.PurchaseButton.interactable && entry.HotDealContainer.activeSelf);
 
-                Run("send Shop/IAPStore/Piggybank OnPurchase");
+                Run("send IAPStore/Piggybank OnPurchase");
                 Assert.True(PiggybankPopup.Instance.BuyButton.CallToActionEnabled);
             }
         }

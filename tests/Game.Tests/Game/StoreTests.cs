@@ -104,6 +104,50 @@ namespace Game.Tests.Game
             }
         }
 
+        // What the store screen shows, once the store has its prices.
+        static string OpenStore()
+        {
+            Assert.True(Player.RunUntil(() => Gems(4) != null && Gems(4).PurchaseInformation.Pricing != null, 5));
+            GamePlayer.Program.Run("send /Shop OnGetMoreGold");
+            return GamePlayer.Program.Show("/IAPStore");
+        }
+
+        [Fact]
+        public void StoreScreenListsTheGemPacksAndTheBankAndATapStartsThePayment()
+        {
+            using (new GameHarness())
+            {
+                Assert.Equal("> /IAPStore: active | Title: Gold | Amount: 100 | Price: 3元 | Amount: 300 | Price: 8元 | Amount: 600 | Price: 15元 | "
+                    + "Amount: 1,300 | Price: 30元 | HotDeal: Hot deal | Amount: 2,500 | Price: 50元 | Description: All the gold in the piggy bank | Title: 100 | Price: 2元",
+                    OpenStore());
+                var log = new System.IO.StringWriter();
+                var old = Console.Out;
+                Console.SetOut(log);
+                try { GamePlayer.Program.Run("send /IAPStore/GemPacks/GemPack2 OnPurchase"); Player.RunFor(0.2f); }
+                finally { Console.SetOut(old); }
+                Assert.Contains("Android: pay(1)", log.ToString());
+                Assert.Contains("OnPayFail=1", log.ToString());
+                Assert.Equal(0, GameHarness.Game.CurrentGoldTotal);
+            }
+        }
+
+        [Fact]
+        public void SalesFromTheRemoteConfigMarkTheirPackAndAPaidSalePackGivesTheSaleAmountButExpiredOnesAreNotEnabled()
+        {
+            const string seed = @"{""resources"": [{""name"": ""Sales"", ""version"": ""1"", ""payload"": {""assets"": {""Sales"": [
+                {""Name"": ""Winter"", ""Priority"": 1, ""Expires"": ""2099-01-01T00:00:00Z"", ""ProductsIdentifiers"": [""a83f03c6fe4544e2ad144ab28bfd74f0""], ""Data"": {""Multiplier"": 1.5}},
+                {""Name"": ""Spring"", ""Priority"": 2, ""Expires"": ""2020-05-01T00:00:00Z"", ""ProductsIdentifiers"": [""a861af6fb8dd40ec918f97c263e24bd7""], ""Data"": {""Multiplier"": 2}}]}}}]}";
+            using (new GameHarness(true, seed))
+            {
+                Assert.Contains("Amount: 300 | Price: 8元 | Amount: 600 | Sale: Sale | SaleAmount: 900 | Price: 15元 | Amount: 1,300", OpenStore());
+                Assert.Equal("Winter", Assert.Single(StoreManager.Instance.ActiveSales).Name);
+
+                AndroidJavaObject.BillingAnswersPaid = true;
+                GamePlayer.Program.Run("send /IAPStore/GemPacks/GemPack3 OnPurchase");
+                Player.RunUntil(() => GameHarness.Game.CurrentGoldTotal == 900, 2); Assert.Equal(900, GameHarness.Game.CurrentGoldTotal);
+            }
+        }
+
         [Fact]
         public void OnAndroidRestoreFinishesAndPromotedProductRequestsFail()
         {
