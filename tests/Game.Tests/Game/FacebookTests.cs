@@ -90,6 +90,38 @@ namespace Game.Tests.Game
         }
 
         [Fact]
+        public void FriendCompareShowsBothSidesForAFriendOnlyAndSharesWithTheFriendsFirstName()
+        {
+            using (new GameHarness(true, Seed))
+            {
+                InvestorManager.Instance.LifeTimeInvestorsEarned = 2500;
+                Program.Run("send GameController set_LifeTimeResets 3");
+                GameHarness.Game.AddCash(1500, true);
+                Connect("fb-bob");
+                long bob = Current;
+                Program.Run("send OddballManager UpdateUserState");
+                Player.RunFor(0.5f);
+                Program.Run("send GameController set_LifeTimeResets 0");
+                InvestorManager.Instance.LifeTimeInvestorsEarned = 0;
+                Connect("fb-ann");
+
+                Program.Run("send FriendComparePopup Open " + Current);
+                Assert.Equal("> FriendComparePopup/Screen: inactive", Program.Show("FriendComparePopup/Screen"));
+                Program.Run("send FriendComparePopup Open " + bob);
+                Assert.Equal("> FriendComparePopup/Screen: active | YourName: Ann | YourEarnings: 1.50K | YourMutants: 0 | YourDoomsdays: 1 | "
+                    + "FriendName: Bob | FriendEarnings: 1.50K | FriendMutants: 3K | FriendDoomsdays: 4 | Share: Share | Close: Close", Program.Show("FriendComparePopup/Screen"));
+                Assert.Equal("/me/picture", Player.Find("FriendComparePopup/Screen/YourPicture").GetComponent<UnityEngine.UI.Image>().overrideSprite.name);
+
+                var old = Console.Out;
+                var log = new StringWriter();
+                Console.SetOut(log);
+                try { Program.Run("send FriendComparePopup Share"); Player.RunFor(0.5f); Program.Run("send GetSocialPopup/Popup/Buttons/ShareDestination(Clone) Share"); }
+                finally { Console.SetOut(old); }
+                Assert.Contains("SocialSharing: Facebook \"Bob and I both run shelters. See who is ahead!\"", log.ToString());
+            }
+        }
+
+        [Fact]
         public void AFailedSignInOrFriendsFetchShowsTheErrorPopup()
         {
             using (var h = new GameHarness(true, Seed))
