@@ -15,8 +15,18 @@ public class Popup : MonoBehaviour
     public Action OnExitAnimationStart;
     public Action OnExitAnimationEnd;
 
+    Coroutine m_closing;
+
+    /// <summary>
+    /// Opening cancels a close that is still animating, so the popup stays open.
+    /// </summary>
     public void OpenPopup()
     {
+        if (m_closing != null)
+        {
+            StopCoroutine(m_closing);
+            m_closing = null;
+        }
         gameObject.SetActive(true);
         SetTrigger("Open");
         StartCoroutine(AfterAnimation(EnterDuration, OnEnterAnimationEnd));
@@ -33,8 +43,9 @@ public class Popup : MonoBehaviour
             OnExitAnimationStart();
         }
         SetTrigger("Close");
-        StartCoroutine(AfterAnimation(ExitDuration, () =>
+        m_closing = StartCoroutine(AfterAnimation(ExitDuration, () =>
         {
+            m_closing = null;
             gameObject.SetActive(false);
             if (OnExitAnimationEnd != null)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Text;
@@ -16,6 +17,14 @@ namespace GamePlayer
     /// </summary>
     public static class Program
     {
+        const string Usage = "> send OBJECT METHOD [ARG] | show OBJECT | wait SECONDS | quit";
+
+        // Billing answers unpaid: what only a paid purchase grants cannot be typed. The paid answer and the
+        // purchase-succeeded handlers, the purchase listener's grants (gold, the bank's claim, the dog), the
+        // gold, bank and dog state behind them, and the Android side's award of missed gem packs.
+        static readonly HashSet<string> PaidOnly = new HashSet<string> { "OnPaySuccess", "OnPurchaseSucceeded", "AddGold",
+            "set_CurrentGoldTotal", "Claim", "set_Gold", "DebugAddGold", "OnPurchased", "set_HasDog", "AddExMoney" };
+
         public static int Main(string[] args)
         {
             string server = "http://127.0.0.1:8642";
@@ -70,10 +79,19 @@ namespace GamePlayer
                 case "send" when words.Length >= 3:
                     var target = UnityEngine.Player.Find(words[1]);
                     if (target == null) { Console.WriteLine("> no object " + words[1]); return; }
-                    // Billing answers unpaid: a paid answer comes only from the Android side, never typed.
-                    if (words[2] == "OnPaySuccess") { Console.WriteLine("> billing answers only from the Android side"); return; }
+                    if (PaidOnly.Contains(words[2])) { Console.WriteLine("> billing answers only from the Android side"); return; }
                     if (words.Length == 3) target.SendMessage(words[2]);
-                    else target.SendMessage(words[2], Argument(target, words[2], words[3]));
+                    else
+                    {
+                        object argument;
+                        try { argument = Argument(target, words[2], words[3]); }
+                        catch (Exception e) when (e is InvalidCastException || e is FormatException || e is OverflowException || e is ArgumentException)
+                        {
+                            Console.WriteLine(Usage);
+                            return;
+                        }
+                        target.SendMessage(words[2], argument);
+                    }
                     UnityEngine.Player.Step();
                     break;
                 case "show" when words.Length >= 2:
@@ -86,7 +104,7 @@ namespace GamePlayer
                     UnityEngine.Player.Quit();
                     break;
                 default:
-                    Console.WriteLine("> send OBJECT METHOD [ARG] | show OBJECT | wait SECONDS | quit");
+                    Console.WriteLine(Usage);
                     break;
             }
         }

@@ -42,6 +42,22 @@ namespace Game.Tests.Game
         }
 
         [Fact]
+        public void APopupOpenedRightAfterItsCloseStaysOpen()
+        {
+            using (new GameHarness(false))
+            {
+                Program.Run("send Settings OpenPopup");
+                Program.Run("send Settings ClosePopup");
+                Program.Run("send Settings OpenPopup");
+                Player.RunFor(0.5f);
+                Assert.True(Player.Find("Settings").activeSelf);
+                Program.Run("send Settings ClosePopup");
+                Player.RunFor(0.5f);
+                Assert.False(Player.Find("Settings").activeSelf);
+            }
+        }
+
+        [Fact]
         public void TimeLockManagerOpensTodaysEventFromThePlayersWindows()
         {
             using (new GameHarness(false))

@@ -34,15 +34,25 @@ namespace Game.Tests.PCubed
             using (var h = new PCubedHarness(Seed))
             {
                 var inbox = h.Service<MessagingService>();
-                var receiver = SendToNewUser(h, to => inbox.SendUserMessageWithPush(to, D("gift", 5L), 2, 60, "Hi", "A gift", "game://gift"));
+                var receiver = SendToNewUser(h, to =>
+                {
+                    Assert.True(h.Wait(inbox.SendUserMessage(to, D("gift", 6L), 3, 2)));
+                    return inbox.SendUserMessageWithPush(to, D("gift", 5L), 2, 60, "Hi", "A gift", "game://gift");
+                });
                 Assert.True(h.Wait(inbox.RefreshMessages()));
                 var app = inbox.AppMessages.Single();
-                var user = inbox.UserMessages.Single();
+                var user = inbox.UserMessages.Single(m => m.Type == 2);
+                var days = inbox.UserMessages.Single(m => m.Type == 3);
                 Assert.Equal((4, 1, "Hi"), (app.TypedMessageID, app.EventID, app.Data["title"]));
                 Assert.Equal((2, 5L, receiver.PCubedID), (user.Type, user.Data["gift"], user.RecipientID));
+                // A message sent for 2 days expires in 2 days, one with push for 60 minutes in an hour.
+                long now = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                Assert.InRange(days.ExpiryTime - now, 2 * 86400 - 60, 2 * 86400);
+                Assert.InRange(user.ExpiryTime - now, 3600 - 60, 3600);
 
                 Assert.True(h.Wait(app.MarkMessageRead()));
                 Assert.True(h.Wait(user.MarkMessageRead()));
+                Assert.True(h.Wait(days.MarkMessageRead()));
                 Assert.True(h.Wait(inbox.RefreshMessages()));
                 Assert.Empty(inbox.AllMessages);
             }

@@ -106,13 +106,9 @@ namespace MelriLor.PCubed.Services
             return op;
         }
 
-        /// <summary>
-        /// The value passed here as expiryDays is forwarded unchanged as the expiryMinutes argument
-        /// of SendUserMessageWithPush.
-        /// </summary>
         public AsyncPCubedOperation<bool> SendUserMessage(long destinationUserId, IDictionary<string,object> content, int messageType, int expiryDays, Action<bool,long> messageSentCallback = null)
         {
-            return SendUserMessageWithPush(destinationUserId, content, messageType, expiryDays, null, null, null, messageSentCallback);
+            return SendUserMessageWithPush(destinationUserId, content, messageType, expiryDays * 1440, null, null, null, messageSentCallback);
         }
 
         /// <summary>
