@@ -8,7 +8,7 @@ using UnityEngine;
 /// from the template) and the piggy bank's entry, again whenever the catalogue or a sale changes. It is
 /// the store's purchase listener: a bought product is granted as its kind says (gold for a gem pack,
 /// the sale amount while on sale, the bank's gold for the piggy bank, the dog for the dog companion),
-/// and the game is saved.
+/// the game is saved and the purchase popup celebrates it with its kind's trigger and the gold added.
 /// </summary>
 public class IAPStoreController : MonoBehaviour
 {
@@ -97,23 +97,32 @@ public class IAPStoreController : MonoBehaviour
     {
         StoreProduct product = transaction.Product;
         ClickerGameController clicker = ClickerGameController.Instance;
+        double goldBefore = clicker.CurrentGoldTotal;
+        string trigger = null;
         if (product.Category == "PremiumCurrency")
         {
             clicker.LifeTimeGoldPurchaseCount++;
             clicker.AddGold(product.OnSale ? product.GetPremiumCurrency() : product.GetSalesAmountForProductIdentifier(product.Identifier));
             clicker.HasBoughtGold = true;
+            trigger = "gold";
         }
         else if (product.Identifier == PiggybankManager.PiggybankProductID)
         {
             PiggybankManager.Instance.Claim();
+            trigger = "gold_stash";
         }
         else if (product.Identifier == DogCompanionManager.DogCompanionProductID)
         {
             DogCompanionManager.Instance.OnPurchased();
+            trigger = "dog";
         }
         clicker.SaveableActions++;
         clicker.SaveData();
         Singleton<StoreManager>.Instance.FinishTransaction(transaction);
+        if (trigger != null)
+        {
+            PurchasePopup.Instance.OpenPurchasePopup(trigger, clicker.CurrentGoldTotal - goldBefore);
+        }
     }
 
     /// <summary>

@@ -25,6 +25,16 @@ public class PiggybankSlideout : MonoBehaviour
         piggy.OnGoldChanged += OnPiggybankGoldChanged;
     }
 
+    /// <summary>
+    /// OnEnable comes before the save and the Piggybank table are loaded: once the game is ready the
+    /// label takes the loaded bank.
+    /// </summary>
+    IEnumerator Start()
+    {
+        yield return new WaitUntil(() => ClickerGameController.Instance.GoodToGo);
+        Refresh(SingletonInstance<PiggybankManager>.Instance.Gold);
+    }
+
     void OnDisable()
     {
         PiggybankManager piggy = SingletonInstance<PiggybankManager>.Instance;

@@ -45,7 +45,7 @@ namespace Game.Tests.Game
                 Assert.Contains("TotalInvestors: 2 | TotalResets: 2", Program.Show("Settings"));
 
                 // Outside every window: one of the apocalypses that no window names.
-                TimeLockManager.Instance.events = new[] { Window(3, "HALLOWEEN"), Window(5, "CHRISTMAS") };
+                TimeLockManager.Instance.events = Array.ConvertAll(new[] { "CHRISTMAS", "HALLOWEEN", "CHINESE_NEW_YEAR", "JULY_FOURTH" }, name => Window(3, name));
                 Program.Run("send DoomsdayScreen CauseDoomsday");
                 Assert.Contains(Apocalypse, new[] { "nuke", "tsunami", "volcano", "meteor", "ufo", "locusts", "monkeyDoomsday", "zombies", "robots" });
                 Assert.False(PiggybankManager.Instance.IsEnabled);

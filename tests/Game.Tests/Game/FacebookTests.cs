@@ -127,7 +127,7 @@ namespace Game.Tests.Game
             using (var h = new GameHarness(true, Seed))
             {
                 Listen();
-                Assert.Contains("Message: Dialog_FB_CONNECT_ERROR_Title", Connect("fb-nobody"));
+                Assert.Contains("Message: Facebook: Could not connect to Facebook.", Connect("fb-nobody"));
                 Assert.True(Player.Find("PopupDialog/Screen").activeSelf);
                 Assert.False(Social.FacebookLoggedIn);
                 Assert.Empty(m_loggedIn);
@@ -138,7 +138,7 @@ namespace Game.Tests.Game
                 Console.SetOut(log);
                 try { Social.OnPCubedFriendUpdated(new List<User>()); Player.RunFor(1); }
                 finally { Console.SetOut(old); }
-                Assert.Contains("Message: Dialog_FB_ERROR_Title", log.ToString());
+                Assert.Contains("Message: Facebook: Could not load your friends.", log.ToString());
             }
         }
     }

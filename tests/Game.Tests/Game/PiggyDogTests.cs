@@ -30,8 +30,6 @@ namespace Game.Tests.Game
         static void BankOn()
         {
             Run("send GameController set_LifeTimeResets 3");
-            SlideOut.gameObject.SetActive(false);
-            SlideOut.gameObject.SetActive(true);
         }
 
         [Fact]
@@ -44,14 +42,14 @@ namespace Game.Tests.Game
                 Assert.StartsWith("> DogCompanionPopup/Screen: active | Price: 15元", Program.Show("DogCompanionPopup/Screen"));
                 Assert.Contains("OnPayFail=5", log);
                 Application.internetReachability = NetworkReachability.NotReachable;
-                Assert.Contains("Dialog_Offline", Run("send DogCompanionPopup Buy", "send DogCompanionPopup Close"));
+                Assert.Contains("You are offline", Run("send DogCompanionPopup Buy", "send DogCompanionPopup Close"));
                 Assert.False(Player.Find("DogCompanionPopup/Screen").activeSelf || UI.InputBlocked);
 
                 Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
                 StoreManager.Instance.Catalogue.Products.RemoveAll(p => p.Identifier == DogCompanionManager.DogCompanionProductID);
                 DogCompanionManager.Instance.OnPurchased();
                 log = Run("send DogCompanionPopup OpenModalPopup", "send DogCompanionPopup Buy");
-                Assert.Contains("Dialog_Offline", log);
+                Assert.Contains("You are offline", log);
                 Assert.False(DogCompanionPopup.Instance.BuyButton.interactable);
             }
         }
@@ -79,6 +77,9 @@ namespace Game.Tests.Game
 
                 AndroidJavaObject.BillingAnswersPaid = true;
                 Run("send PiggybankPopup Buy", "send PiggybankPopup Close");
+                Assert.Contains("gold_stash", PurchasePopup.Instance.Popup.GetComponent<Animator>().Triggers);
+                Assert.Equal("> PurchasePopup/Screen: active | BuyGoldAmount: +110!", Program.Show("PurchasePopup/Screen"));
+                Run("send PurchasePopup Close");
                 Assert.True(Player.RunUntil(() => !UI.InputBlocked, 2));
                 Assert.Equal("piggybank_slideout", Slide.SlideAnimation.CurrentAnimation);
                 Assert.Equal("> PiggybankSlideout: active | Gold: 100 | PlusGold: +5", Program.Show("PiggybankSlideout"));

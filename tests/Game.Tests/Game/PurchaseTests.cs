@@ -40,6 +40,7 @@ namespace Game.Tests.Game
                 StoreManager.Instance.PurchaseProduct(Product(PayID.GEM_4));
                 Assert.True(Player.RunUntil(() => Game.CurrentGoldTotal == gold + 1300, 2), "the gold was not granted");
                 Assert.True(Game.HasBoughtGold);
+                Assert.Equal("> PurchasePopup/Screen: active | BuyGoldAmount: +1,300!", GamePlayer.Program.Show("PurchasePopup/Screen"));
 
                 h.Start();
                 Assert.Equal(gold + 1300, Game.CurrentGoldTotal);

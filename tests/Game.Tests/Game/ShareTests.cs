@@ -37,7 +37,7 @@ namespace Game.Tests.Game
             using (new GameHarness(false))
             {
                 Program.Run("send SocialShare DoNewRoomieShare 1");
-                Assert.Equal("> " + Zone + "Roomie: active | Name: Nappy | Description: Nappy_Description | Environment: Location1_Name", Program.Show(Zone + "Roomie"));
+                Assert.Equal("> " + Zone + "Roomie: active | Name: Nappy | Description: Finds more coins. | Environment: The Shelter", Program.Show(Zone + "Roomie"));
                 Assert.Equal("Nappy", Picture(Zone + "Roomie/RoomieIcon").overrideSprite.name);
                 Assert.True(Active("UI/InputBlocker") && Active("SocialShare/Flash"));
 

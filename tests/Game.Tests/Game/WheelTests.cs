@@ -93,7 +93,7 @@ namespace Game.Tests.Game
                 Boost.FromDictionary(new Dictionary<string, object> { { "HasSpunWheelOnce", true } });
                 Application.internetReachability = NetworkReachability.NotReachable;
                 Program.Run("send AdBoost OpenPopup");
-                Assert.Contains("NoVideo: AdBoost_Offline", Program.Show("AdBoost"));
+                Assert.Contains("NoVideo: No connection.", Program.Show("AdBoost"));
                 Program.Run("send AdBoost OnWatchAdClicked");
                 Player.RunFor(0.2f);
                 Assert.True(PopupDialog.Instance.IsDialogShowing());
@@ -101,7 +101,7 @@ namespace Game.Tests.Game
 
                 Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
                 Program.Run("send AdBoostManager SetExtraMultiplier 2");
-                Assert.Contains("NoVideo: AdBoost_Drone", Program.Show("AdBoost"));
+                Assert.Contains("NoVideo: The drone's boost is on.", Program.Show("AdBoost"));
                 Assert.False(Player.Find("AdBoost/WatchAd").GetComponent<DCButton>().interactable);
                 Assert.Equal(2 * earnings, Game.CashPerSecond);
 
