@@ -1,5 +1,5 @@
 // Stand-in for the game's server (PCubed), written for this project's client
-// (src/MelriLor/PCubed). Console program: PCubedServer [--port N] [--seed FILE]
+// (src/MelriLor/PCubed). Console program: PCubedServer [--port N] [--seed FILE] [--state FILE]
 using System;
 using System.Threading;
 
@@ -10,14 +10,15 @@ namespace PCubedServer
         public static int Main(string[] args)
         {
             int port = 8642;
-            string seed = null;
+            string seed = null, state = null;
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--port" && i + 1 < args.Length && int.TryParse(args[i + 1], out port)) i++;
                 else if (args[i] == "--seed" && i + 1 < args.Length) seed = args[++i];
-                else { Console.Error.WriteLine("usage: PCubedServer [--port N] [--seed FILE]"); return 2; }
+                else if (args[i] == "--state" && i + 1 < args.Length) state = args[++i];
+                else { Console.Error.WriteLine("usage: PCubedServer [--port N] [--seed FILE] [--state FILE]"); return 2; }
             }
-            using (var server = new Server(seed))
+            using (var server = new Server(seed, state))
             {
                 server.Start(port);
                 Console.WriteLine(server.Url);

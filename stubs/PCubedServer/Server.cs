@@ -46,12 +46,15 @@ namespace PCubedServer
         public int Port { get; private set; }
         public string Url => "http://127.0.0.1:" + Port;
 
-        public Server(string seedFilePath = null)
+        /// <param name="stateFilePath">the state file (State.cs), loaded here and written after each answered request; null: none</param>
+        public Server(string seedFilePath = null, string stateFilePath = null)
         {
             RegisterUsers();
             RegisterGame();
             RegisterData();
             if (seedFilePath != null) LoadSeed(seedFilePath);
+            m_statePath = stateFilePath;
+            LoadState();
         }
 
         void Route(string path, bool needsSession, Func<Call, Dictionary<string, object>> run) => m_routes[path] = (needsSession, run);
@@ -156,7 +159,9 @@ namespace PCubedServer
                         call.User = m_users[uid];
                     }
                     if (route.session && call.User == null) throw new Fail(Fail.InvalidSession, "a valid session_id is needed");
-                    return route.run(call);
+                    var answer = route.run(call);
+                    SaveState();
+                    return answer;
                 }
             }
             catch (Fail f) { return ErrorTree(f.Code, f.Message); }

@@ -8,14 +8,15 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// A fresh engine, the server stand-in on a free port, and a PCubedManager connected to it
-    /// as the game joins it; frames run with the engine's loop.
+    /// A fresh engine, the server stand-in on a free port with its state file in the data folder, and a
+    /// PCubedManager connected to it as the game joins it; frames run with the engine's loop.
     /// </summary>
     public sealed class PCubedHarness : IDisposable
     {
-        public readonly PCubedServer.Server Server;
+        public PCubedServer.Server Server { get; private set; }
         public PCubedManager Manager { get; private set; }
         public readonly string DataPath;
+        readonly string m_seedJson;
 
         public PCubedHarness(string seedJson = null)
         {
@@ -24,13 +25,28 @@ namespace Game.Tests
             Directory.CreateDirectory(DataPath);
             Application.persistentDataPath = DataPath;
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-            Server = new PCubedServer.Server();
-            if (seedJson != null)
-            {
-                Server.AddSeed(seedJson);
-            }
-            Server.Start(0);
+            m_seedJson = seedJson;
+            StartServer(0);
             Connect();
+        }
+
+        void StartServer(int port)
+        {
+            Server = new PCubedServer.Server(null, Path.Combine(DataPath, "server-state.json"));
+            if (m_seedJson != null)
+            {
+                Server.AddSeed(m_seedJson);
+            }
+            Server.Start(port);
+        }
+
+        /// <summary>
+        /// Stops the server and starts a new one on the same port, seed and state file.
+        /// </summary>
+        public void RestartServer()
+        {
+            Server.Dispose();
+            StartServer(Server.Port);
         }
 
         /// <summary>

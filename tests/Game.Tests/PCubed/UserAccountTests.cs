@@ -33,5 +33,22 @@ namespace Game.Tests.PCubed
                 Assert.Equal(user.PCubedID, users.CurrentUser.PCubedID);
             }
         }
+
+        [Fact]
+        public void TheServerRestartedOnItsStateFileKeepsTheAccount()
+        {
+            using (var h = new PCubedHarness())
+            {
+                var user = h.LoginAnonymous();
+                Assert.True(h.Wait(h.Service<UserService>().ChangeCurrentUserAlias("Pat")).Success);
+
+                // The next start of the game, against the server started again.
+                h.RestartServer();
+                h.Restart();
+                var login = h.Wait(h.Service<UserService>().Login(null, "guid", user.PrimaryAuthService.Token));
+                Assert.True(login.Success);
+                Assert.Equal((user.PCubedID, "Pat"), (login.User.PCubedID, login.User.Alias));
+            }
+        }
     }
 }
