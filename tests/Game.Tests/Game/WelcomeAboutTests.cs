@@ -108,7 +108,7 @@ namespace Game.Tests.Game
                     About + "GooglePlayClicked", About + "GooglePlaySavedGamesClicked");
                 Assert.Contains("Application.OpenURL: " + Links.CustomerSupport() + "&currentid=" + id + "\n", log);
                 Assert.Contains("WebView: " + Links.MoreGames(), log);
-                Assert.Matches("GooglePlay\n(.|\n)*GooglePlay_CloudSave\n", log);
+                Assert.Matches("Sign in: Could not sign in to Google Play Games.\n(.|\n)*Sign in: Sign in to Google Play Games to use saved games.\n", log);
                 Assert.False(Active("UI/InputBlocker"));
                 Application.internetReachability = NetworkReachability.NotReachable;
                 log = Log(About + "SupportClicked", About + "MoreGamesClicked", About + "CloseClicked");
