@@ -136,7 +136,7 @@ namespace Game.Tests.Game
                 var old = Console.Out;
                 var log = new StringWriter();
                 Console.SetOut(log);
-                try { Social.OnPCubedFriendUpdated(new List<User>()); Player.RunFor(1); }
+                try { Social.OnPCubedFriendUpdated(new List<User>()); Player.RunUntil(() => log.ToString().Contains("Message: "), 5); }
                 finally { Console.SetOut(old); }
                 Assert.Contains("Message: Facebook: Could not load your friends.", log.ToString());
             }
