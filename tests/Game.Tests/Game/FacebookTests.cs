@@ -112,12 +112,13 @@ namespace Game.Tests.Game
                     + "FriendName: Bob | FriendEarnings: 1.50K | FriendMutants: 3K | FriendDoomsdays: 4 | Share: Share | Close: Close", Program.Show("FriendComparePopup/Screen"));
                 Assert.Equal("/me/picture", Player.Find("FriendComparePopup/Screen/YourPicture").GetComponent<UnityEngine.UI.Image>().overrideSprite.name);
 
-                var old = Console.Out;
-                var log = new StringWriter();
-                Console.SetOut(log);
-                try { Program.Run("send FriendComparePopup Share"); Player.RunFor(0.5f); Program.Run("send GetSocialPopup/Popup/Buttons/ShareDestination(Clone) Share"); }
-                finally { Console.SetOut(old); }
-                Assert.Contains("SocialSharing: Facebook \"Bob and I both run shelters. See who is ahead!\"", log.ToString());
+                string log = PurchaseTests.LogOf(() =>
+                {
+                    Program.Run("send FriendComparePopup Share");
+                    Player.RunFor(0.5f);
+                    Program.Run("send GetSocialPopup/Popup/Buttons/ShareDestination(Clone) Share");
+                });
+                Assert.Contains("SocialSharing: Facebook \"Bob and I both run shelters. See who is ahead!\"", log);
             }
         }
 

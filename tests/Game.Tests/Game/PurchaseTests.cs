@@ -15,7 +15,7 @@ namespace Game.Tests.Game
         static StoreProduct Product(PayID id) { return StoreManager.Instance.Catalogue[StoreManager.GetProductId((int)id)]; }
 
         // What the game logs while the action runs.
-        static string LogOf(Action run)
+        internal static string LogOf(Action run)
         {
             var old = Console.Out;
             var log = new StringWriter();

@@ -120,13 +120,9 @@ namespace Game.Tests.Game
                 Assert.Equal("> /IAPStore: active | Title: Gold | Amount: 100 | Price: 3元 | Amount: 300 | Price: 8元 | Amount: 600 | Price: 15元 | "
                     + "Amount: 1,300 | Price: 30元 | HotDeal: Hot deal | Amount: 2,500 | Price: 50元 | Description: All the gold in the piggy bank | Title: 100 | Price: 2元",
                     OpenStore());
-                var log = new System.IO.StringWriter();
-                var old = Console.Out;
-                Console.SetOut(log);
-                try { GamePlayer.Program.Run("send /IAPStore/GemPacks/GemPack2 OnPurchase"); Player.RunFor(0.2f); }
-                finally { Console.SetOut(old); }
-                Assert.Contains("Android: pay(1)", log.ToString());
-                Assert.Contains("OnPayFail=1", log.ToString());
+                string log = PurchaseTests.LogOf(() => { GamePlayer.Program.Run("send /IAPStore/GemPacks/GemPack2 OnPurchase"); Player.RunFor(0.2f); });
+                Assert.Contains("Android: pay(1)", log);
+                Assert.Contains("OnPayFail=1", log);
                 Assert.Equal(0, GameHarness.Game.CurrentGoldTotal);
             }
         }
