@@ -18,7 +18,8 @@ public class Popup : MonoBehaviour
     Coroutine m_closing;
 
     /// <summary>
-    /// Opening cancels a close that is still animating, so the popup stays open.
+    /// Opening cancels a close that is still animating, so the popup stays open; a second close replaces the
+    /// first one's timer, so only one is ever pending.
     /// </summary>
     public void OpenPopup()
     {
@@ -43,6 +44,10 @@ public class Popup : MonoBehaviour
             OnExitAnimationStart();
         }
         SetTrigger("Close");
+        if (m_closing != null)
+        {
+            StopCoroutine(m_closing);
+        }
         m_closing = StartCoroutine(AfterAnimation(ExitDuration, () =>
         {
             m_closing = null;

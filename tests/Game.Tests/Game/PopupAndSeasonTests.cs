@@ -54,6 +54,15 @@ namespace Game.Tests.Game
                 Program.Run("send Settings ClosePopup");
                 Player.RunFor(0.5f);
                 Assert.False(Player.Find("Settings").activeSelf);
+                // The modal popup's Close and, a frame later, its coroutine both close it.
+                Program.Run("send DogCompanionPopup OpenModalPopup");
+                Program.Run("send DogCompanionPopup Close");
+                Program.Run("send DogCompanionPopup OpenModalPopup");
+                Player.RunFor(0.5f);
+                Assert.True(Player.Find("DogCompanionPopup/Screen").activeSelf);
+                Program.Run("send DogCompanionPopup Close");
+                Player.RunFor(0.5f);
+                Assert.False(Player.Find("DogCompanionPopup/Screen").activeSelf);
             }
         }
 
