@@ -139,16 +139,10 @@ public class AdBoostManager : MelriLor.Core.Singleton<AdBoostManager>
 
     public void FromDictionary(Dictionary<string, object> data)
     {
-        m_multiplier = JSONTools.ReadInt(Read(data, "Multiplier", 1));
-        m_multiplierExpires = new DateTime(Convert.ToInt64(Read(data, "MultiplierExpires", 0L)), DateTimeKind.Utc);
-        m_extraMultiplier = JSONTools.ReadInt(Read(data, "ExtraMultiplier", 1));
-        m_extraMultiplierExpires = new DateTime(Convert.ToInt64(Read(data, "ExtraMultiplierExpires", 0L)), DateTimeKind.Utc);
-        HasSpunWheelOnce = Convert.ToBoolean(Read(data, "HasSpunWheelOnce", false));
-    }
-
-    static object Read(Dictionary<string, object> data, string key, object defaultValue)
-    {
-        object value;
-        return data.TryGetValue(key, out value) && value != null ? value : defaultValue;
+        m_multiplier = JSONTools.ReadInt(ClickerGameController.Read(data, "Multiplier", 1));
+        m_multiplierExpires = new DateTime(Convert.ToInt64(ClickerGameController.Read(data, "MultiplierExpires", 0L)), DateTimeKind.Utc);
+        m_extraMultiplier = JSONTools.ReadInt(ClickerGameController.Read(data, "ExtraMultiplier", 1));
+        m_extraMultiplierExpires = new DateTime(Convert.ToInt64(ClickerGameController.Read(data, "ExtraMultiplierExpires", 0L)), DateTimeKind.Utc);
+        HasSpunWheelOnce = Convert.ToBoolean(ClickerGameController.Read(data, "HasSpunWheelOnce", false));
     }
 }

@@ -240,7 +240,10 @@ public class ClickerGameController : MelriLor.Core.Singleton<ClickerGameControll
         MissionManager.Instance.FromDictionary(Section(data, "Missions"));
     }
 
-    static object Read(Dictionary<string, object> data, string key, object defaultValue)
+    /// <summary>
+    /// A value of the save, or the default when it is missing or null.
+    /// </summary>
+    public static object Read(Dictionary<string, object> data, string key, object defaultValue)
     {
         object value;
         return data.TryGetValue(key, out value) && value != null ? value : defaultValue;
