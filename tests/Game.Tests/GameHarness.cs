@@ -48,6 +48,11 @@ namespace Game.Tests
 
         public static ClickerGameController Game { get { return ClickerGameController.Instance; } }
 
+        /// <summary>
+        /// Runs frames until the game controller has loaded the save (at most 5 s).
+        /// </summary>
+        public static void Ready() => Assert.True(Player.RunUntil(() => Game.GoodToGo, 5));
+
         public void Dispose()
         {
             Player.Reset();

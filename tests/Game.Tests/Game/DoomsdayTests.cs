@@ -11,8 +11,6 @@ namespace Game.Tests.Game
         static ClickerGameController Game { get { return GameHarness.Game; } }
         static CurrencyGenerator Kitchen { get { return CurrencyGeneratorManager.Instance.GetGenerator(0, (int)ClickerConstants.TopicType.Kitchen); } }
 
-        static void Ready() => Assert.True(Player.RunUntil(() => Game.GoodToGo, 5));
-
         static string Apocalypse { get { return Player.Find("DoomsdayScreen/SharePanel/Apocalypse").GetComponent<Image>().sprite.name; } }
 
         static TimedEvent Window(int startDaysFromToday, string name)
@@ -31,7 +29,7 @@ namespace Game.Tests.Game
         {
             using (var h = new GameHarness(false))
             {
-                Ready();
+                GameHarness.Ready();
                 TimeLockManager.Instance.events = new[] { Window(-1, "HALLOWEEN"), Window(5, "CHRISTMAS") };
                 Program.Run("send Sector/Kitchen OnPurchaseButtonClicked");
                 Game.AddCash(2.5e6, true);
@@ -53,7 +51,7 @@ namespace Game.Tests.Game
                 Assert.True(PiggybankManager.Instance.IsEnabled);
 
                 h.Start();
-                Ready();
+                GameHarness.Ready();
                 Assert.Equal(3, Game.LifeTimeResets);
                 Assert.Equal(2, InvestorManager.Instance.LifeTimeInvestorsEarned);
                 Assert.Equal(20, Game.CurrentCashTotal);
@@ -65,7 +63,7 @@ namespace Game.Tests.Game
         {
             using (new GameHarness(false))
             {
-                Ready();
+                GameHarness.Ready();
                 Program.Run("send Sector/Kitchen OnPurchaseButtonClicked");
                 Assert.Equal(1, Game.CashPerSecond);
                 Program.Run("send InvestorManager set_LifeTimeInvestorsEarned 50");

@@ -41,12 +41,7 @@ namespace Game.Tests.Game
         {
             FB.LogOut();
             FB.StandInToken = token;
-            var old = Console.Out;
-            var log = new StringWriter();
-            Console.SetOut(log);
-            try { Program.Run("send OddballSocialManager OnFBConnectPressed"); Player.RunFor(1.5f); }
-            finally { Console.SetOut(old); }
-            return log.ToString();
+            return PurchaseTests.LogOf(() => { Program.Run("send OddballSocialManager OnFBConnectPressed"); Player.RunFor(1.5f); });
         }
 
         [Fact]

@@ -24,7 +24,7 @@ namespace Game.Tests.Game
         {
             using (var h = new GameHarness(true, Seed))
             {
-                Ready();
+                GameHarness.Ready();
                 Assert.Equal(45, SettingsManager.Instance.AdBoostExpirationMinutes);
                 Assert.Equal(600, SettingsManager.Instance.WelcomeBackVideoCooldown);
                 Assert.Equal(3f, InvestorManager.Instance.Bonus);
@@ -106,8 +106,6 @@ namespace Game.Tests.Game
             }
         }
 
-        static void Ready() => Assert.True(Player.RunUntil(() => GameHarness.Game.GoodToGo, 5));
-
         // Edits the stored save and starts again.
         static void Restart(GameHarness h, Action<Dictionary<string, object>> edit)
         {
@@ -118,7 +116,7 @@ namespace Game.Tests.Game
             KeyValueStorage.SetValue(ClickerGameController.SaveKey, Json.Serialize(data));
             KeyValueStorage.Flush();
             h.Start();
-            Ready();
+            GameHarness.Ready();
         }
     }
 }

@@ -46,23 +46,19 @@ namespace Game.Tests.Game
         {
             using (new GameHarness(false))
             {
-                Program.Run("send Settings OpenPopup");
-                Program.Run("send Settings ClosePopup");
-                Program.Run("send Settings OpenPopup");
-                Player.RunFor(0.5f);
-                Assert.True(Player.Find("Settings").activeSelf);
-                Program.Run("send Settings ClosePopup");
-                Player.RunFor(0.5f);
-                Assert.False(Player.Find("Settings").activeSelf);
-                // The modal popup's Close and, a frame later, its coroutine both close it.
-                Program.Run("send DogCompanionPopup OpenModalPopup");
-                Program.Run("send DogCompanionPopup Close");
-                Program.Run("send DogCompanionPopup OpenModalPopup");
-                Player.RunFor(0.5f);
-                Assert.True(Player.Find("DogCompanionPopup/Screen").activeSelf);
-                Program.Run("send DogCompanionPopup Close");
-                Player.RunFor(0.5f);
-                Assert.False(Player.Find("DogCompanionPopup/Screen").activeSelf);
+                // The modal dog popup's Close and, a frame later, its coroutine both close it.
+                foreach (var (popup, open, close, screen) in new[] { ("Settings", "OpenPopup", "ClosePopup", "Settings"),
+                    ("DogCompanionPopup", "OpenModalPopup", "Close", "DogCompanionPopup/Screen") })
+                {
+                    Program.Run("send " + popup + " " + open);
+                    Program.Run("send " + popup + " " + close);
+                    Program.Run("send " + popup + " " + open);
+                    Player.RunFor(0.5f);
+                    Assert.True(Player.Find(screen).activeSelf);
+                    Program.Run("send " + popup + " " + close);
+                    Player.RunFor(0.5f);
+                    Assert.False(Player.Find(screen).activeSelf);
+                }
             }
         }
 

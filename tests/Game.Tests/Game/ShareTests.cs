@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using GamePlayer;
 using UnityEngine;
 using UnityEngine.UI;
@@ -18,12 +17,7 @@ namespace Game.Tests.Game
         // Runs half a second (the screenshot's wait), then the lines, giving the log.
         static string Log(params string[] lines)
         {
-            var old = Console.Out;
-            var log = new StringWriter();
-            Console.SetOut(log);
-            try { Player.RunFor(0.5f); Array.ForEach(lines, Program.Run); }
-            finally { Console.SetOut(old); }
-            return log.ToString();
+            return PurchaseTests.LogOf(() => { Player.RunFor(0.5f); Array.ForEach(lines, Program.Run); });
         }
 
         static string Shared(string text, string picture)

@@ -10,8 +10,6 @@ namespace Game.Tests.Game
         static ClickerGameController Game { get { return GameHarness.Game; } }
         static bool DialogOpen { get { return Player.Find("PopupDialog/Screen").activeSelf; } }
 
-        static void Ready() => Assert.True(Player.RunUntil(() => Game.GoodToGo, 5));
-
         // Taps the item (a frame first, so its purchaseable flag follows the balance) and answers the dialog.
         static void Buy(string item, bool? yes = true)
         {
@@ -29,7 +27,7 @@ namespace Game.Tests.Game
         {
             using (var h = new GameHarness(false))
             {
-                Ready();
+                GameHarness.Ready();
                 Assert.Equal(4, ShopManager.Instance.listController.Items.Count);
                 var wheel = Player.Find("Shop/List/Wheel4x").GetComponent<ShopObjectController>();
                 Assert.Equal(250, wheel.Price);
@@ -49,7 +47,7 @@ namespace Game.Tests.Game
                 Game.SaveData();
 
                 h.Start();
-                Ready();
+                GameHarness.Ready();
                 Assert.Equal(2, ShopManager.Instance.CoinClonerMultiplier);
                 Assert.Equal(2, ShopManager.Instance.NumCoinCloners);
                 Assert.Equal(40, Game.CurrentGoldTotal);
@@ -64,7 +62,7 @@ namespace Game.Tests.Game
         {
             using (new GameHarness(false))
             {
-                Ready();
+                GameHarness.Ready();
                 Program.Run("send Sector/Kitchen OnPurchaseButtonClicked");
                 Game.AddGold(150);
                 Player.Step();

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using GamePlayer;
@@ -19,12 +18,7 @@ namespace Game.Tests.Game
 
         static string Log(params string[] lines)
         {
-            var old = Console.Out;
-            var log = new StringWriter();
-            Console.SetOut(log);
-            try { Array.ForEach(lines, Program.Run); Player.RunFor(0.3f); }
-            finally { Console.SetOut(old); }
-            return log.ToString();
+            return PurchaseTests.LogOf(() => { Array.ForEach(lines, Program.Run); Player.RunFor(0.3f); });
         }
 
         // The app comes back: the controller's last save moved this far back, earning at this rate.
