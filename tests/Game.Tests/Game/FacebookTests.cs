@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 using Facebook.Unity;
 using GamePlayer;
 using MelriLor.PCubed;
@@ -36,12 +37,35 @@ namespace Game.Tests.Game
             Social.OnFriendsUpdated += () => m_friendsUpdated++;
         }
 
-        // The connect tap as the stand-in's user with this token; gives the log.
+        static PublicUserStateService States { get { return CoreObjectManager.ServiceManager.GetService<PublicUserStateService>(); } }
+
+        // Whether the signed-in user's own state reached the server since that time.
+        static bool Uploaded(float since)
+        {
+            var state = States.GetCurrentUserState();
+            return state != null && state.LastReadTime >= since;
+        }
+
+        // Runs the action, then frames until its log meets the condition (at most 10 s); gives the log.
+        static string LogUntil(Action run, Func<string, bool> done)
+        {
+            var old = Console.Out;
+            var log = new StringWriter();
+            Console.SetOut(log);
+            try { run(); Player.RunUntil(() => done(log.ToString()), 10); }
+            finally { Console.SetOut(old); }
+            return log.ToString();
+        }
+
+        // The connect tap as the stand-in's user with this token, run until its outcome: the error message, or the friends
+        // fetched after the Facebook sign-in and the own state upload that a sign-in listener starts; gives the log.
         static string Connect(string token)
         {
             FB.LogOut();
             FB.StandInToken = token;
-            return PurchaseTests.LogOf(() => { Program.Run("send OddballSocialManager OnFBConnectPressed"); Player.RunFor(1.5f); });
+            float tapped = Time.realtimeSinceStartup;
+            return LogUntil(() => Program.Run("send OddballSocialManager OnFBConnectPressed"), log => log.Contains("Message: ")
+                || Regex.IsMatch(log, "PrimAuthType:facebook.*FB: FetchStates", RegexOptions.Singleline) && (Social.OnFBLoggedIn == null || Uploaded(tapped)));
         }
 
         [Fact]
@@ -63,8 +87,8 @@ namespace Game.Tests.Game
                 // Cat's state lacks the earnings.
                 Connect("fb-cat");
                 long cat = Current;
-                CoreObjectManager.ServiceManager.GetService<PublicUserStateService>().SetCurrentUserState(@"{""investors"": ""7"", ""resets"": ""1""}");
-                Player.RunFor(0.5f);
+                var sent = States.SetCurrentUserState(@"{""investors"": ""7"", ""resets"": ""1""}");
+                Player.RunUntil(() => sent.IsComplete, 10);
 
                 m_loggedIn.Clear();
                 Connect("fb-ann");
@@ -94,8 +118,9 @@ namespace Game.Tests.Game
                 GameHarness.Game.AddCash(1500, true);
                 Connect("fb-bob");
                 long bob = Current;
+                float sent = Time.realtimeSinceStartup;
                 Program.Run("send OddballManager UpdateUserState");
-                Player.RunFor(0.5f);
+                Player.RunUntil(() => Uploaded(sent), 10);
                 Program.Run("send GameController set_LifeTimeResets 0");
                 InvestorManager.Instance.LifeTimeInvestorsEarned = 0;
                 Connect("fb-ann");
@@ -129,12 +154,7 @@ namespace Game.Tests.Game
                 Assert.Empty(m_loggedIn);
 
                 h.Server.Stop();
-                var old = Console.Out;
-                var log = new StringWriter();
-                Console.SetOut(log);
-                try { Social.OnPCubedFriendUpdated(new List<User>()); Player.RunUntil(() => log.ToString().Contains("Message: "), 5); }
-                finally { Console.SetOut(old); }
-                Assert.Contains("Message: Facebook: Could not load your friends.", log.ToString());
+                Assert.Contains("Message: Facebook: Could not load your friends.", LogUntil(() => Social.OnPCubedFriendUpdated(new List<User>()), log => log.Contains("Message: ")));
             }
         }
     }
