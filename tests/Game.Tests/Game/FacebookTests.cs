@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Text.RegularExpressions;
 using Facebook.Unity;
 using GamePlayer;
@@ -46,17 +45,6 @@ namespace Game.Tests.Game
             return state != null && state.LastReadTime >= since;
         }
 
-        // Runs the action, then frames until its log meets the condition (at most 10 s); gives the log.
-        static string LogUntil(Action run, Func<string, bool> done)
-        {
-            var old = Console.Out;
-            var log = new StringWriter();
-            Console.SetOut(log);
-            try { run(); Player.RunUntil(() => done(log.ToString()), 10); }
-            finally { Console.SetOut(old); }
-            return log.ToString();
-        }
-
         // The connect tap as the stand-in's user with this token, run until its outcome: the error message, or the friends
         // fetched after the Facebook sign-in and the own state upload that a sign-in listener starts; gives the log.
         static string Connect(string token)
@@ -64,7 +52,7 @@ namespace Game.Tests.Game
             FB.LogOut();
             FB.StandInToken = token;
             float tapped = Time.realtimeSinceStartup;
-            return LogUntil(() => Program.Run("send OddballSocialManager OnFBConnectPressed"), log => log.Contains("Message: ")
+            return PurchaseTests.LogOf(() => Program.Run("send OddballSocialManager OnFBConnectPressed"), log => log.Contains("Message: ")
                 || Regex.IsMatch(log, "PrimAuthType:facebook.*FB: FetchStates", RegexOptions.Singleline) && (Social.OnFBLoggedIn == null || Uploaded(tapped)));
         }
 
@@ -154,7 +142,7 @@ namespace Game.Tests.Game
                 Assert.Empty(m_loggedIn);
 
                 h.Server.Stop();
-                Assert.Contains("Message: Facebook: Could not load your friends.", LogUntil(() => Social.OnPCubedFriendUpdated(new List<User>()), log => log.Contains("Message: ")));
+                Assert.Contains("Message: Facebook: Could not load your friends.", PurchaseTests.LogOf(() => Social.OnPCubedFriendUpdated(new List<User>()), log => log.Contains("Message: ")));
             }
         }
     }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using GamePlayer;
 using MelriLor.Store;
 using UnityEngine;
@@ -16,12 +15,7 @@ namespace Game.Tests.Game
         // What the game printed while this ran, and a few frames after.
         static string Log(Action run)
         {
-            var old = Console.Out;
-            var log = new StringWriter();
-            Console.SetOut(log);
-            try { run(); Player.RunFor(0.3f); }
-            finally { Console.SetOut(old); }
-            return log.ToString();
+            return PurchaseTests.LogOf(() => { run(); Player.RunFor(0.3f); });
         }
 
         static string Run(params string[] lines) { return Log(() => Array.ForEach(lines, Program.Run)); }

@@ -14,13 +14,21 @@ namespace Game.Tests.Game
 
         static StoreProduct Product(PayID id) { return StoreManager.Instance.Catalogue[StoreManager.GetProductId((int)id)]; }
 
-        // What the game logs while the action runs.
-        internal static string LogOf(Action run)
+        // What the game logs while the action runs and, given a condition on the log, then while frames run until it
+        // holds (at most 10 s).
+        internal static string LogOf(Action run, Func<string, bool> until = null)
         {
             var old = Console.Out;
             var log = new StringWriter();
             Console.SetOut(log);
-            try { run(); }
+            try
+            {
+                run();
+                if (until != null)
+                {
+                    Player.RunUntil(() => until(log.ToString()), 10);
+                }
+            }
             finally { Console.SetOut(old); }
             return log.ToString();
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Text.RegularExpressions;
 using MelriLor.Core;
 using MelriLor.Core.Storage;
@@ -35,11 +34,7 @@ namespace Game.Tests.Game
 
         static int Interstitials(Action run)
         {
-            var old = Console.Out;
-            var log = new StringWriter();
-            Console.SetOut(log);
-            try { run(); } finally { Console.SetOut(old); }
-            return Regex.Matches(log.ToString(), "Android: loadInterstitialAd").Count;
+            return Regex.Matches(PurchaseTests.LogOf(run), "Android: loadInterstitialAd").Count;
         }
 
         [Fact]
