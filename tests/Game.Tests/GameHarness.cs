@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -35,7 +36,8 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Starts the game (again, on the same data folder) and runs it until GameReady.
+        /// Starts the game (again, on the same data folder) and runs it until GameReady and the start's login has ended
+        /// (a sign-in tapped while it runs is dropped).
         /// </summary>
         public void Start()
         {
@@ -44,6 +46,7 @@ namespace Game.Tests
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             GamePlayer.Scenes.BuildLoader(m_serverUrl);
             Assert.True(Player.RunUntil(() => GameLoader.Instance != null && GameLoader.Instance.LoadPhase == GameLoader.GameLoadPhase.GameReady, 20), "the game did not get ready");
+            Assert.True(Player.RunUntil(() => typeof(TIRPCubedManager).GetField("m_currentMachine", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(TIRPCubedManager.Instance) == null, 10), "the login did not end");
         }
 
         public static ClickerGameController Game { get { return ClickerGameController.Instance; } }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Facebook.Unity;
 using MelriLor.Core;
 using MelriLor.Notifications;
@@ -49,7 +48,6 @@ namespace Game.Tests.Game
             int port = h.Server.Port;
             h.Server.Stop();
             h.Start();
-            Player.RunUntil(() => typeof(TIRPCubedManager).GetField("m_currentMachine", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(TIRPCubedManager.Instance) == null, 10);
             Assert.Null(Current);
             h.Server.Start(port);
         }
