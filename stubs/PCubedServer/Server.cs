@@ -40,6 +40,7 @@ namespace PCubedServer
         readonly Dictionary<string, long> m_sessions = new Dictionary<string, long>();
         readonly HashSet<string> m_nonces = new HashSet<string>();
         HttpListener m_listener;
+        volatile bool m_down;
 
         static readonly JsonSerializerOptions s_json = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
@@ -61,6 +62,7 @@ namespace PCubedServer
 
         public void Start(int port = 0)
         {
+            if (m_down && m_listener != null) { m_down = false; return; }   // back up, on the port it kept
             if (m_listener != null) throw new InvalidOperationException("already started");
             if (port == 0)
             {
@@ -87,7 +89,13 @@ namespace PCubedServer
             });
         }
 
-        public void Stop()
+        /// <summary>
+        /// The server goes down: each request not yet begun is answered 503 until Start. The port stays bound, as
+        /// closing the listener would answer the requests that it holds with an empty 200 OK.
+        /// </summary>
+        public void Stop() => m_down = true;
+
+        public void Dispose()
         {
             var l = m_listener;
             m_listener = null;
@@ -95,12 +103,11 @@ namespace PCubedServer
             try { l.Stop(); l.Close(); } catch (Exception) { }
         }
 
-        public void Dispose() => Stop();
-
         void Serve(HttpListenerContext ctx)
         {
             try
             {
+                if (m_down) { ctx.Response.StatusCode = 503; ctx.Response.Close(); return; }
                 var ms = new System.IO.MemoryStream();
                 ctx.Request.InputStream.CopyTo(ms);
                 string path = ctx.Request.Url.AbsolutePath;

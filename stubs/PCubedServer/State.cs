@@ -52,16 +52,21 @@ namespace PCubedServer
             (m_nextUserId, m_scoreSeq, m_nextUserMessageId, m_nextBlobId) = (s.NextUserId, s.ScoreSeq, s.NextUserMessageId, s.NextBlobId);
         }
 
-        /// <summary>Writes the whole state; called under the lock after each request that was answered.</summary>
+        /// <summary>
+        /// Writes the whole state; called under the lock after each request that was answered. The file is replaced
+        /// whole, so a server started on it meanwhile (a restart while the old one ends a request) never reads it half written.
+        /// </summary>
         void SaveState()
         {
             if (m_statePath == null) return;
-            File.WriteAllText(m_statePath, JsonSerializer.Serialize(new State
+            string written = m_statePath + "." + Guid.NewGuid().ToString("N");
+            File.WriteAllText(written, JsonSerializer.Serialize(new State
             {
                 Users = m_users.Values.ToList(), Sessions = m_sessions, UserMessages = m_userMessages, Blobs = m_blobs,
                 Scores = m_boards.Values.ToDictionary(b => b.Name, b => b.Best), Rewards = m_rewards.Values.ToList(),
                 NextUserId = m_nextUserId, ScoreSeq = m_scoreSeq, NextUserMessageId = m_nextUserMessageId, NextBlobId = m_nextBlobId
             }, s_state));
+            File.Move(written, m_statePath, true);
         }
     }
 }
