@@ -261,6 +261,10 @@ public class AdvertisingManager : SingletonInstance<AdvertisingManager>
         catch (Exception e)
         {
             Debug.Log("loadad ERROR");
+            if (adId > 0)
+            {
+                Instance.OnShowAdFail(adId.ToString());
+            }
         }
     }
 

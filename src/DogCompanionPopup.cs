@@ -57,6 +57,12 @@ public class DogCompanionPopup : SingletonInstance<DogCompanionPopup>
         StoreManager.StoreUpdated -= OnStoreUpdated;
     }
 
+    // Destroyed while open, the waiting coroutine ends without OnPopupClosed.
+    private void OnDestroy()
+    {
+        OnPopupClosed();
+    }
+
     private void OnStoreUpdated()
     {
         // Reset first, so a failed lookup leaves an empty price and blocks Buy; m_product may keep

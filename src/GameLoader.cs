@@ -200,8 +200,8 @@ public class GameLoader : Singleton<GameLoader>
                         }
 
                         // Extra cells in a row beyond the header count all use the empty-string
-                        // key; a second such cell makes Add throw on the duplicate key.
-                        configFile.Add(header, rawData[i]);
+                        // key; the last such cell is kept.
+                        configFile[header] = rawData[i];
                     }
 
                     configData.Add(configFile);
@@ -243,8 +243,8 @@ public class GameLoader : Singleton<GameLoader>
 
     IEnumerator WaitForClickerManager()
     {
-        // Polls every frame until the controller reports it is ready.
-        yield return new WaitUntil(() => ClickerGameController.Instance.GoodToGo);
+        // Polls every frame until the controller is there and reports it is ready.
+        yield return new WaitUntil(() => ClickerGameController.Instance != null && ClickerGameController.Instance.GoodToGo);
         RefreshLoadingState();
         ShopManager.Instance.iapController.ProcessPromotedIAPIfNeeded();
     }

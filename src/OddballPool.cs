@@ -18,7 +18,7 @@ public class OddballPool : VisualsPool<OddballPool>
 	private List<OddballVisual> Visuals { get; set; }
 
 	/// <summary>
-	/// Clearing the list drops references only; figures from a previous call stay under Container.
+	/// Figures from a previous call that are still under Container are destroyed.
 	/// </summary>
 	public void Initialise ()
 	{
@@ -27,6 +27,8 @@ public class OddballPool : VisualsPool<OddballPool>
 			Visuals = new List<OddballVisual>();
 		}
 
+		foreach (Transform figure in Container)
+			Destroy(figure.gameObject);
 		Visuals.Clear();
 
 		List<Oddball> oddballs = OddballManager.Instance.Oddballs;

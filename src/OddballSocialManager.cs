@@ -156,10 +156,10 @@ public class OddballSocialManager :  MonoBehaviour
 		if (success)
 		{
 			FacebookLoggedIn = true;
+			StartCoroutine(OddballManager.Instance.UpdateUserState());
 
 			if (OnFBLoggedIn != null)
 			{
-				StartCoroutine(OddballManager.Instance.UpdateUserState());
 				OnFBLoggedIn(true);
 			}
 		}
@@ -289,13 +289,13 @@ public class OddballSocialManager :  MonoBehaviour
 
 			User friend = pcubedFriends.Find(m => m.PCubedID == userId);
 
-			UserAuthService service = friend.AllAuthServices.Find(m => m.Type == "facebook");
+			UserAuthService service = friend != null ? friend.AllAuthServices.Find(m => m.Type == "facebook") : null;
 
 			if (userId == pcubed.GetService<UserService>().CurrentUser.PCubedID)
 			{
 				Log.Debug("FB: skip self Removed incomplete data: " + userId);
 
-				ValidFriendPCubedID.Remove(friend.PCubedID);
+				ValidFriendPCubedID.Remove(userId);
 			}
 			else if (service != null)
 			{
@@ -309,7 +309,7 @@ public class OddballSocialManager :  MonoBehaviour
 			}
 			else
 			{
-				ValidFriendPCubedID.Remove(friend.PCubedID);
+				ValidFriendPCubedID.Remove(userId);
 			}
 		}
 	}

@@ -87,14 +87,14 @@ public class PopupDialog : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// The callback runs before HideDialog, so a callback that opens another dialog has that dialog
-	/// hidden and its callback cleared straight after.
+	/// The callback runs after HideDialog, so a callback that opens another dialog keeps it open.
 	/// </summary>
 	public void OnClickYes () {
-		if(this.OnClickOk  != null) {
-			OnClickOk();
-		}
+		objectDelegate response = this.OnClickOk;
 		HideDialog();
+		if(response  != null) {
+			response();
+		}
 	}
 	public void OnClickNo () {
 		HideDialog();

@@ -1,6 +1,7 @@
 using MelriLor.Store;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -47,9 +48,9 @@ public static class PremiumCurrencyStoreProduct
 
         if (product != null && product.Sale != null)
         {
-            string multiplierStr = product.Sale.Data["Multiplier"].ToString();
+            string multiplierStr = Convert.ToString(product.Sale.Data["Multiplier"], CultureInfo.InvariantCulture);
             float multiplier;
-            if (Single.TryParse(multiplierStr, out multiplier))
+            if (Single.TryParse(multiplierStr, NumberStyles.Float, CultureInfo.InvariantCulture, out multiplier))
             {
                 salesAmount *= multiplier;
             }

@@ -188,7 +188,9 @@ public class Room : MonoBehaviour
     {
         // Unsubscribe from the old generator before SetController picks up the new one. Without
         // this, the old generator would keep driving this room's UI, and a repeated generator
-        // would call each handler twice.
+        // would call each handler twice. A retry still waiting from an earlier change is dropped,
+        // for the same reason.
+        StopAllCoroutines();
         if (this.Controller != null)
         {
              this.Controller.OnDataChanged -= this.OnDataChanged;

@@ -81,10 +81,9 @@ public class SettingsManager : MonoBehaviour {
 					if ( setting.Equals ("AD_BOOST_EXPIRATION_MIN")) {
 						_adBoostExpirationMinutes = JSONTools.ReadInt(row ["Value"]);
 					}
-					// Read as an int, so a fractional bonus like 2.5 cannot come through here. It
-					// is also pushed straight into InvestorManager, which must already exist.
+					// Pushed straight into InvestorManager, which must already exist.
 					if (setting.Equals("INITIAL_SHARE_BONUS")) {
-						_startingInvestorBonus = JSONTools.ReadInt(row ["Value"]);
+						_startingInvestorBonus = (float)JSONTools.ReadDouble(row ["Value"]);
 						InvestorManager.Instance.Bonus = _startingInvestorBonus;
 					}
 					if (setting.Equals("WELCOME_BACK_VIDEO_COOLDOWN")) {

@@ -22,6 +22,7 @@ public class ShakeProgrammatic : MonoBehaviour
 	void Start()
 	{
 		Shaking = false;
+		OriginalPos = transform.position;
 		CurrShakeIntensity = 0f;
 		CurrShakeDecay = 0f;
 	}
@@ -67,8 +68,8 @@ public class ShakeProgrammatic : MonoBehaviour
 			transform.rotation = OriginalRot;
 		}
 
-		// Applied every frame, even when not shaking, pinning z to the last saved position (zero
-		// before any shake).
+		// Applied every frame, even when not shaking, pinning z to the last saved position (the
+		// placed one before any shake).
 		if (staticZ) 
 			transform.position = new Vector3(transform.position.x, transform.position.y, OriginalPos.z);
 	}

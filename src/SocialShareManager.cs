@@ -240,6 +240,7 @@ public class SocialShareManager : MelriLor.Core.Singleton<SocialShareManager>
             }
             
             // Convert image package to Texture2D
+            Destroy(textureToShare);
             textureToShare = new Texture2D(nHeight, nWidth, TextureFormat.RGB24, false);
             textureToShare.SetPixels32(pixels1);
         }

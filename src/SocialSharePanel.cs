@@ -28,6 +28,13 @@ public class SocialSharePanel : MonoBehaviour
 		LocalizationManager.Instance.onLocalizationLoaded += RefreshText; 
 	}
 
+	void OnDestroy()
+	{
+		// The manager may already be gone during teardown.
+		if (LocalizationManager.Instance != null)
+			LocalizationManager.Instance.onLocalizationLoaded -= RefreshText;
+	}
+
 	void RefreshText()
 	{
 		// The doomsday number is resets plus one, since the first run counts as doomsday 1; "N0"

@@ -311,11 +311,12 @@ public class TIRPCubedManager : Singleton<TIRPCubedManager>
                     (string)KeyValueStorage.GetValue(c_profileKeyPCubedUserType, ""),
                     (string)KeyValueStorage.GetValue(c_profileKeyPCubedUserAuthID, ""),
                     (string)KeyValueStorage.GetValue(c_profileKeyPCubedUserToken, ""));
+            u.PCubedID = (long)KeyValueStorage.GetValue(c_profileKeyPCubedUserID, 0L);
 
             if (!u.IsAnonymous)
             {
                 UserAuthService authService = u.AllAuthServices.Find((uas) => uas.Type == "guid");
-                if (authService != null)
+                if (authService == null && KeyValueStorage.Contains(c_profileKeyPCubedAnonToken))
                 {
                     string token = (string)KeyValueStorage.GetValue(c_profileKeyPCubedAnonToken, string.Empty);
                     u.AllAuthServices.Add(new UserAuthService() { ID = token, Type = "guid", Token = token });

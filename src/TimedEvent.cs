@@ -114,10 +114,13 @@ public class TimedEvent
 			end = end.AddDays( dayOfMonth-1 );
 		}
 		// An end month before the start month means the window wraps the year end, e.g. Dec 20 to
-		// Jan 5 runs into the next year.
+		// Jan 5 runs into the next year, or, while now is before that Jan 5, began the year before.
 		if  ( end.Month < m_cachedStart.Month )
 		{
-			end = end.AddYears( 1 );
+			if ( end > now && end < m_cachedStart )
+				m_cachedStart = m_cachedStart.AddYears( -1 );
+			else
+				end = end.AddYears( 1 );
 		}
 		m_cachedEnd = end;
     }
@@ -145,9 +148,9 @@ public class TimedEvent
 		}
 		else if ( month < 0 )
 		{
-			// A negative month maps to 12+month. For example, -1 gives November (11) and -12 gives
+			// A negative month maps to 12+month. For example, -1 gives November (11) and -11 gives
 			// January.
-			month = ((12+month)%12+12)%12+1;
+			month = ((11+month)%12+12)%12+1;
 		}
 
 		int day = dateSpecifier.DayOfMonth;

@@ -168,7 +168,7 @@ public class TouchableRaycaster : GraphicRaycaster
         }
     }
     /// <summary>
-    /// Static helper that fills results with registered graphics under the pointer, deepest first.
+    /// Static helper that fills results with the canvas's registered graphics under the pointer, deepest first.
     /// </summary>
     private static void Raycast(Canvas canvas, Camera eventCamera, Vector2 pointerPosition, List<Graphic> results)
     {
@@ -178,8 +178,9 @@ public class TouchableRaycaster : GraphicRaycaster
         {
             Graphic graphic = touchables[i];
 
-            // -1 means it hasn't been processed by the canvas, which means it isn't actually drawn
-            if (graphic.realDepth() == -1 || !graphic.raycastTarget)
+            // -1 means it hasn't been processed by the canvas, which means it isn't actually drawn;
+            // another canvas's graphics are left to that canvas's raycaster
+            if (graphic.canvas != canvas || graphic.realDepth() == -1 || !graphic.raycastTarget)
                 continue;
 
             if (!RectTransformUtility.RectangleContainsScreenPoint(graphic.rectTransform, pointerPosition, eventCamera))

@@ -138,8 +138,9 @@ public class WelcomeBackController : MonoBehaviour {
 		yield return new WaitUntil(() => {return SingletonInstance<AdvertisingManager>.Instance.VideoAvailable;});
 		ClickerGameController gameController = ClickerGameController.Instance;
 		
-		// Only show video as being available after they've finished the video prompt dialog
-		if (DateTime.Now >= gameController.WelcomeBackVideoNextAvailable)
+		// Only show video as being available after they've finished the video prompt dialog; a button
+		// already shown was reported in Show
+		if (VideoAvailable != null && !DoubleUpButton.interactable && DateTime.Now >= gameController.WelcomeBackVideoNextAvailable)
 			ClickerAnalytics.Instance.ReportCTAEvent (true, "Double IVI", "IVI", "Premium");
 
 		if (VideoAvailable != null)
@@ -174,6 +175,7 @@ public class WelcomeBackController : MonoBehaviour {
 		}
 		else
 		{
+			videoSelected = false;
 			SetVideoButtonActive(false);
 			
 			if (ClickerHelpers.ShowErrorIfOffine())
@@ -219,7 +221,10 @@ public class WelcomeBackController : MonoBehaviour {
 			gameController.SaveData(false);
 		}
 		else
+		{
+			GetComponent<Popup>().OpenPopup();
 			MessagePopup.ShowErrorMessage("AdBoost_VideoInterruptedText", "AdBoost_VideoInterruptedTitle");
+		}
 			
 		
 		Popup popup = GetComponent<Popup>();

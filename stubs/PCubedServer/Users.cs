@@ -115,7 +115,7 @@ namespace PCubedServer
 
         static Dictionary<string, object> LoginTree(UserRec u, string sid) => Obj("login", Obj("user", UserTree(u, true), "session_id", sid));
 
-        /// <summary>upgrade: an anonymous user takes the new sign-in as primary; attach: it is added after the others.</summary>
+        /// <summary>upgrade: an anonymous user takes the new sign-in as primary; attach: it is added after the others, answered under "bind".</summary>
         Dictionary<string, object> AddAuth(Call c, bool upgrade)
         {
             var login = Dict(c.Args, "login");
@@ -131,7 +131,7 @@ namespace PCubedServer
             else if (upgrade) u.Auths.Insert(0, new Auth { Type = type, Id = id, Token = token });
             else u.Auths.Add(new Auth { Type = type, Id = id, Token = token });
             if (fb != null && u.Name == "") u.Name = fb.Name;
-            return LoginTree(u, c.SessionId);
+            return upgrade ? LoginTree(u, c.SessionId) : Obj("bind", LoginTree(u, c.SessionId)["login"]);
         }
 
         /// <summary>Friends are the users signed in with a facebook account that is a friend of one of the user's.</summary>

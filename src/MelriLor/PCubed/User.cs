@@ -31,7 +31,7 @@ namespace MelriLor.PCubed
             m_authServices.Add(new UserAuthService() { Type = type, ID = authId, Token = token });
         }
 
-        public long PCubedID { get; private set; }
+        public long PCubedID { get; set; }
         public string Alias { get; set; }
         public string Name { get; private set; }
         public string SessionID { get; set; }

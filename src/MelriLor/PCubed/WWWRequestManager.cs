@@ -257,11 +257,15 @@ namespace MelriLor.PCubed
                 }
                 else if (!hasError)
                 {
-                    // Assumes a successful body is a JSON object; an "error" object in it turns
+                    // A successful body that is no JSON object, or holds an "error" object, turns
                     // the HTTP success into a request failure.
                     parsedResponse = Core.JSON.Deserialise(www.text) as IDictionary<string,object>;
 
-                    if (parsedResponse.ContainsKey("error"))
+                    if (parsedResponse == null)
+                    {
+                        status = new RequestStatus(Error.Unknown, "Response is not a JSON object");
+                    }
+                    else if (parsedResponse.ContainsKey("error"))
                     {
                         var errInfo = parsedResponse["error"] as IDictionary<string, object>;
                         status = new RequestStatus(errInfo);

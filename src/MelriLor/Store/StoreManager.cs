@@ -311,17 +311,17 @@ namespace MelriLor.Store
 				}
 				
 				// A product only loses its sale if this exact sale is applied, so a
-				// higher-priority sale on the same product stays in place.
-				// ProductSaleUpdated(false) still fires for every catalogued product in the sale.
+				// higher-priority sale on the same product stays in place, and only then is
+				// ProductSaleUpdated(false) fired.
 				if (product.Sale == sale)
 				{
 					product.Sale = null;
-				}
 
-                if (ProductSaleUpdated != null)
-                {
-                    ProductSaleUpdated.Invoke(product, false);
-                }
+					if (ProductSaleUpdated != null)
+					{
+						ProductSaleUpdated.Invoke(product, false);
+					}
+				}
 			}
 			
 			m_activeSales.Remove(sale.Name);

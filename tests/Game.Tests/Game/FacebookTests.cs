@@ -88,6 +88,10 @@ namespace Game.Tests.Game
                 Assert.Equal(("Bob", "10002", 2500.0, 3, GameHarness.Game.LifeTimeEarnings),
                     (friend.username, friend.facebookID, friend.mutants, friend.doomsday, friend.lifetimeEarnings));
                 Assert.False(Social.friendsData.ContainsKey(cat));
+                // The fetched states include the player's own, who is no friend.
+                var self = CoreObjectManager.ServiceManager.GetService<UserService>().CurrentUser;
+                Assert.Contains("FB: skip self", PurchaseTests.LogOf(() => Social.OnPCubedFriendUpdated(new List<User> { self }), log => log.Contains("FB: skip self")));
+                Assert.Empty(Social.ValidFriendPCubedID);
 
                 var renderer = new GameObject("Capsule").AddComponent<MeshRenderer>();
                 Social.DownloadFriendIconByID(bob, renderer);

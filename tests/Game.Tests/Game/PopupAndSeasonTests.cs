@@ -91,13 +91,13 @@ namespace Game.Tests.Game
             // 0 takes the current field; the end is exclusive.
             Assert.True(Open(D(0, 0, 0), D(tomorrow)));
             Assert.False(Open(D(today), D(0, 0, 0)));
-            // A negative year counts back from this one, a negative day from the month's length; -12 is January.
+            // A negative year counts back from this one, a negative day from the month's length; -11 is January.
             Assert.True(Open(D(-1, today.Month, 1), D(tomorrow)));
             for (int back = 1; back < days; back++)
             {
                 Assert.Equal(days - back <= today.Day, Open(D(0, 0, -back), D(tomorrow)));
             }
-            Assert.True(Open(D(0, -12, 1), D(tomorrow)));
+            Assert.True(Open(D(0, -11, 1), D(tomorrow)));
             // An end month before the start month is in the next year.
             Assert.True(Open(D(0, 0, 0), D(0, today.Month == 1 ? 12 : today.Month - 1, 1)));
 

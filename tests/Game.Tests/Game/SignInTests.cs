@@ -90,6 +90,9 @@ namespace Game.Tests.Game
             {
                 long id = LoggedIn().PCubedID;
                 StartOffline(h);
+                // The failed login rewrote the stored user with its PCubed id, which the next start reads.
+                StartOffline(h);
+                Assert.Equal(id, TIRPCubedManager.Instance.PCubedID);
                 Assert.False(SignInWithFacebook(null));
                 Assert.Equal((id, true), (LoggedIn().PCubedID, Current.IsAnonymous));
             }

@@ -43,5 +43,21 @@ namespace Game.Tests.Game
                 Assert.Null(CoreObjectManager.ServiceManager.GetService<UserService>().CurrentUser);
             }
         }
+
+        [Fact]
+        public void TheLoaderWaitsForAGameControllerThatIsNotThereYet()
+        {
+            using (var h = new GameHarness(false))
+            {
+                Player.Reset();
+                Application.persistentDataPath = h.DataPath;
+                GamePlayer.Scenes.BuildLoader("http://127.0.0.1:9");
+                UnityEngine.SceneManagement.SceneManager.RegisterSceneBuilder("Game", () => { GamePlayer.Scenes.BuildGame(); Player.Find("GameController").SetActive(false); });
+                Assert.True(Player.RunUntil(() => GameLoader.Instance != null && GameLoader.Instance.LoadPhase == GameLoader.GameLoadPhase.WaitingForClickerManager, 10));
+                Player.RunFor(0.2f);
+                Player.Find("GameController").SetActive(true);
+                Assert.True(Player.RunUntil(() => GameLoader.Instance.LoadPhase == GameLoader.GameLoadPhase.GameReady, 10));
+            }
+        }
     }
 }

@@ -72,6 +72,10 @@ namespace Game.Tests.Game
                 Assert.Equal(new[] { "0on", "1on", "+low", "0on", "+high" }, events);
                 Assert.Equal(200, Gems(0).GetPremiumCurrency());
                 Assert.Equal(450, Gems(1).GetPremiumCurrency());
+                var culture = System.Globalization.CultureInfo.CurrentCulture;
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");   // a comma decimal separator
+                Assert.Equal(450, Gems(1).GetPremiumCurrency());
+                System.Globalization.CultureInfo.CurrentCulture = culture;
 
                 events.Clear();
                 store.DisableSale(high);

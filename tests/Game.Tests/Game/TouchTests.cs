@@ -15,6 +15,12 @@ namespace Game.Tests.Game
             using (new GameHarness(false))
             {
                 var raycaster = Player.Find("TouchCanvas").GetComponent<TouchableRaycaster>();
+                // Another canvas's touchable is its own raycaster's.
+                var other = new GameObject("OtherCanvas");
+                other.AddComponent<Canvas>();
+                var otherArea = new GameObject("OtherArea");
+                otherArea.transform.SetParent(other.transform, false);
+                otherArea.AddComponent<Touchable>().rectTransform.sizeDelta = new Vector2(3000f, 3000f);
                 Assert.Equal(new[] { "Kitchen" }, Hits(raycaster, 540, 1800));
                 Assert.Equal(new[] { "Armory" }, Hits(raycaster, 540, 100));
 
@@ -102,6 +108,10 @@ namespace Game.Tests.Game
             {
                 var rig = Player.Find("Sector/CameraRig");
                 var shake = rig.GetComponent<ShakeProgrammatic>();
+                shake.staticZ = true;   // before any shake, z stays where the rig was placed
+                Player.Step();
+                Assert.Equal(-10f, rig.transform.position.z);
+                shake.staticZ = false;
                 Random.InitState(7);
                 shake.justZ = true;
                 rig.SendMessage("DoShake");

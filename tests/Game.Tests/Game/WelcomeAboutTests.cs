@@ -54,6 +54,18 @@ namespace Game.Tests.Game
                 Log("send WelcomeBack ClosePopup");
                 Assert.False(Active("WelcomeBack") || TutorialManager.Instance.WelcomeBack);
                 Assert.True(TutorialManager.Instance.WelcomeBackShown);
+
+                // A video skipped before its end: the popup opens again, and greets at the next return.
+                Game.WelcomeBackVideoNextAvailable = DateTime.Now;
+                Return(600, 1);
+                AndroidJavaObject.CallbackObjectName = "Nobody";
+                Log("send WelcomeBack OnDoubleUpClicked", "wait 0.5");
+                AndroidJavaObject.CallbackObjectName = "AdvertisingManager";
+                Log("send AdvertisingManager OnShowAdFail 1");
+                Assert.True(Active("WelcomeBack"));
+                Log("send WelcomeBack ClosePopup");
+                Return(600, 1);
+                Assert.True(Active("WelcomeBack"));
             }
         }
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using MelriLor.Core.Storage;
 using MelriLor.PCubed;
 using MelriLor.PCubed.Services;
 using UnityEngine;
@@ -33,7 +34,16 @@ namespace Game.Tests.PCubed
                 // The operator changes event 1: its hash no longer matches, so it is fetched again.
                 h.Server.AddSeed(Seed((1, "A2", Live)));
                 Assert.Equal("1:A2,2:B", Names(h.Wait(events.RefreshEvents(new[] { 1, 2 }))));
+                // Two inbox messages link to the cached event 1.
+                h.Server.AddSeed("{\"messages\":[{\"id\":4,\"type\":1,\"data\":{},\"event_id\":1},{\"id\":5,\"type\":1,\"data\":{},\"event_id\":1}]}");
+                Assert.True(h.Wait(h.Service<MessagingService>().RefreshMessages()));
+                Assert.Equal("1:A2,1:A2", Names(h.Wait(events.RefreshInboxEvents())));
 
+                // A stored entry that does not parse is left out at the next start.
+                Assert.True(KeyValueStorage.TryGetKeyValue("pcub.lte.all", out DictionaryValue stored));
+                var entries = stored.ToDictionary(kv => kv.Key, kv => (string)kv.Value);
+                entries["9"] = "{}";
+                KeyValueStorage.SetDictionary("pcub.lte.all", entries);
                 h.Restart();
                 h.LoginAnonymous();
                 events = h.Service<LimitedTimeEventService>();

@@ -29,6 +29,7 @@ public class RemoteConfigTests
         rc = h.Service<RemoteConfigService>();
         Assert.Equal((RemoteConfigResource.ResourceState.LoadedOffline, "hi"), (rc.GetResource("GameData").State, Greeting(rc)));
         Assert.True(h.Wait(rc.DownloadConfigPayloads()));
+        Assert.True(h.Wait(rc.DownloadConfigPayloads()));   // again, once loaded
         Assert.Equal(RemoteConfigResource.PayloadState.Downloaded, rc.GetResource("GameData").PayloadLoadedState);
         Assert.False(rc.ConfigLoadedFromServer);
 

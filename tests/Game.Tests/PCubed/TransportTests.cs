@@ -45,6 +45,12 @@ public class TransportTests
         var refused = Send(silentUrl, SHA256.Create(), new Request("/time"));
         Assert.Equal(Error.Unknown, refused.PCubedError);
         Assert.NotNull(refused.WWWError);
+
+        var blank = new HttpListener { Prefixes = { silentUrl + "/" } };   // answers 200 with an empty body
+        blank.Start();
+        blank.GetContextAsync().ContinueWith(t => t.Result.Response.Close());
+        Assert.Equal(Error.Unknown, Send(silentUrl, SHA256.Create(), new Request("/time")).PCubedError);
+        blank.Stop();
     }
 
     [Fact]

@@ -138,6 +138,8 @@ namespace Game.Tests.PCubed
                 Assert.Equal(Result.Failure, machine.TaskResult);
                 Assert.Equal(Error.UserNotFound, machine.RelevantRequestStatus.PCubedError);
                 Assert.Null(users.CurrentUser);
+                // An empty stored token: the login fails before any request, so there is no status to check.
+                Assert.Equal(Result.Failure, Run(AutoLogin(), new Dictionary<string, object> { { "user", new User("guid", "g", "") } }).TaskResult);
             }
         }
 

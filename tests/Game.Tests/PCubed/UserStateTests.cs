@@ -63,6 +63,17 @@ public class UserStateTests
         Assert.True(h.Wait(c.Synchronise()).Success);
         Assert.Equal(15L, c.GetUserStateData("coins"));
         Assert.NotEqual(a.LocalDataKey, c.LocalDataKey);
+
+        // An edit saved while an update is on its way goes up at the next Synchronise.
+        c.SetUserStateData("coins", 17L);
+        var sending = c.Synchronise();
+        c.SetUserStateData("coins", 19L);
+        c.StoreLocalDataLocally();
+        Assert.True(h.Wait(sending).Success);
+        Assert.True(h.Wait(c.Synchronise()).Success);
+        var d = Client(h, token);
+        Assert.True(h.Wait(d.Synchronise(null, true)).Success);   // the server's copy
+        Assert.Equal(19L, d.GetUserStateData("coins"));
     }
 
     [Fact]
@@ -70,7 +81,11 @@ public class UserStateTests
     {
         using var h = new PCubedHarness();
         long ann = h.LoginAnonymous().PCubedID;
-        Assert.True(h.Wait(h.Service<PublicUserStateService>().SetCurrentUserState("at the beach")));
+        // Ann signs out while her state is on its way: it is kept as hers.
+        var sent = h.Service<PublicUserStateService>().SetCurrentUserState("at the beach");
+        h.Service<UserService>().Logout();
+        Assert.True(h.Wait(sent));
+        Assert.Equal("at the beach", h.Service<PublicUserStateService>().GetState(ann).State);
         h.Connect();
         long bob = h.LoginAnonymous().PCubedID;
         var states = h.Service<PublicUserStateService>();

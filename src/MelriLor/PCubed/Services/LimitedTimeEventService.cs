@@ -264,7 +264,7 @@ namespace MelriLor.PCubed.Services
             Dictionary<string,string> cachedHashes = new Dictionary<string, string>();
             foreach(int id in cachedHashesToCheck)
             {
-                cachedHashes.Add(id.ToString(), m_events[id].Hash);
+                cachedHashes[id.ToString()] = m_events[id].Hash;
             }
 
             request.SetArgument("hashes", cachedHashes);
@@ -477,8 +477,7 @@ namespace MelriLor.PCubed.Services
         }
 
         /// <summary>
-        /// Keys that do not parse as ints are skipped. An entry that fails to parse can still be
-        /// stored as null.
+        /// Keys that do not parse as ints are skipped, and so are entries that fail to parse.
         /// </summary>
         void LoadEventsFromDisc()
         {
@@ -493,7 +492,9 @@ namespace MelriLor.PCubed.Services
                         if (item.Value.ToString() == null)
                             continue;
 
-                        m_events[key] = LimitedTimeEvent.CreateFromDataTree(JSON.Deserialise(item.Value.ToString()) as IDictionary<string,object>);
+                        LimitedTimeEvent lte = LimitedTimeEvent.CreateFromDataTree(JSON.Deserialise(item.Value.ToString()) as IDictionary<string,object>);
+                        if (lte != null)
+                            m_events[key] = lte;
                     }
                 }
             }

@@ -195,13 +195,12 @@ namespace MelriLor.PCubed.Services
 			}
 			if (!Helpers.TryGetTypedValue(request.ResponseData, "state", out Dictionary<string, object> value) || !Helpers.TryGetTypedValue(value, "version", out string value2) || !Helpers.TryGetTypedValue(value, "data", out Dictionary<string, object> value3))
 			{
-				// With no state object the callback can fire twice, once here and once in the
-				// branch below.
+				// With no state object the read fails; an incomplete one is judged by the local copy.
 				if (value == null)
 				{
 					InvokeSyncFinished(syncFinishedAction, op, success: false);
 				}
-				if (IsLocalUserStateEmpty)
+				else if (IsLocalUserStateEmpty)
 				{
 					CurrentSyncState = SyncState.UpToDate;
 					InvokeSyncFinished(syncFinishedAction, op, success: true);
@@ -252,7 +251,7 @@ namespace MelriLor.PCubed.Services
 			else if (Helpers.TryGetTypedValue(request.ResponseData, "state", out Dictionary<string, object> value) && Helpers.TryGetTypedValue(value, "version", out string value2))
 			{
 				m_localUserStateKey = value2;
-				// Confirms the revision that was on disc when the callback ran, so edits made
+				// Confirms the revision that was on disc when the update was sent, so edits made
 				// later stay unconfirmed.
 				m_dataRevisionConfirmedServer = discRevisionPriorToWrite;
 				StoreLocalDataLocally();
@@ -294,11 +293,12 @@ namespace MelriLor.PCubed.Services
 			// Saving first brings the disc revision up to memory, which the write callback later
 			// reports as the revision being confirmed.
 			StoreLocalDataLocally();
+			int discRevisionSent = m_dataRevisionOnDisc;
 			Request req = new Request(url, m_userService.CurrentUser);
 			AsyncPCubedOperation<SynchroniseResult> op = new AsyncPCubedOperation<SynchroniseResult>(null);
 			req.SetCompleteCallback(delegate(Request r)
 			{
-				OnWriteComplete(r, m_dataRevisionOnDisc, op, syncFinishedAction);
+				OnWriteComplete(r, discRevisionSent, op, syncFinishedAction);
 			});
 			req.SetArgument("state", new Dictionary<string, object>
 			{

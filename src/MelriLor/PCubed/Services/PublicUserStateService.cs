@@ -58,8 +58,8 @@ namespace MelriLor.PCubed.Services
 		}
 
 		/// <summary>
-		/// The cache is updated only once the backend reports success, and the callback reads
-		/// CurrentUser again at that point.
+		/// The cache is updated only once the backend reports success, under the user the request
+		/// was sent for.
 		/// </summary>
 		public AsyncPCubedOperation<bool> SetCurrentUserState(string newUserState, Action<bool> onCompleteCallback = null)
 		{
@@ -68,7 +68,7 @@ namespace MelriLor.PCubed.Services
 			req.SetArgument("state", newUserState);
 			req.SetCompleteCallback(delegate(Request r)
 			{
-				OnStateSent(r, m_userService.CurrentUser.PCubedID, newUserState, op, onCompleteCallback);
+				OnStateSent(r, r.User.PCubedID, newUserState, op, onCompleteCallback);
 			});
 			m_requestManager.SendRequest(req);
 			return op;

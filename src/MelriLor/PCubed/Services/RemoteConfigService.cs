@@ -60,10 +60,11 @@ namespace MelriLor.PCubed.Services
 
         /// <summary>
         /// Passes online = false, so ConfigLoadedFromServer stays false even when every payload
-        /// loads.
+        /// loads. ConfigPayloadsLoaded is cleared first, as in RequestLatestConfig.
         /// </summary>
         public AsyncPCubedOperation<bool> DownloadConfigPayloads(Action<bool> onPayloadsRetrieved = null)
         {
+            m_configPayloadsLoaded = false;
             AsyncPCubedOperation<bool> op = new AsyncPCubedOperation<bool>(null);
             DownloadConfigPayloads(false, op, onPayloadsRetrieved);
             return (op);

@@ -188,11 +188,10 @@ namespace MelriLor.PCubed.Services
         /// <returns></returns>
         public AsyncPCubedOperation<UserOpCompleted> AttachService(UserServiceCallback callback, string authType, string authToken)
         {
-            // The result goes to OnUpgradeComplete, which reads the "login" key. OnAttachComplete,
-            // which reads "bind", is never wired to a request.
+            // The result goes to OnAttachComplete, which reads the "bind" key.
             Request request = new Request("/user/login/attach", this.m_currentUser);
             AsyncPCubedOperation<UserOpCompleted> op = new AsyncPCubedOperation<UserOpCompleted>(request);
-            request.SetCompleteCallback(r => { this.OnUpgradeComplete(r, op, callback); });
+            request.SetCompleteCallback(r => { this.OnAttachComplete(r, op, callback); });
             request.SetArgument("login", new Dictionary<string, object>
             {
                 { "type", authType },
@@ -406,7 +405,8 @@ namespace MelriLor.PCubed.Services
             bool success = false;
             IList<object> friendsList;
             List<User> friends = new List<User>();
-            if (request.IsSuccessful && request.ResponseData.TryGetTypedValue("friends", out friendsList))
+            // A reply for a user who is no longer the current one is stale and counts as failed.
+            if (request.IsSuccessful && request.User == m_currentUser && request.ResponseData.TryGetTypedValue("friends", out friendsList))
             {
                 success = true;
 

@@ -13,9 +13,9 @@ namespace MelriLor.PCubed.Tasks
         {
             base.Start(runner);
 
-            // Succeeds only on the Facebook or Google invalid-token errors; any other status leads
-            // down the failure branch.
-            if (runner.RelevantRequestStatus.PCubedError == Error.InvalidFacebookToken || runner.RelevantRequestStatus.PCubedError == Error.InvalidGoogleToken)
+            // Succeeds only on the Facebook or Google invalid-token errors; any other status, or
+            // none, leads down the failure branch.
+            if (runner.RelevantRequestStatus != null && (runner.RelevantRequestStatus.PCubedError == Error.InvalidFacebookToken || runner.RelevantRequestStatus.PCubedError == Error.InvalidGoogleToken))
             {
                 CurrentState = State.Success;
             }
