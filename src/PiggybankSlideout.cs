@@ -31,7 +31,7 @@ public class PiggybankSlideout : MonoBehaviour
     /// </summary>
     IEnumerator Start()
     {
-        yield return new WaitUntil(() => ClickerGameController.Instance.GoodToGo);
+        yield return new WaitUntil(() => ClickerGameController.Instance != null && ClickerGameController.Instance.GoodToGo);
         Refresh(SingletonInstance<PiggybankManager>.Instance.Gold);
     }
 
