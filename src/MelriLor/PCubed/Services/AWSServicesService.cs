@@ -19,16 +19,16 @@ namespace MelriLor.PCubed.Services
             /// </summary>
             public static CognitoAuthDetails CreateFromDataTree(IDictionary<string, object> dataTree)
             {
-                string identifyId, token, roleArn;
+                string identityId, token, roleArn;
                 IDictionary<string, object> auth;
 
                 if (Helpers.TryGetTypedValue<IDictionary<string, object>>(dataTree, "aws_creds", out auth)
-                    && Helpers.TryGetTypedValue<string>(auth, "IdentityId", out identifyId)
+                    && Helpers.TryGetTypedValue<string>(auth, "IdentityId", out identityId)
                     && Helpers.TryGetTypedValue<string>(auth, "Token", out token)
                     && Helpers.TryGetTypedValue<string>(dataTree, "aws_role_arn", out roleArn))
                 {
                     var authDetails = new CognitoAuthDetails();
-                    authDetails.IdentityID = identifyId;
+                    authDetails.IdentityID = identityId;
                     authDetails.Token = token;
                     authDetails.RoleARN = roleArn;
                     return authDetails;

@@ -26,7 +26,7 @@ namespace MelriLor.PCubed.Services
         /// awsAuth is dereferenced unconditionally, so it must be non-null, typically from a
         /// completed LoginToCognito.
         /// </summary>
-        public AsyncPCubedOperation<BlobDescription> GetNewBlob(string type, AWSServicesService.CognitoAuthDetails awsAuth, Action<BlobDescription> onNewBlobRetreived = null)
+        public AsyncPCubedOperation<BlobDescription> GetNewBlob(string type, AWSServicesService.CognitoAuthDetails awsAuth, Action<BlobDescription> onNewBlobRetrieved = null)
         {
 			if (m_userService == null || !m_userService.IsCurrentUserAuthenticated )
 			{
@@ -38,12 +38,12 @@ namespace MelriLor.PCubed.Services
             request.SetArgument("aws_identity", awsAuth.IdentityID);
             var op = new AsyncPCubedOperation<BlobDescription>(request);
 
-            request.SetCompleteCallback( (r)=> OnNewBlobRetrieved(r, op, onNewBlobRetreived) );
+            request.SetCompleteCallback( (r)=> OnNewBlobRetrieved(r, op, onNewBlobRetrieved) );
 			m_requestManager.SendRequest(request);
             return op;
         }
 
-        public AsyncPCubedOperation<List<BlobDescription>> GetBlobs(string type, Action<List<BlobDescription>> onUserBlobsRetreived = null)
+        public AsyncPCubedOperation<List<BlobDescription>> GetBlobs(string type, Action<List<BlobDescription>> onUserBlobsRetrieved = null)
         {
 			if (m_userService == null || !m_userService.IsCurrentUserAuthenticated )
 			{
@@ -58,7 +58,7 @@ namespace MelriLor.PCubed.Services
             }
             var op = new AsyncPCubedOperation<List<BlobDescription>>(request);
 
-            request.SetCompleteCallback( (r)=> OnUserBlobsRetrieved(r, op,onUserBlobsRetreived)  );
+            request.SetCompleteCallback( (r)=> OnUserBlobsRetrieved(r, op,onUserBlobsRetrieved)  );
 			m_requestManager.SendRequest(request);
             return op;
         }
@@ -93,7 +93,7 @@ namespace MelriLor.PCubed.Services
             return op;
         }
 
-        void OnNewBlobRetrieved(Request r, AsyncPCubedOperation<BlobDescription> op, Action<BlobDescription> onNewBlobRetreived)
+        void OnNewBlobRetrieved(Request r, AsyncPCubedOperation<BlobDescription> op, Action<BlobDescription> onNewBlobRetrieved)
         {
             BlobDescription result = null;
             if (r.IsSuccessful)
@@ -102,13 +102,13 @@ namespace MelriLor.PCubed.Services
             }
             op.Complete(result);
 
-            if (onNewBlobRetreived != null)
+            if (onNewBlobRetrieved != null)
             {
-                onNewBlobRetreived.Invoke(result);
+                onNewBlobRetrieved.Invoke(result);
             }
         }
 
-        void OnUserBlobsRetrieved(Request r, AsyncPCubedOperation<List<BlobDescription>> op, Action<List<BlobDescription>> onUserBlobsRetreived)
+        void OnUserBlobsRetrieved(Request r, AsyncPCubedOperation<List<BlobDescription>> op, Action<List<BlobDescription>> onUserBlobsRetrieved)
         {
             List<BlobDescription> result = null;
             IList<object> blobList = null;
@@ -130,9 +130,9 @@ namespace MelriLor.PCubed.Services
             }
             op.Complete(result);
 
-            if (onUserBlobsRetreived != null)
+            if (onUserBlobsRetrieved != null)
             {
-                onUserBlobsRetreived.Invoke(result);
+                onUserBlobsRetrieved.Invoke(result);
             }
         }
 

@@ -84,7 +84,7 @@ namespace MelriLor.PCubed.Services
 		/// binds to one of the bool parameters, so callers that skip the flags must name the
 		/// callback.
 		/// </summary>
-		public AsyncPCubedOperation<LeaderboardReadResult> RequestLeaderboard(ScoreRequestType type, string leaderboardName, int maxResults, bool withPublicUserState = false, bool withScoreMetadata = false , bool forceRetreiveUserPartition = false, System.Action<LeaderboardReadResult> callback = null )
+		public AsyncPCubedOperation<LeaderboardReadResult> RequestLeaderboard(ScoreRequestType type, string leaderboardName, int maxResults, bool withPublicUserState = false, bool withScoreMetadata = false , bool forceRetrieveUserPartition = false, System.Action<LeaderboardReadResult> callback = null )
 		{
 			if( m_userService == null || !m_userService.IsCurrentUserAuthenticated )
 			{
@@ -101,7 +101,7 @@ namespace MelriLor.PCubed.Services
 				{ "type",      	s_scoreRequestMapping[type] },
 				{ "max_results", maxResults },
 				{ "with_states", withPublicUserState },
-				{ "force_get_partition", forceRetreiveUserPartition },
+				{ "force_get_partition", forceRetrieveUserPartition },
 				{ "score_metadata", withScoreMetadata }
 			} );
 

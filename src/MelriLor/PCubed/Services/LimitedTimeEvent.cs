@@ -37,11 +37,11 @@ namespace MelriLor.PCubed.Services
 				   Helpers.TryGetTypedValue< int >( dataTree, "id", out int id ) &&
 				   Helpers.TryGetTypedValue< string >( dataTree, "name", out string name ) )
 				{
-					LTELeaderboard lte = new LTELeaderboard();
-					lte.ID = id;
-					lte.Name = name;
+					LTELeaderboard leaderboard = new LTELeaderboard();
+					leaderboard.ID = id;
+					leaderboard.Name = name;
 
-					return lte;
+					return leaderboard;
 				}
 
 				return null;
@@ -140,11 +140,10 @@ namespace MelriLor.PCubed.Services
 					}
 				}
 
-				// The leaderboards variable is reused here to hold the rewards list.
-				if( Helpers.TryGetTypedValue< IList<object> >(dataTree, "rewards", out leaderboards ) )
+				if( Helpers.TryGetTypedValue< IList<object> >(dataTree, "rewards", out IList<object> rewards ) )
 				{
 					Rewards = new List< Reward >();
-					foreach( object rw in leaderboards )
+					foreach( object rw in rewards )
 					{
 						Reward reward = Reward.CreateFromDataTree( rw as IDictionary< string, object > );
 						if( reward != null )
@@ -192,10 +191,8 @@ namespace MelriLor.PCubed.Services
 		{
 			// A DateTime from an epoch conversion formats zzz from the local time zone.
 			string dateFormat = "MMMM dd, yyyy H:mm:ss zzz";
-			string asString = string.Format("[LimitedTimeEvent: ID={0}, Type={1}, StartTime={2}, EndTime={3}, Data={4}, Hash={5}]", 
-			                                ID, Type, StartTime.ToString( dateFormat ), EndTime.ToString( dateFormat ), Data, Hash);
-			
-			return asString;
+			return string.Format("[LimitedTimeEvent: ID={0}, Type={1}, StartTime={2}, EndTime={3}, Data={4}, Hash={5}]", 
+			                     ID, Type, StartTime.ToString( dateFormat ), EndTime.ToString( dateFormat ), Data, Hash);
 		}
 	}
 }

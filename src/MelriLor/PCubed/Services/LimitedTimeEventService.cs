@@ -142,13 +142,13 @@ namespace MelriLor.PCubed.Services
             List<int> toPurge = new List<int>();
             DateTime threshold = timeService.ComputedCurrentServerTime - TimeSpan.FromDays(withDaysGrace);
 
-            foreach(LimitedTimeEvent it in m_events.Values)
+            foreach(LimitedTimeEvent lte in m_events.Values)
             {
-                if (excluded != null && excluded.Contains(it.ID))
+                if (excluded != null && excluded.Contains(lte.ID))
                     continue;
 
-                if (it.EndTime < threshold)
-                    toPurge.Add(it.ID);
+                if (lte.EndTime < threshold)
+                    toPurge.Add(lte.ID);
             }
 
             PurgeEvents(toPurge);
@@ -256,27 +256,27 @@ namespace MelriLor.PCubed.Services
         /// Precondition: every id in the list is a key of m_events, or the indexer throws;
         /// RefreshEvents only passes ids it found in the cache.
         /// </summary>
-        private AsyncPCubedOperation<IEnumerable<LimitedTimeEvent>> DoCacheValidationCheck(List<int> cachedHashesToCheck, List<int> uncachedEventIds, System.Action<IEnumerable<LimitedTimeEvent>> eventDataReceived = null)
+        private AsyncPCubedOperation<IEnumerable<LimitedTimeEvent>> DoCacheValidationCheck(List<int> cachedEventIdsToCheck, List<int> uncachedEventIds, System.Action<IEnumerable<LimitedTimeEvent>> eventDataReceived = null)
         {
             Request request = new Request(GetServiceURL("hashes/valid"), m_userService.CurrentUser);
             var op = new MultiPartAsyncPCubedOperation<IEnumerable<LimitedTimeEvent>>(request);
 
             Dictionary<string,string> cachedHashes = new Dictionary<string, string>();
-            foreach(int id in cachedHashesToCheck)
+            foreach(int id in cachedEventIdsToCheck)
             {
                 cachedHashes[id.ToString()] = m_events[id].Hash;
             }
 
             request.SetArgument("hashes", cachedHashes);
 
-            request.SetCompleteCallback((req)=>{ OnCacheResultsReceived(req, cachedHashesToCheck, uncachedEventIds,op,eventDataReceived); });
+            request.SetCompleteCallback((req)=>{ OnCacheResultsReceived(req, cachedEventIdsToCheck, uncachedEventIds,op,eventDataReceived); });
             m_requestManager.SendRequest(request);
 
             return op;
         }
 
         private AsyncPCubedOperation<IEnumerable<LimitedTimeEvent>> DoActualEventRefresh(List<int> eventIds, 
-                                                                                         List<int> additionalEventsToReturn, 
+                                                                                         List<int> additionalEventIdsToReturn, 
                                                                                          MultiPartAsyncPCubedOperation<IEnumerable<LimitedTimeEvent>> existingOp = null,
                                                                                          System.Action<IEnumerable<LimitedTimeEvent>> eventDataReceived = null)
         {
@@ -294,7 +294,7 @@ namespace MelriLor.PCubed.Services
             }
 
             request.SetArgument("ids", eventIds);
-            request.SetCompleteCallback((req)=>{ OnEventsRetreived(req, additionalEventsToReturn,op, eventDataReceived); });
+            request.SetCompleteCallback((req)=>{ OnEventsRetrieved(req, additionalEventIdsToReturn,op, eventDataReceived); });
             m_requestManager.SendRequest(request);
 
             return op;
@@ -362,16 +362,16 @@ namespace MelriLor.PCubed.Services
         /// than a partial list. The cache is written to disk after the callbacks run, on success
         /// and on failure alike.
         /// </summary>
-        private void OnEventsRetreived(Request req, List<int> additonalEventsToReturn, AsyncPCubedOperation<IEnumerable<LimitedTimeEvent>> op, System.Action<IEnumerable<LimitedTimeEvent>> eventDataReceived)
+        private void OnEventsRetrieved(Request req, List<int> additionalEventIdsToReturn, AsyncPCubedOperation<IEnumerable<LimitedTimeEvent>> op, System.Action<IEnumerable<LimitedTimeEvent>> eventDataReceived)
         {
             List<LimitedTimeEvent> retEvents = null;
 
-            IList<object> lteNode;
-            if (req.IsSuccessful && req.ResponseData.TryGetTypedValue<IList<object>>("events", out lteNode))
+            IList<object> eventNodes;
+            if (req.IsSuccessful && req.ResponseData.TryGetTypedValue<IList<object>>("events", out eventNodes))
             {
                 retEvents = new List<LimitedTimeEvent>();
 
-                foreach(object lteDesc in lteNode)
+                foreach(object lteDesc in eventNodes)
                 {
                     if (lteDesc is IDictionary<string,object>)
                     {
@@ -388,9 +388,9 @@ namespace MelriLor.PCubed.Services
             }
             // The unchanged cached events are added only when the server did not return that id,
             // which keeps any id from appearing twice.
-            if (additonalEventsToReturn!=null && retEvents != null)
+            if (additionalEventIdsToReturn!=null && retEvents != null)
             {
-                foreach(int eventId in additonalEventsToReturn)
+                foreach(int eventId in additionalEventIdsToReturn)
                 {
                     // if it's not in the returned list from the server, add it if we have it in cache!
                     if (!retEvents.Exists(lte =>  { return lte.ID == eventId; } ))
@@ -481,10 +481,10 @@ namespace MelriLor.PCubed.Services
         /// </summary>
         void LoadEventsFromDisc()
         {
-            DictionaryValue dv;
-            if (KeyValueStorage.TryGetKeyValue(c_lteStorageKey, out dv))
+            DictionaryValue storedEvents;
+            if (KeyValueStorage.TryGetKeyValue(c_lteStorageKey, out storedEvents))
             {
-                foreach(var item in dv)
+                foreach(var item in storedEvents)
                 {
                     int key = 0;
                     if (Int32.TryParse(item.Key, out key))

@@ -147,7 +147,7 @@ namespace MelriLor.PCubed.Services
         public AsyncPCubedOperation<bool> MarkMessageRead(System.Action<bool, int> messageMarkedRead)
         {
             // The recipient type argument is dropped to fit the older two-argument delegate.
-            return MarkMessageRead((a1, a2, a3) => messageMarkedRead(a1, a2));
+            return MarkMessageRead((success, messageId, recipientType) => messageMarkedRead(success, messageId));
         }
 
         public AsyncPCubedOperation<bool> MarkMessageRead( System.Action<bool, int, MessageRecipientType> messageMarkedRead = null)

@@ -164,19 +164,19 @@ namespace MelriLor.PCubed.Services
                 // decode app messages
                 if (req.ResponseData.TryGetTypedValue<IList<object>>("app", out messagesNode))
                 {
-                    ProcessMessageList(messagesNode as IList<object>, Message.MessageRecipientType.App, m_appMessages);
+                    ProcessMessageList(messagesNode, Message.MessageRecipientType.App, m_appMessages);
                 }
                 // user messages
                 if (req.ResponseData.TryGetTypedValue<IList<object>>("user", out messagesNode))
                 {
                     // User messages are stamped with the current user's id as the recipient; app
                     // and alliance messages use the default of zero.
-                    ProcessMessageList(messagesNode as IList<object>, Message.MessageRecipientType.User, m_userMessages, m_userService.CurrentUser.PCubedID);
+                    ProcessMessageList(messagesNode, Message.MessageRecipientType.User, m_userMessages, m_userService.CurrentUser.PCubedID);
                 }
                 // alliance messages
                 if (req.ResponseData.TryGetTypedValue<IList<object>>("alliance", out messagesNode))
                 {
-                    ProcessMessageList(messagesNode as IList<object>, Message.MessageRecipientType.Alliance, m_allianceMessages);
+                    ProcessMessageList(messagesNode, Message.MessageRecipientType.Alliance, m_allianceMessages);
                 }
             }
 

@@ -105,7 +105,7 @@ namespace MelriLor.PCubed.Services
 			// otherwise pending local changes are pushed as an update instead.
 			if (force || AllDataRevisionsSynced)
 			{
-				Request req = new Request("/user/state/load", m_userService.CurrentUser);
+				Request req = new Request(LoadURL, m_userService.CurrentUser);
 				AsyncPCubedOperation<SynchroniseResult> op = new AsyncPCubedOperation<SynchroniseResult>(req);
 				req.SetCompleteCallback(delegate(Request r)
 				{
@@ -117,7 +117,7 @@ namespace MelriLor.PCubed.Services
 				m_requestManager.SendRequest(req);
 				return op;
 			}
-			return PerformUpdate("/user/state/update", m_localUserStateKey, syncFinishedAction);
+			return PerformUpdate(UpdateURL, m_localUserStateKey, syncFinishedAction);
 		}
 
 		public AsyncPCubedOperation<SynchroniseResult> Resolve(ResolveChoice resolveAction, SynchroniseFinished syncFinishedAction = null)
@@ -136,23 +136,23 @@ namespace MelriLor.PCubed.Services
 				InvokeSyncFinished(syncFinishedAction, op, success: true);
 				return op;
 			}
-			return PerformUpdate("/user/state/resolve", m_serverUserStateKey, syncFinishedAction);
+			return PerformUpdate(ResolveURL, m_serverUserStateKey, syncFinishedAction);
 		}
 
 		public void StoreLocalDataLocally()
 		{
 			// The version key is written every time, while the data itself is rewritten only when
 			// memory is ahead of disc.
-			KeyValueStorage.SetValue("pcub:us:ver", m_localUserStateKey);
+			KeyValueStorage.SetValue(StorageCurrentDataVersionKey, m_localUserStateKey);
 			if (m_dataRevisionOnDisc != m_dataRevisionInMemory)
 			{
 				string value = JSON.Serialise(m_localUserState, do_pretty_print: false, is_nested: false);
-				KeyValueStorage.SetValue("pcub:us:curr", value);
+				KeyValueStorage.SetValue(StorageCurrentDataKey, value);
 				m_dataRevisionOnDisc = m_dataRevisionInMemory;
 			}
 			// Stores 1 only when the disc copy matches the server-confirmed revision;
 			// LoadLocalData reads this back to decide whether the copy needs resending.
-			KeyValueStorage.SetValue("pcub:us:synced", (m_dataRevisionOnDisc != m_dataRevisionConfirmedServer) ? 0 : 1);
+			KeyValueStorage.SetValue(StorageCurrentSyncKey, (m_dataRevisionOnDisc != m_dataRevisionConfirmedServer) ? 0 : 1);
 			KeyValueStorage.Flush();
 		}
 
@@ -193,10 +193,10 @@ namespace MelriLor.PCubed.Services
 				InvokeSyncFinished(syncFinishedAction, op, success: false);
 				return;
 			}
-			if (!Helpers.TryGetTypedValue(request.ResponseData, "state", out Dictionary<string, object> value) || !Helpers.TryGetTypedValue(value, "version", out string value2) || !Helpers.TryGetTypedValue(value, "data", out Dictionary<string, object> value3))
+			if (!Helpers.TryGetTypedValue(request.ResponseData, "state", out Dictionary<string, object> stateNode) || !Helpers.TryGetTypedValue(stateNode, "version", out string version) || !Helpers.TryGetTypedValue(stateNode, "data", out Dictionary<string, object> stateData))
 			{
 				// With no state object the read fails; an incomplete one is judged by the local copy.
-				if (value == null)
+				if (stateNode == null)
 				{
 					InvokeSyncFinished(syncFinishedAction, op, success: false);
 				}
@@ -213,14 +213,14 @@ namespace MelriLor.PCubed.Services
 			}
 			else if (IsLocalUserStateEmpty || GetRemoteDataChangedButShouldAutoAccept(discRevisionPriorToRead))
 			{
-				m_localUserStateKey = value2;
-				m_localUserState = value3;
+				m_localUserStateKey = version;
+				m_localUserState = stateData;
 				ResetDataRevisions();
 				ForceLocalWriteWithConfirmedSync();
 				CurrentSyncState = SyncState.UpToDate;
 				InvokeSyncFinished(syncFinishedAction, op, success: true);
 			}
-			else if (value2 == m_localUserStateKey)
+			else if (version == m_localUserStateKey)
 			{
 				CurrentSyncState = SyncState.UpToDate;
 				InvokeSyncFinished(syncFinishedAction, op, success: true);
@@ -228,8 +228,8 @@ namespace MelriLor.PCubed.Services
 			else
 			{
 				// Differing versions with unsent local data are kept side by side for Resolve.
-				m_serverUserStateKey = value2;
-				m_serverUserState = value3;
+				m_serverUserStateKey = version;
+				m_serverUserState = stateData;
 				CurrentSyncState = SyncState.ConflictedLocal;
 				InvokeSyncFinished(syncFinishedAction, op, success: false);
 			}
@@ -248,9 +248,9 @@ namespace MelriLor.PCubed.Services
 				CurrentSyncState = SyncState.LocalOnly;
 				InvokeSyncFinished(syncFinishedAction, op, success: false);
 			}
-			else if (Helpers.TryGetTypedValue(request.ResponseData, "state", out Dictionary<string, object> value) && Helpers.TryGetTypedValue(value, "version", out string value2))
+			else if (Helpers.TryGetTypedValue(request.ResponseData, "state", out Dictionary<string, object> stateNode) && Helpers.TryGetTypedValue(stateNode, "version", out string version))
 			{
-				m_localUserStateKey = value2;
+				m_localUserStateKey = version;
 				// Confirms the revision that was on disc when the update was sent, so edits made
 				// later stay unconfirmed.
 				m_dataRevisionConfirmedServer = discRevisionPriorToWrite;
@@ -262,11 +262,11 @@ namespace MelriLor.PCubed.Services
 			{
 				// A reply without a new version is read as a conflict, and its server copy is held
 				// for Resolve.
-				Helpers.TryGetTypedValue(request.ResponseData, "conflict", out Dictionary<string, object> value3);
-				Helpers.TryGetTypedValue(value3, "version", out value2);
-				Helpers.TryGetTypedValue(value3, "data", out Dictionary<string, object> value4);
-				m_serverUserStateKey = value2;
-				m_serverUserState = value4;
+				Helpers.TryGetTypedValue(request.ResponseData, "conflict", out Dictionary<string, object> conflictNode);
+				Helpers.TryGetTypedValue(conflictNode, "version", out version);
+				Helpers.TryGetTypedValue(conflictNode, "data", out Dictionary<string, object> conflictData);
+				m_serverUserStateKey = version;
+				m_serverUserState = conflictData;
 				CurrentSyncState = SyncState.ConflictedServer;
 				InvokeSyncFinished(syncFinishedAction, op, success: false);
 			}
@@ -317,19 +317,19 @@ namespace MelriLor.PCubed.Services
 
 		private void LoadLocalData()
 		{
-			string text = (string)KeyValueStorage.GetValue("pcub:us:ver", string.Empty);
-			int num = (int)KeyValueStorage.GetValue("pcub:us:synced", 0);
-			string text2 = (string)KeyValueStorage.GetValue("pcub:us:curr", string.Empty);
-			if (!string.IsNullOrEmpty(text2))
+			string storedVersion = (string)KeyValueStorage.GetValue(StorageCurrentDataVersionKey, string.Empty);
+			int storedSynced = (int)KeyValueStorage.GetValue(StorageCurrentSyncKey, 0);
+			string storedJson = (string)KeyValueStorage.GetValue(StorageCurrentDataKey, string.Empty);
+			if (!string.IsNullOrEmpty(storedJson))
 			{
-				m_localUserStateKey = text;
+				m_localUserStateKey = storedVersion;
 				// An unsynced saved copy loads as revision 1 against a confirmed revision of 0, so
 				// the next Synchronise pushes it rather than reading.
-				m_dataRevisionOnDisc = ((num == 1) ? 0 : 1);
+				m_dataRevisionOnDisc = ((storedSynced == 1) ? 0 : 1);
 				m_dataRevisionInMemory = m_dataRevisionOnDisc;
 				// A stored value that is not a dictionary deserialises to null here, which
 				// IsLocalUserStateEmpty treats as empty.
-				m_localUserState = (JSON.Deserialise(text2) as Dictionary<string, object>);
+				m_localUserState = (JSON.Deserialise(storedJson) as Dictionary<string, object>);
 			}
 		}
 

@@ -126,16 +126,16 @@ namespace MelriLor.PCubed.Services
 				list = new List<PublicUserState>();
 				// On success with no "states" entry the result is an empty list; on failure it is
 				// null.
-				if (Helpers.TryGetTypedValue(request.ResponseData, "states", out IList<object> value))
+				if (Helpers.TryGetTypedValue(request.ResponseData, "states", out IList<object> stateNodes))
 				{
-					for (int i = 0; i < value.Count; i++)
+					for (int i = 0; i < stateNodes.Count; i++)
 					{
-						IDictionary<string, object> dictionary = value[i] as IDictionary<string, object>;
+						IDictionary<string, object> dictionary = stateNodes[i] as IDictionary<string, object>;
 						// Entries that are not dictionaries or lack an id or state are skipped
 						// without failing the batch.
-						if (dictionary != null && Helpers.TryGetTypedValue(dictionary, "id", out long value2) && Helpers.TryGetTypedValue(dictionary, "state", out string value3))
+						if (dictionary != null && Helpers.TryGetTypedValue(dictionary, "id", out long userId) && Helpers.TryGetTypedValue(dictionary, "state", out string state))
 						{
-							list.Add(UpdateState(value2, value3));
+							list.Add(UpdateState(userId, state));
 						}
 					}
 				}
@@ -150,15 +150,15 @@ namespace MelriLor.PCubed.Services
 		private PublicUserState UpdateState(long userID, string state)
 		{
 			// Reuses the cached object, so references callers already hold see the new state.
-			if (!m_states.TryGetValue(userID, out PublicUserState value))
+			if (!m_states.TryGetValue(userID, out PublicUserState userState))
 			{
-				value = new PublicUserState();
-				value.UserID = userID;
-				m_states[userID] = value;
+				userState = new PublicUserState();
+				userState.UserID = userID;
+				m_states[userID] = userState;
 			}
-			value.LastReadTime = UnityEngine.Time.realtimeSinceStartup;
-			value.State = state;
-			return value;
+			userState.LastReadTime = UnityEngine.Time.realtimeSinceStartup;
+			userState.State = state;
+			return userState;
 		}
 	}
 }

@@ -30,7 +30,7 @@ namespace MelriLor.PCubed.Services
 
 		private Dictionary<string, string> m_kvpData = new Dictionary<string, string>();
 
-		private PayloadDescription m_payloadData;
+		private PayloadDescription m_payloadDescription;
 
 		public string Name => m_name;
 
@@ -61,7 +61,7 @@ namespace MelriLor.PCubed.Services
 
 		public Dictionary<string, string> ResourceData => m_kvpData;
 
-		public PayloadDescription PayloadDescription => m_payloadData;
+		public PayloadDescription PayloadDescription => m_payloadDescription;
 
 		public UnityEngine.WWW Payload
 		{
@@ -90,18 +90,18 @@ namespace MelriLor.PCubed.Services
 
 		public bool LoadFromDataTree(IDictionary<string, object> dataTree, bool online)
 		{
-			if (!Helpers.TryGetTypedValue(dataTree, "resource_version", out string value) || !Helpers.TryGetTypedValue(dataTree, "resource_name", out string value2))
+			if (!Helpers.TryGetTypedValue(dataTree, "resource_version", out string version) || !Helpers.TryGetTypedValue(dataTree, "resource_name", out string name))
 			{
 				return false;
 			}
-			m_version = value;
-			m_name = value2;
-			if (Helpers.TryGetTypedValue(dataTree, "key_values", out IDictionary<string, object> value3))
+			m_version = version;
+			m_name = name;
+			if (Helpers.TryGetTypedValue(dataTree, "key_values", out IDictionary<string, object> keyValues))
 			{
 				// Earlier values are cleared only when the tree has a key_values map; without one
 				// the old values stay.
 				m_kvpData.Clear();
-				foreach (KeyValuePair<string, object> item in value3)
+				foreach (KeyValuePair<string, object> item in keyValues)
 				{
 					// Non-string values are dropped, so numbers or nested maps never reach
 					// ResourceData.
@@ -112,21 +112,21 @@ namespace MelriLor.PCubed.Services
 				}
 			}
 			m_resourceState = ((!online) ? ResourceState.LoadedOffline : ResourceState.LoadedOnline);
-			if (Helpers.TryGetTypedValue(dataTree, "payload", null, out IDictionary<string, object> value4))
+			if (Helpers.TryGetTypedValue(dataTree, "payload", null, out IDictionary<string, object> payloadNode))
 			{
-				PayloadDescription payloadDescription = PayloadDescription.CreateFromDataTree(value4);
+				PayloadDescription payloadDescription = PayloadDescription.CreateFromDataTree(payloadNode);
 				// A new download is needed only when the hash or CRC changes; an identical
 				// description keeps the existing download.
-				if (m_payloadData == null || m_payloadData.Hash != payloadDescription.Hash || m_payloadData.CRC != payloadDescription.CRC)
+				if (m_payloadDescription == null || m_payloadDescription.Hash != payloadDescription.Hash || m_payloadDescription.CRC != payloadDescription.CRC)
 				{
-					m_payloadData = payloadDescription;
+					m_payloadDescription = payloadDescription;
 					Payload = null;
 				}
 			}
 			else
 			{
 				// A tree with no payload entry removes any earlier payload and its download.
-				m_payloadData = null;
+				m_payloadDescription = null;
 				Payload = null;
 			}
 			return true;
@@ -143,13 +143,11 @@ namespace MelriLor.PCubed.Services
 			dictionary.Add("resource_name", Name);
 			dictionary.Add("resource_version", Version);
 			dictionary.Add("key_values", kvpTree);
-			Dictionary<string, object> dictionary2 = dictionary;
-			if (m_payloadData != null)
+			if (m_payloadDescription != null)
 			{
-				Dictionary<string, object> dictionary3 = dictionary2;
-				dictionary3["payload"] = m_payloadData.ToDataTree();
+				dictionary["payload"] = m_payloadDescription.ToDataTree();
 			}
-			return dictionary2;
+			return dictionary;
 		}
 
 		public override string ToString()

@@ -98,30 +98,30 @@ namespace MelriLor.PCubed.Services
 
             var op = new AsyncPCubedOperation<bool>(req);
 
-            req.SetCompleteCallback((authReq) =>
+            req.SetCompleteCallback((request) =>
             {
-                OnConfigsRetreived(authReq, op, onConfigsRetrieved);
+                OnConfigsRetrieved(request, op, onConfigsRetrieved);
             });
 
             m_requestManager.SendRequest(req);
             return(op);
         }
 
-        private void OnConfigsRetreived(Request req, AsyncPCubedOperation<bool> retreivedOp, Action<bool> onConfigsRetrieved)
+        private void OnConfigsRetrieved(Request req, AsyncPCubedOperation<bool> retrievedOp, Action<bool> onConfigsRetrieved)
         {
             bool anyLoaded = false;
-            IList<Object> r;
+            IList<Object> resourceList;
             // On failure, or with no "resources" list, the current resources and the offline cache
             // stay untouched and false is reported.
-            if (req.IsSuccessful && req.ResponseData.TryGetTypedValue<IList<Object>>("resources", out r))
+            if (req.IsSuccessful && req.ResponseData.TryGetTypedValue<IList<Object>>("resources", out resourceList))
             {
                 anyLoaded = true;
                 Dictionary<String, RemoteConfigResource> resources = new Dictionary<String, RemoteConfigResource>();
                 List<IDictionary<String, Object>> offlineResources = new List<IDictionary<string, object>>();
 
-                for (int i = 0; i < r.Count; ++i)
+                for (int i = 0; i < resourceList.Count; ++i)
                 {
-                    IDictionary<String, Object> resourceData = r[i] as IDictionary<String, Object>;
+                    IDictionary<String, Object> resourceData = resourceList[i] as IDictionary<String, Object>;
                     String resourceName = string.Empty;
                     if (resourceData != null && resourceData.TryGetTypedValue<String>("resource_name", out resourceName))
                     {
@@ -138,7 +138,7 @@ namespace MelriLor.PCubed.Services
                             // Resources missing from the response, or failing to load, are
                             // dropped, because m_resources is replaced by this dictionary.
                             resources[res.Name] = res;
-                            offlineResources.Add((IDictionary<String, Object>)res.ToDataTree());
+                            offlineResources.Add(res.ToDataTree());
                         }
                         else
                         {
@@ -157,11 +157,11 @@ namespace MelriLor.PCubed.Services
             // True even for an empty list, which then completes at once with success.
             if (anyLoaded)
             {
-                DownloadConfigPayloads(true, retreivedOp, onConfigsRetrieved);
+                DownloadConfigPayloads(true, retrievedOp, onConfigsRetrieved);
             }
             else
             {
-                retreivedOp.Complete(false);
+                retrievedOp.Complete(false);
                 if (onConfigsRetrieved != null)
                 {
                     onConfigsRetrieved(false);

@@ -38,7 +38,7 @@ namespace MelriLor.PCubed.Services
         /// <summary>
         /// Offset plus local epoch seconds, e.g. offset 120 and local 1000 gives 1120.
         /// </summary>
-        public long ComputedCurrentServerTimeRaw { get { return (long)((long)LocalToServerOffsetRaw + (DateTime.UtcNow - Helpers.EpochTimeStamp).TotalSeconds); } }
+        public long ComputedCurrentServerTimeRaw { get { return (long)(LocalToServerOffsetRaw + (DateTime.UtcNow - Helpers.EpochTimeStamp).TotalSeconds); } }
         public DateTime ComputedCurrentServerTime { get { return Helpers.EpochTimeToUTCTime(ComputedCurrentServerTimeRaw); } }
 
         public long LocalToServerOffsetRaw { get; private set; }

@@ -17,7 +17,7 @@ namespace MelriLor.PCubed.Services
         /// <summary>
         /// A UserService list callback, usually used when the caller doesn't immediately need the service.
         /// </summary>
-        public delegate void UserServiceListCallback(bool success, IList<User> user, RequestStatus error);
+        public delegate void UserServiceListCallback(bool success, IList<User> users, RequestStatus error);
 
         /// <summary>
         /// Null until a login, upgrade or attach succeeds; Logout sets it back to null. Creating a

@@ -31,12 +31,12 @@ namespace MelriLor.PCubed.Tasks
 
         public State CurrentState { get { return m_currentState; } protected set { m_currentState = value; } }
 
-        public virtual void Start(ServerTaskMachine runner)
+        public virtual void Start(ServerTaskMachine machine)
         {
             m_currentState = State.Active;
         }
 
-        public virtual void Update(ServerTaskMachine runner)
+        public virtual void Update(ServerTaskMachine machine)
         {
         }
 
@@ -44,7 +44,7 @@ namespace MelriLor.PCubed.Tasks
         /// Called on leaving the task, before the next task starts, so subclasses write their
         /// results into the machine metadata here for the next step to read.
         /// </summary>
-        public virtual void Finish(ServerTaskMachine runner)
+        public virtual void Finish(ServerTaskMachine machine)
         {
             m_currentState = State.Inactive;
         }
@@ -81,9 +81,9 @@ namespace MelriLor.PCubed.Tasks
         /// AddServerTask must have been called first, or m_firstTask is null. The first task starts
         /// right away, so a task that finishes inside Start is only acted on at the next Update.
         /// </summary>
-        public void Begin(Action<ServerTaskMachine> taskMachineResult, Dictionary<string, object> machineMetaData, bool systemRun=true)
+        public void Begin(Action<ServerTaskMachine> onFinished, Dictionary<string, object> machineMetaData, bool systemRun=true)
         {
-            m_onFinished = taskMachineResult;
+            m_onFinished = onFinished;
             this.TaskResult = Result.Undetermined;
             // A passed-in dictionary is used as is, not copied, so tasks write their results into
             // the caller's dictionary.

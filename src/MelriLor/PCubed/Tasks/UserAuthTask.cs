@@ -15,19 +15,19 @@ namespace MelriLor.PCubed.Tasks
         {
         }
 
-        public override void Start(ServerTaskMachine runner)
+        public override void Start(ServerTaskMachine machine)
         {
-            base.Start(runner);
+            base.Start(machine);
 
             // Either key may be missing; the out values then fall back to their defaults.
-            runner.MachineMetaData.TryGetTypedValue("user", out m_targetUser);
-            runner.MachineMetaData.TryGetTypedValue("service", out m_service);
+            machine.MachineMetaData.TryGetTypedValue("user", out m_targetUser);
+            machine.MachineMetaData.TryGetTypedValue("service", out m_service);
 
             // If there is a display target user and service is not set, set it as the users's first auth
             if (m_targetUser != null && string.IsNullOrEmpty(m_service))
             {
                 m_service = m_targetUser.PrimaryAuthService.Type;
-                runner.MachineMetaData["service"] = m_service;
+                machine.MachineMetaData["service"] = m_service;
             }
             
             // Check out the authentication service
@@ -45,14 +45,14 @@ namespace MelriLor.PCubed.Tasks
             authService.AuthenticateUser(true, this.OnAuthenticated);
         }
 
-        public override void Finish(ServerTaskMachine runner)
+        public override void Finish(ServerTaskMachine machine)
         {
-            base.Finish(runner);
+            base.Finish(machine);
 
             // Written out only on success; otherwise any token already in the metadata stays.
             if (!string.IsNullOrEmpty(m_token))
             {
-                runner.MachineMetaData["token"] = m_token;
+                machine.MachineMetaData["token"] = m_token;
             }
         }
 

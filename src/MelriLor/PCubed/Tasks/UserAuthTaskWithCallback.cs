@@ -14,10 +14,10 @@ namespace MelriLor.PCubed.Tasks
             m_onUserAuthFinished = onUserAuthFinished;
         }
 
-        public override void Finish(ServerTaskMachine runner)
+        public override void Finish(ServerTaskMachine machine)
         {
             bool success = CurrentState == State.Success;
-            base.Finish(runner);
+            base.Finish(machine);
             if (m_onUserAuthFinished != null)
             {
                 m_onUserAuthFinished(success);

@@ -13,13 +13,13 @@ namespace MelriLor.PCubed.Tasks
         {
         }
 
-        public override void Start(ServerTaskMachine runner)
+        public override void Start(ServerTaskMachine machine)
         {
-            base.Start(runner);
+            base.Start(machine);
 
             // With a user already in the metadata, nothing goes to the server; otherwise an
             // anonymous user is created.
-            if(runner.MachineMetaData.TryGetTypedValue("user", out m_storedUser) && m_storedUser != null)
+            if(machine.MachineMetaData.TryGetTypedValue("user", out m_storedUser) && m_storedUser != null)
             {
                 // We are good to login.
                 CurrentState = State.Success;
@@ -31,19 +31,19 @@ namespace MelriLor.PCubed.Tasks
             }
         }
 
-        public override void Finish(ServerTaskMachine runner)
+        public override void Finish(ServerTaskMachine machine)
         {
-            base.Finish(runner);
+            base.Finish(machine);
             // Null unless the create call has returned.
-            runner.RelevantRequestStatus = m_requestStatus;
+            machine.RelevantRequestStatus = m_requestStatus;
             
             // Sets "service" and "token" from the primary sign-in of the user, ready for the login
             // task that follows.
             if (m_storedUser != null)
             {
-                runner.MachineMetaData["user"] = m_storedUser;
-                runner.MachineMetaData["service"] = m_storedUser.PrimaryAuthService.Type;
-                runner.MachineMetaData["token"] = m_storedUser.PrimaryAuthService.Token;
+                machine.MachineMetaData["user"] = m_storedUser;
+                machine.MachineMetaData["service"] = m_storedUser.PrimaryAuthService.Type;
+                machine.MachineMetaData["token"] = m_storedUser.PrimaryAuthService.Token;
             }
         }
 

@@ -8,9 +8,9 @@ namespace MelriLor.PCubed.Tasks
         {
         }
 
-        public override void Start(ServerTaskMachine runner)
+        public override void Start(ServerTaskMachine machine)
         {
-            base.Start(runner);
+            base.Start(machine);
             UserService service = CoreObjectManager.ServiceManager.GetService<UserService>();
             // Requires both an authenticated current user and an anonymous flag on that user.
             bool isAnonymous = service.IsCurrentUserAuthenticated && service.CurrentUser.IsAnonymous;

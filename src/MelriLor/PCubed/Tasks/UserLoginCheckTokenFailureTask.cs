@@ -9,13 +9,13 @@ namespace MelriLor.PCubed.Tasks
         {
         }
 
-        public override void Start(ServerTaskMachine runner)
+        public override void Start(ServerTaskMachine machine)
         {
-            base.Start(runner);
+            base.Start(machine);
 
             // Succeeds only on the Facebook or Google invalid-token errors; any other status, or
             // none, leads down the failure branch.
-            if (runner.RelevantRequestStatus != null && (runner.RelevantRequestStatus.PCubedError == Error.InvalidFacebookToken || runner.RelevantRequestStatus.PCubedError == Error.InvalidGoogleToken))
+            if (machine.RelevantRequestStatus != null && (machine.RelevantRequestStatus.PCubedError == Error.InvalidFacebookToken || machine.RelevantRequestStatus.PCubedError == Error.InvalidGoogleToken))
             {
                 CurrentState = State.Success;
             }

@@ -20,14 +20,14 @@ namespace MelriLor.PCubed.Tasks
         {
         }
 
-        public override void Start(ServerTaskMachine runner)
+        public override void Start(ServerTaskMachine machine)
         {
-            base.Start(runner);
+            base.Start(machine);
 
             string token = string.Empty;
 
-            runner.MachineMetaData.TryGetTypedValue("token", out token);
-            runner.MachineMetaData.TryGetTypedValue("service", out m_service);
+            machine.MachineMetaData.TryGetTypedValue("token", out token);
+            machine.MachineMetaData.TryGetTypedValue("service", out m_service);
 
             if (!string.IsNullOrEmpty(token) && !string.IsNullOrEmpty(m_service))
             {
@@ -39,15 +39,15 @@ namespace MelriLor.PCubed.Tasks
             }
         }
 
-        public override void Finish(ServerTaskMachine runner)
+        public override void Finish(ServerTaskMachine machine)
         {
-            base.Finish(runner);
+            base.Finish(machine);
             // Stays null after a success, so a later token check sees no error.
-            runner.RelevantRequestStatus = m_requestStatus;
+            machine.RelevantRequestStatus = m_requestStatus;
             
             if(m_targetUser != null)
             {
-                runner.MachineMetaData["user"] = m_targetUser;
+                machine.MachineMetaData["user"] = m_targetUser;
             }
         }
 
