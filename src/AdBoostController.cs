@@ -32,9 +32,9 @@ public class AdBoostController : MonoBehaviour
 	// Use this for initialization
 	void Awake ()
 	{
-	    // A spin is available at wake only when this id equals 7, the same number passed to pay()
-	    // for a spin purchase.
-	    SpinAvailable = AdvertisingManager.AddExMoneyId == 7;
+	    // A spin is available at wake only when this id equals PayID.GGAD_SPIN, the same pay id passed
+	    // to pay() for a spin purchase.
+	    SpinAvailable = AdvertisingManager.AddExMoneyId == (int)PayID.GGAD_SPIN;
 		IsSpinning = false;
 		Popup.OnEnterAnimationEnd += OnEnterAnimationEnd;
 		// These subscriptions are never removed here, so the singletons keep calling this object
@@ -176,10 +176,10 @@ public class AdBoostController : MonoBehaviour
 
 	    // Relies on enum ordering: any state above Offline counts as online.
 	    bool isOnline = NetworkState.CurrentState > ReachabilityState.Offline;
-        bool NexusVideoAvailable = AdvertisingManager.Instance.VideoAvailable;
+        bool videoAvailable = AdvertisingManager.Instance.VideoAvailable;
 
         this.WatchAdButton.interactable = true;
-        if (NexusVideoAvailable && isOnline)
+        if (videoAvailable && isOnline)
         {
             ClickerAnalytics.Instance.ReportCTAEvent(true, "Wheel IVI", "IVI", "Premium");
 	        (WatchAdButton as DCButton).CallToActionEnabled = AdBoostManager.Instance.CurrentMultiplier == 1;
@@ -233,7 +233,7 @@ public class AdBoostController : MonoBehaviour
             // The purchase reuses the video callback, so a completed payment grants the spin the
             // same way a watched video does.
             AdvertisingManager.paySpinResultAction = OnAdvertisementShown;
-            AdvertisingManager.pay(7);
+            AdvertisingManager.pay((int)PayID.GGAD_SPIN);
         }
 
         SoundManager.Instance.StopSound(ClickerSound.wheelBigWin);
@@ -339,7 +339,7 @@ public class AdBoostController : MonoBehaviour
     void Update()
     {
         // Show the paid spin price while no ad is available.
-        if (!AdvertisingManager.isAdAvai())
+        if (!AdvertisingManager.isAdAvailable())
         {
             AdvertisingManager.FindGameObject(WatchAdButton.gameObject, "Text", 1).GetComponent<UnityEngine.UI.Text>().text = StoreManager.GetPriceStr("ggad_spin") +"可再转一次";
             AdvertisingManager.FindGameObject(WatchAdButton.gameObject, "Text", 2).GetComponent<UnityEngine.UI.Text>().text = StoreManager.GetPriceStr("ggad_spin") + "可再转一次";

@@ -34,7 +34,7 @@ public class AdBoostLightController : MonoBehaviour
     /// <summary>
     /// The number of seconds between lightbulb moves.
     /// </summary>
-    float lightMoveSpeed = 0.1f;
+    float lightMoveInterval = 0.1f;
 
     // Use this for initialization
 	void Start ()
@@ -53,7 +53,7 @@ public class AdBoostLightController : MonoBehaviour
             // physics steps rather than frame time.
             lightMoveTimer += Time.deltaTime;
 
-            if ( lightMoveTimer >= lightMoveSpeed)
+            if ( lightMoveTimer >= lightMoveInterval)
             {
                 MoveLights();
                 lightMoveTimer = 0.0f;

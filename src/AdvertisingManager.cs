@@ -19,7 +19,7 @@ public class AdvertisingManager : SingletonInstance<AdvertisingManager>
     {
         get 
         {
-            return isAdAvai();
+            return isAdAvailable();
         }
     }
 
@@ -27,7 +27,7 @@ public class AdvertisingManager : SingletonInstance<AdvertisingManager>
     {
         get 
         {
-            return isAdAvai();
+            return isAdAvailable();
         }
     }
 
@@ -35,7 +35,7 @@ public class AdvertisingManager : SingletonInstance<AdvertisingManager>
     {
         if (onVideoReady != null)
         {
-            onVideoReady.Invoke(isAdAvai());
+            onVideoReady.Invoke(isAdAvailable());
         }
     }
 
@@ -102,15 +102,15 @@ public class AdvertisingManager : SingletonInstance<AdvertisingManager>
     {
         String name = gameObject.name;
         Debug.Log(name + " GetTransform begin -----------------------------------");
-        int numb = gameObject.GetComponentsInChildren<Transform>(true).Length;
-        for (int i = 0; i < numb; i++)
+        int transformCount = gameObject.GetComponentsInChildren<Transform>(true).Length;
+        for (int i = 0; i < transformCount; i++)
         {
-            Transform iniTransform = gameObject.GetComponentsInChildren<Transform>(true)[i].transform;
-            String parentName = iniTransform.name;
-            while (iniTransform.parent != null)
+            Transform current = gameObject.GetComponentsInChildren<Transform>(true)[i].transform;
+            String parentName = current.name;
+            while (current.parent != null)
             {
-                iniTransform = iniTransform.parent;
-                parentName = iniTransform.name + "/" + parentName;
+                current = current.parent;
+                parentName = current.name + "/" + parentName;
             }
             Debug.Log(parentName);
         }
@@ -121,15 +121,15 @@ public class AdvertisingManager : SingletonInstance<AdvertisingManager>
     {
         String name = gameObject.name;
         Debug.Log(name + " GetUITextHave----------------------- begin");
-        int numb = gameObject.GetComponentsInChildren<Text>(true).Length;
-        for (int i = 0; i < numb; i++)
+        int textCount = gameObject.GetComponentsInChildren<Text>(true).Length;
+        for (int i = 0; i < textCount; i++)
         {
-            Transform iniTransform = gameObject.GetComponentsInChildren<Text>(true)[i].transform;
-            String parentName = iniTransform.name;
-            while (iniTransform.parent != null)
+            Transform current = gameObject.GetComponentsInChildren<Text>(true)[i].transform;
+            String parentName = current.name;
+            while (current.parent != null)
             {
-                iniTransform = iniTransform.parent;
-                parentName = iniTransform.name + "/" + parentName;
+                current = current.parent;
+                parentName = current.name + "/" + parentName;
             }
             Debug.Log(gameObject.GetComponentsInChildren<Text>(true)[i].text + "--" + parentName);
         }
@@ -143,18 +143,18 @@ public class AdvertisingManager : SingletonInstance<AdvertisingManager>
         {
             return parent;
         }
-        int nameId = 0;
-        int numb = parent.GetComponentsInChildren<Transform>(true).Length;
-        for (int i = 0; i < numb; i++)
+        int matchCount = 0;
+        int transformCount = parent.GetComponentsInChildren<Transform>(true).Length;
+        for (int i = 0; i < transformCount; i++)
         {
-            Transform iniTransform = parent.GetComponentsInChildren<Transform>(true)[i].transform;
-            if (iniTransform.name.Equals(name))
+            Transform child = parent.GetComponentsInChildren<Transform>(true)[i].transform;
+            if (child.name.Equals(name))
             {
-                if (nameId == index)
+                if (matchCount == index)
                 {
-                    return iniTransform.gameObject;
+                    return child.gameObject;
                 }
-                nameId++;
+                matchCount++;
             }
         }
         return null;
@@ -171,13 +171,13 @@ public class AdvertisingManager : SingletonInstance<AdvertisingManager>
 
     public static void SetGameObjectActiveCircle(GameObject parent, string name, bool active)
     {
-        int numb = parent.GetComponentsInChildren<Transform>(true).Length;
-        for (int i = 0; i < numb; i++)
+        int transformCount = parent.GetComponentsInChildren<Transform>(true).Length;
+        for (int i = 0; i < transformCount; i++)
         {
-            Transform iniTransform = parent.GetComponentsInChildren<Transform>(true)[i].transform;
-            if (iniTransform.name.Equals(name))
+            Transform child = parent.GetComponentsInChildren<Transform>(true)[i].transform;
+            if (child.name.Equals(name))
             {
-                iniTransform.gameObject.SetActive(active);
+                child.gameObject.SetActive(active);
             }
         }
     }
@@ -223,8 +223,8 @@ public class AdvertisingManager : SingletonInstance<AdvertisingManager>
     //1/激励视频
     public static void loadAd(int adId)
     {
-        Debug.Log("ggad:loadAd-" + adId + isAdAvai().ToString());
-        if (!isAdAvai())
+        Debug.Log("ggad:loadAd-" + adId + isAdAvailable().ToString());
+        if (!isAdAvailable())
         {
             if (adId > 0)
             {
@@ -249,7 +249,7 @@ public class AdvertisingManager : SingletonInstance<AdvertisingManager>
             {
                 jc.GetStatic<AndroidJavaObject>("currentActivity").Call("loadBannerAd", adId);
             }
-            else if (adId == 0)
+            else if (adId == adType.ad_interstitial)
             {
                 jc.GetStatic<AndroidJavaObject>("currentActivity").Call("loadInterstitialAd", adId);
             }
@@ -272,11 +272,11 @@ public class AdvertisingManager : SingletonInstance<AdvertisingManager>
     {
         Debug.Log("OnPaySuccess=" + payId);
         int id = int.Parse(payId);
-        if (id < 7)
+        if (id < (int)MelriLor.Store.PayID.GGAD_SPIN)
         {
             Singleton<MelriLor.Store.StoreManager>.Instance.OnPurchaseSucceeded(new MelriLor.Store.Transaction.Builder().SetProduct(MelriLor.Store.StoreManager.GetStoreProduct(MelriLor.Store.StoreManager.GetProductId(int.Parse(payId)))).Build());
         }
-        if (id == 7)
+        if (id == (int)MelriLor.Store.PayID.GGAD_SPIN)
         {
             if (paySpinResultAction != null)
             {
@@ -310,7 +310,7 @@ public class AdvertisingManager : SingletonInstance<AdvertisingManager>
         }
     }
 
-    public static bool isAdAvai()
+    public static bool isAdAvailable()
     {
         return true;
     }
@@ -360,20 +360,20 @@ public class AdvertisingManager : SingletonInstance<AdvertisingManager>
                 continue;
             }
             int id = int.Parse(pId);
-            if (id >= 0 && id < 7)
+            if (id >= 0 && id < (int)MelriLor.Store.PayID.GGAD_SPIN)
             {
 
-                double priceToAward = PremiumCurrencyStoreProduct.GetSalesAmountForProductIdentifier(MelriLor.Store.StoreManager.GetStoreProduct(MelriLor.Store.StoreManager.GetProductId(id)), MelriLor.Store.StoreManager.GetProductId(id));
+                double goldToAward = PremiumCurrencyStoreProduct.GetSalesAmountForProductIdentifier(MelriLor.Store.StoreManager.GetStoreProduct(MelriLor.Store.StoreManager.GetProductId(id)), MelriLor.Store.StoreManager.GetProductId(id));
                 ClickerGameController clicker = ClickerGameController.Instance;
                 clicker.LifeTimeGoldPurchaseCount++;
-                clicker.AddGold(priceToAward);
+                clicker.AddGold(goldToAward);
                 clicker.HasBoughtGold = true;
                 clicker.SaveableActions++;
                 clicker.SaveData(false);
 
             }
 
-            if (id == 7)
+            if (id == (int)MelriLor.Store.PayID.GGAD_SPIN)
             {
                 AddExMoneyId = id;
             }
@@ -389,7 +389,7 @@ public class AdvertisingManager : SingletonInstance<AdvertisingManager>
         if (changeScreenNum > 4)
         {
             changeScreenNum = 0;
-            AdvertisingManager.loadAd(0);
+            AdvertisingManager.loadAd(adType.ad_interstitial);
         }
     }
 }

@@ -78,11 +78,11 @@ public class GameLoader : Singleton<GameLoader>
         string loc = LocalizationManager.Instance.DefaultLocalization;
         // The key is the literal prefix plus the default localisation code, so a code of "en"
         // looks up "Localizations_en"; a null code is rejected on the next line before the lookup.
-        string s = "Localizations_" + loc; //2-char code -> full parsedata fieldname
+        string localizationKey = "Localizations_" + loc; //2-char code -> full parsedata fieldname
 
-        if (loc != null && m_gameConfigData.ContainsKey(s))
+        if (loc != null && m_gameConfigData.ContainsKey(localizationKey))
         {
-            LocalizationManager.Instance.Setup(m_gameConfigData[s]);
+            LocalizationManager.Instance.Setup(m_gameConfigData[localizationKey]);
         }
 
         // The local table is dropped once localisation is set up; LoadOnlineData rebuilds it from
@@ -141,10 +141,10 @@ public class GameLoader : Singleton<GameLoader>
         RefreshLoadingState();
     }
 
-    void OnRemoteConfigLoaded(string rcd)
+    void OnRemoteConfigLoaded(string remoteConfigJson)
     {
         m_remoteConfigDataLoaded = true;
-        m_remoteConfigJson = rcd;
+        m_remoteConfigJson = remoteConfigJson;
     }
 
     void GetLocalParseData()

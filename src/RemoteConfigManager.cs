@@ -79,12 +79,12 @@ public class RemoteConfigManager
             if (gameDataResource != null && gameDataResource.Payload != null && gameDataResource.Payload.assetBundle != null)
             {
                 // override with GameData Asset bundle.
-                TextAsset srvMgr = gameDataResource.Payload.assetBundle.LoadAsset<TextAsset>("game_data");
-                if (srvMgr != null)
+                TextAsset gameDataAsset = gameDataResource.Payload.assetBundle.LoadAsset<TextAsset>("game_data");
+                if (gameDataAsset != null)
                 {
                     Log.Debug("RemoteConfigService payload loaded successfully");
                     // The text is copied before Unload(true) releases the bundle's loaded assets.
-                    remoteConfigJSON = srvMgr.text.Clone().ToString();
+                    remoteConfigJSON = gameDataAsset.text.Clone().ToString();
                     m_nextRefreshTime = Time.realtimeSinceStartup + RefreshTimeSuccess;
                     gameDataResource.Payload.assetBundle.Unload(true);
                 }
@@ -168,11 +168,11 @@ public class RemoteConfigManager
             if (gameDataResource != null && gameDataResource.Payload != null && gameDataResource.Payload.assetBundle != null)
             {
                 // override with GameData Asset bundle.
-                TextAsset srvMgr = gameDataResource.Payload.assetBundle.LoadAsset<TextAsset>("game_data");
-                if (srvMgr != null)
+                TextAsset gameDataAsset = gameDataResource.Payload.assetBundle.LoadAsset<TextAsset>("game_data");
+                if (gameDataAsset != null)
                 {
                     Log.Debug("RemoteConfigService payload loaded from cache successfully");
-                    remoteConfigJSON = srvMgr.text.Clone().ToString();
+                    remoteConfigJSON = gameDataAsset.text.Clone().ToString();
                     gameDataResource.Payload.assetBundle.Unload(true);
                     m_nextRefreshTime = Time.realtimeSinceStartup + RefreshTimeSuccess;
                 }

@@ -227,8 +227,8 @@ public class TIRPCubedManager : Singleton<TIRPCubedManager>
                 if (PCubedManager != null && PCubedManager.GetService<UserService>() != null)
                 {
                     User currentLoggedInUser = PCubedManager.GetService<UserService>().CurrentUser;
-                    // Mended: with nobody logged in (the start's login had failed) this threw, so
-                    // the re-login and the caller's callback never came.
+                    // CurrentUser is null when nobody is logged in (the start's login had failed);
+                    // that case takes the logout branch, so the re-login below still runs.
                     if (currentLoggedInUser != null && currentLoggedInUser.IsAuthenticated && currentLoggedInUser.IsAnonymous)
                     {
                         WriteUserCredentials(currentLoggedInUser);
@@ -301,32 +301,32 @@ public class TIRPCubedManager : Singleton<TIRPCubedManager>
     /// </summary>
     User GetStoredUser()
     {
-        User u = null;
+        User user = null;
 
         if (KeyValueStorage.Contains(c_profileKeyPCubedUserType) &&
             KeyValueStorage.Contains(c_profileKeyPCubedUserToken) &&
             KeyValueStorage.Contains(c_profileKeyPCubedUserAuthID))
         {
-            u = new User(
+            user = new User(
                     (string)KeyValueStorage.GetValue(c_profileKeyPCubedUserType, ""),
                     (string)KeyValueStorage.GetValue(c_profileKeyPCubedUserAuthID, ""),
                     (string)KeyValueStorage.GetValue(c_profileKeyPCubedUserToken, ""));
-            u.PCubedID = (long)KeyValueStorage.GetValue(c_profileKeyPCubedUserID, 0L);
+            user.PCubedID = (long)KeyValueStorage.GetValue(c_profileKeyPCubedUserID, 0L);
 
-            if (!u.IsAnonymous)
+            if (!user.IsAnonymous)
             {
-                UserAuthService authService = u.AllAuthServices.Find((uas) => uas.Type == "guid");
+                UserAuthService authService = user.AllAuthServices.Find((uas) => uas.Type == "guid");
                 if (authService == null && KeyValueStorage.Contains(c_profileKeyPCubedAnonToken))
                 {
                     string token = (string)KeyValueStorage.GetValue(c_profileKeyPCubedAnonToken, string.Empty);
-                    u.AllAuthServices.Add(new UserAuthService() { ID = token, Type = "guid", Token = token });
+                    user.AllAuthServices.Add(new UserAuthService() { ID = token, Type = "guid", Token = token });
                 }
             }
 
-            LogUserInfo(u);
+            LogUserInfo(user);
         }
 
-        return u;
+        return user;
     }
 
     /// <summary>

@@ -28,9 +28,9 @@ namespace MelriLor.Store
 		{
 			AdvertisingManager.mLog("ProductCatalogueConfig-start");
 			m_pcubed = GetComponent<PCubedManager>();
-			// Download relies on m_remoteConfigService, which is only assigned in OnStoreReady, so
+			// Download relies on m_remoteConfigService, which is only assigned in OnPCubedReadyStateChanged, so
 			// it must not run before this handler has fired.
-			m_pcubed.ReadyStateChanged += OnStoreReady;
+			m_pcubed.ReadyStateChanged += OnPCubedReadyStateChanged;
 		}
 
 		/// <summary>
@@ -119,10 +119,10 @@ namespace MelriLor.Store
 			Singleton<StoreManager>.Instance.Catalogue.Load(catalogue);
 		}
 		
-		// +------OnStoreReady-------------------------------------------+
+		// +------OnPCubedReadyStateChanged------------------------------+
 		// | Called when the PCubed ready state changes                  |
 		// +------------------------------------------------------------+
-		void OnStoreReady(PCubedManager pcubed, bool ready)
+		void OnPCubedReadyStateChanged(PCubedManager pcubed, bool ready)
 		{
 			// Store the production store configurations
 			m_remoteConfigService = m_pcubed.GetService<RemoteConfigService>();

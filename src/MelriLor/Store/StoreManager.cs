@@ -41,7 +41,7 @@ namespace MelriLor.Store
         public static event Action FetchPromotedProductsOrderSuccess;
         public static event Action FetchPromotedProductsOrderFail;
 
-        public static event Action<string, int> AppStorePaymentInfoReceieved;
+        public static event Action<string, int> AppStorePaymentInfoReceived;
 
         public static event Action<SaleInformation> SaleEnabled;
 	    public static event Action<SaleInformation> SaleDisabled;
@@ -98,7 +98,7 @@ namespace MelriLor.Store
 			m_waitingOnCatalogue = true;
 			// Instantiate clones the assigned catalogue asset, so later updates change this
 			// runtime copy and leave the asset itself unchanged.
-			Catalogue = (ProductCatalogue)UnityEngine.Object.Instantiate( Catalogue );	//Clone the catalogue to allow to get a fresh pick copy.
+			Catalogue = UnityEngine.Object.Instantiate( Catalogue );	//Clone the catalogue to allow to get a fresh pick copy.
 			Catalogue.CatalogueUpdated += OnCatalogueUpdated;
 			Catalogue.CatalogueUpdateFailed += OnCatalogueUpdateFailed;
 			Catalogue.Start();
@@ -295,8 +295,8 @@ namespace MelriLor.Store
 				// seconds past its Expires time.
 				yield return new WaitForSeconds(60.0f);
 			}	
-			// Mended: when the first check already disabled the only sale, DisableSale ran before
-			// StartCoroutine returned, so m_saleUpdater kept this finished coroutine and no later sale expired.
+			// The coroutine also clears m_saleUpdater itself when it ends: if the first check already disables the
+			// only sale, DisableSale runs before StartCoroutine has returned, so it has no handle yet to stop and clear.
 			m_saleUpdater = null;
 		}
 
@@ -409,9 +409,9 @@ namespace MelriLor.Store
             m_iapManager.FetchPromotedProductOrder();
         }
 
-        public void UpdatePromotedProductVisibility(PromotedProductVisibility visib)
+        public void UpdatePromotedProductVisibility(PromotedProductVisibility visibility)
         {
-            m_iapManager.UpdatePromotedProductVisibility(visib);
+            m_iapManager.UpdatePromotedProductVisibility(visibility);
         }
 
         public void UpdatePromotedProductsOrder(List<string> productIds)
@@ -421,11 +421,11 @@ namespace MelriLor.Store
             m_iapManager.UpdatePromotedProductOrder(productIds);
         }
 
-        private void OnUpdatePromotedProductVisibilitySuccess(PromotedProductVisibility visib)
+        private void OnUpdatePromotedProductVisibilitySuccess(PromotedProductVisibility visibility)
         {
             if (UpdatePromotedProductVisibilitySuccess != null)
             {
-                UpdatePromotedProductVisibilitySuccess(visib);
+                UpdatePromotedProductVisibilitySuccess(visibility);
             }
         }
 
@@ -437,11 +437,11 @@ namespace MelriLor.Store
             }
         }
 
-        private void OnFetchPromotedProductVisibilitySuccess(PromotedProductVisibility visib)
+        private void OnFetchPromotedProductVisibilitySuccess(PromotedProductVisibility visibility)
         {
             if (FetchPromotedProductVisibilitySuccess != null)
             {
-                FetchPromotedProductVisibilitySuccess(visib);
+                FetchPromotedProductVisibilitySuccess(visibility);
             }
         }
 
@@ -491,11 +491,11 @@ namespace MelriLor.Store
             }
         }
 
-        private void OnAppStorePaymentInfoReceieved( string productId, int state )
+        private void OnAppStorePaymentInfoReceived( string productId, int state )
         {
-            if (AppStorePaymentInfoReceieved != null)
+            if (AppStorePaymentInfoReceived != null)
             {
-                AppStorePaymentInfoReceieved(productId, state);
+                AppStorePaymentInfoReceived(productId, state);
             }
         }
 
