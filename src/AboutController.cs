@@ -86,12 +86,12 @@ public class AboutController : MonoBehaviour
 
     public void OnGameCenterClicked()
     {
-        ShowAcheivementsUI();
+        ShowAchievementsUI();
     }
 
     public void OnGooglePlayClicked()
     {
-        ShowAcheivementsUI();
+        ShowAchievementsUI();
     }
 
     public void OnGooglePlaySavedGamesClicked()
@@ -123,7 +123,7 @@ public class AboutController : MonoBehaviour
         }
     }
 
-    private void ShowAcheivementsUI()
+    private void ShowAchievementsUI()
     {
         if (Social.localUser.authenticated)
         {

@@ -60,12 +60,4 @@ public static class GameExtensions
             list[j] = item;
         }
     }
-
-    /// <summary>
-    /// The graphic's draw order under its canvas; later is in front.
-    /// </summary>
-    public static int realDepth(this Graphic graphic)
-    {
-        return graphic.depth;
-    }
 }

@@ -6,8 +6,7 @@ public class GetSocialPopup : MelriLor.Core.Singleton<GetSocialPopup> {
     public GameObject ButtonsTemplate;
     public GameObject ButtonsHolder;
     public Image ShareImage; 
-    // Mended: Awake and Initialise were empty and nothing called InitialiseProvider, so the popup had no
-    // destination buttons; now one button is made per provider, once.
+    // Awake calls Initialise, which makes one destination button per provider, once.
     public string[] Providers;
 
     private void Awake() {
@@ -29,7 +28,7 @@ public class GetSocialPopup : MelriLor.Core.Singleton<GetSocialPopup> {
     void InitialiseProvider(string provider) {
         MelriLor.Core.Log.Debug("GetSocialPopup: provider: " + provider);
 
-        GameObject button = (GameObject)Instantiate(ButtonsTemplate);
+        GameObject button = Instantiate(ButtonsTemplate);
 
         button.transform.SetParent(ButtonsHolder.transform, false);
         button.transform.localScale = Vector3.one;

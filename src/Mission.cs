@@ -34,8 +34,7 @@ public abstract class Mission
 
         if (dict.TryGetValue("Category", out value))
         {
-            int val = Convert.ToInt32(value);
-            Category = (MissionType.MissionCategory)val;
+            Category = (MissionType.MissionCategory)Convert.ToInt32(value);
         }
 
         if (dict.TryGetValue("Complete", out value))

@@ -114,14 +114,13 @@ public class MissionManager : MonoBehaviour
                             // below, caught by the outer handler.
                             var constructor = type.GetConstructor(types);
 
-                            Mission obj2 = null;
+                            Mission loadedMission = null;
 
                             object[] args = new object[1] { missionDictionary };
 
                             try
                             {
-                                var mission = constructor.Invoke(args);                                
-                                obj2 = mission as Mission;
+                                loadedMission = constructor.Invoke(args) as Mission;
                             }
                             catch (Exception e)
                             {
@@ -129,9 +128,9 @@ public class MissionManager : MonoBehaviour
                                 return false;
                             }
 
-                            if (obj2 != null)
+                            if (loadedMission != null)
                             {
-                                Mission = obj2;
+                                Mission = loadedMission;
                             }
                             else
                             {

@@ -150,17 +150,16 @@ public class OddballPerksManager : MonoBehaviour
 
 		if (RoomPerks == null)
 		{
-			// The array is indexed [sector, room]. The loop variable names are swapped, but the
-			// bounds match the dimensions, so every cell gets filled.
+			// The array is indexed [sector, room].
 			const int NumSectors = 6;
 			const int NumRooms = 10;
 			RoomPerks = new RoomPerk[NumSectors, NumRooms];
 
-			for (int room = 0; room < NumSectors; ++room)
+			for (int sector = 0; sector < NumSectors; ++sector)
 			{
-				for (int sector = 0; sector < NumRooms; ++sector)
+				for (int room = 0; room < NumRooms; ++room)
 				{
-					RoomPerks[room, sector] = new RoomPerk();
+					RoomPerks[sector, room] = new RoomPerk();
 				}
 			}
 		}
@@ -213,7 +212,7 @@ public class OddballPerksManager : MonoBehaviour
 
 		if (oddball != null && oddball.IsValid)
 		{
-			int environmentIndex = (int) oddball.Data.Environment;
+			int environmentIndex = oddball.Data.Environment;
 			int roomIndex = (int) oddball.Data.Room;
 			return RoomPerks[environmentIndex, roomIndex];
 		}

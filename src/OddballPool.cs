@@ -74,11 +74,11 @@ public class OddballPool : VisualsPool<OddballPool>
 	/// <summary>
 	/// Moves the figure back under the pool container so it survives the parent that borrowed it.
 	/// </summary>
-	public void ReturnResource (OddballVisual definition)
+	public void ReturnResource (OddballVisual visual)
 	{
-		if (definition != null)
+		if (visual != null)
 		{
-			definition.Object.Reparent(Container);
+			visual.Object.Reparent(Container);
 		}
 	}
 }

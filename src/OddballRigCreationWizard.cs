@@ -60,8 +60,8 @@ public struct OddballRigCreationWizard
 	/// </summary>
 	public GameObject Build (Transform locator, Character data)
 	{ 
-		GameObject prefab = Resources.Load<GameObject>(CharacterBuilder.OddballRigAsset) as GameObject;
-		GameObject node = GameObject.Instantiate(prefab) as GameObject;
+		GameObject prefab = Resources.Load<GameObject>(CharacterBuilder.OddballRigAsset);
+		GameObject node = GameObject.Instantiate(prefab);
 		node.transform.SetParent(locator, false);
 
 		if ((m_builderOptions & Options.EnableAnimation) == Options.EnableAnimation)

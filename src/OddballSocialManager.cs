@@ -123,7 +123,7 @@ public class OddballSocialManager :  MonoBehaviour
 
 	private void Start ()
 	{
-		// Mended: Start was empty, so pcubed and friendsData stayed null and nothing heard logins or friends.
+		// Fetches pcubed, creates friendsData and subscribes to login changes and friend updates.
 		pcubed = Singleton<TIRPCubedManager>.Instance.PCubedManager;
 		friendsData = new Dictionary<long, FacebookFriend>();
 		pcubed.GetService<UserService>().LoginChanged += OnPCubedLogin;
@@ -251,10 +251,10 @@ public class OddballSocialManager :  MonoBehaviour
 		FB.API("/" + currentFriend.facebookID + "/picture?type=square&height=100&width=100",
 		       HttpMethod.GET, (result) =>
 		{
-			FacebookFriend ith = friendsData[id]; ;
-			ith.icon = result.Texture;
+			FacebookFriend friend = friendsData[id];
+			friend.icon = result.Texture;
 			Log.Debug("Image");
-			image.material.mainTexture = result.Texture as Texture;
+			image.material.mainTexture = result.Texture;
 		});
 
 	}

@@ -96,8 +96,7 @@ public class PiggyBankPurchaseObjectController : IAPPurchaseObjectController
     {
         if (PurchaseButton != null)
         {
-            bool enabled = SingletonInstance<PiggybankManager>.Instance.IsEnabled && SingletonInstance<PiggybankManager>.Instance.Gold != PiggybankManager.DefaultGoldAmount;
-            PurchaseButton.interactable = enabled;
+            PurchaseButton.interactable = SingletonInstance<PiggybankManager>.Instance.IsEnabled && SingletonInstance<PiggybankManager>.Instance.Gold != PiggybankManager.DefaultGoldAmount;
         }
     }
 

@@ -50,8 +50,7 @@ public class PiggybankSlideout : MonoBehaviour
         GoldLabel.text = gold.ToString("N0");
         m_goldLabelValue = gold;
 
-        bool enabled = SingletonInstance<PiggybankManager>.Instance.IsEnabled && SingletonInstance<PiggybankManager>.Instance.Gold != PiggybankManager.DefaultGoldAmount;
-        BreakButton.interactable = enabled;
+        BreakButton.interactable = SingletonInstance<PiggybankManager>.Instance.IsEnabled && SingletonInstance<PiggybankManager>.Instance.Gold != PiggybankManager.DefaultGoldAmount;
         BreakButton.CallToActionEnabled = gold >= SingletonInstance<PiggybankManager>.Instance.CTAGoldLimit;
 
         if (gold == SingletonInstance<PiggybankManager>.Instance.MaxGold)
@@ -64,9 +63,9 @@ public class PiggybankSlideout : MonoBehaviour
     /// The argument is the delta from AddGold, not the new balance; deltas build up until
     /// ResetPlusGold.
     /// </summary>
-    void OnPiggybankGoldChanged(int gold)
+    void OnPiggybankGoldChanged(int delta)
     {
-        m_plusgoldValue += gold;
+        m_plusgoldValue += delta;
         PlusGoldTextLabel.text = "+" + m_plusgoldValue;
 
         SlideoutAnimation.AnimateGold();
@@ -124,9 +123,8 @@ public class PiggybankSlideout : MonoBehaviour
     /// </summary>
     public void OnGoldAddedAnimationEvent()
     {
-        int label = m_goldLabelValue + m_plusgoldValue;
-        Refresh(label);
-        // Mended: the gain folded here was added again at the next event, so the label ran ahead of the bank.
+        Refresh(m_goldLabelValue + m_plusgoldValue);
+        // Cleared so the gain just folded into the label is not added again at the next event.
         ResetPlusGold();
     }
 

@@ -21,7 +21,7 @@ public class PopupDialog : MonoBehaviour
 	{
 		get {
 			if (_instance == null) {
-				_instance = FindObjectOfType<PopupDialog>() as PopupDialog;
+				_instance = FindObjectOfType<PopupDialog>();
 			}
 			return _instance;
 		}
@@ -36,7 +36,7 @@ public class PopupDialog : MonoBehaviour
 	/// turned on and the callback stored. Nothing happens, and the callback is dropped, when
 	/// dialogScreen is unassigned.
 	/// </summary>
-	public void ShowInfoDialog(string title, string message, string message2, objectDelegate response, bool showGirl = true) {
+	public void ShowInfoDialog(string title, string message, string description, objectDelegate response, bool showGirl = true) {
 		if (dialogScreen != null) {
 			if (girlImage != null)
 				girlImage.SetActive(showGirl);
@@ -54,7 +54,7 @@ public class PopupDialog : MonoBehaviour
 		}
 	}
 	
-	public void ShowYesNoDialog(string title, string message, string message2, objectDelegate response, bool showGirl = true, ClickerSound soundOnYes = ClickerSound.selection) {
+	public void ShowYesNoDialog(string title, string message, string description, objectDelegate response, bool showGirl = true, ClickerSound soundOnYes = ClickerSound.selection) {
 		if (dialogScreen != null) {
 			if (girlImage != null)
 				girlImage.SetActive(showGirl);

@@ -77,9 +77,9 @@ public class ShopManager : MonoBehaviour {
 		// Older save format: its count overrides the fields read above, e.g. 4 gives multiplier 12
 		// and 4 cloners.
 		if(data.TryGetValue("MultipliersPurchased", out val)) {
-			double originalMult = JSONTools.ReadDouble(val);
-			CoinClonerMultiplier = originalMult * OldCoinClonerMultiplierBase; 
-			NumCoinCloners = (int)originalMult;	
+			double multipliersPurchased = JSONTools.ReadDouble(val);
+			CoinClonerMultiplier = multipliersPurchased * OldCoinClonerMultiplierBase; 
+			NumCoinCloners = (int)multipliersPurchased;	
 		}
 		// Recalculates generators so the loaded multiplier takes effect right away.
 		CurrencyGeneratorManager.Instance.Refresh();

@@ -10,12 +10,11 @@ public class ShopObjectController : MonoBehaviour, IListItem  {
 			return _isPurchaseable;
 		}
 		set {
-			bool status = value;
 			// The image is only updated on a change, since Update sets this every frame.
-			if(status != _isPurchaseable) {
-				ShowPurchaseableImage(status);
+			if(value != _isPurchaseable) {
+				ShowPurchaseableImage(value);
 			}
-			_isPurchaseable = status;
+			_isPurchaseable = value;
 		}
 	} 
 	public string ObjectId {
@@ -85,23 +84,22 @@ public class ShopObjectController : MonoBehaviour, IListItem  {
 				ObjectId = data["ObjectId"].ToString();	
 			} 
 			if (data.ContainsKey ("Game")) {
-				string parsedType = data["Game"].ToString();
-				_itemTopic = (ClickerConstants.TopicType)(int)System.Enum.Parse(typeof(ClickerConstants.TopicType), parsedType);
+				string typeName = data["Game"].ToString();
+				_itemTopic = (ClickerConstants.TopicType)System.Enum.Parse(typeof(ClickerConstants.TopicType), typeName);
 			}
 			if (data.ContainsKey ("Type")) {
-				string parsedType = data["Type"].ToString();
-				_upgradeType = (ClickerConstants.UpgradeType)(int)System.Enum.Parse(typeof(ClickerConstants.UpgradeType), parsedType);
+				string typeName = data["Type"].ToString();
+				_upgradeType = (ClickerConstants.UpgradeType)System.Enum.Parse(typeof(ClickerConstants.UpgradeType), typeName);
 			}
 			if (data.ContainsKey ("Amount")) {
 				_reward = JSONTools.ReadDouble(data["Amount"]);
 			}
 			if (data.ContainsKey ("Cost")) {
-				double val = JSONTools.ReadDouble(data["Cost"]);
-				_price = val;
+				_price = JSONTools.ReadDouble(data["Cost"]);
 			}
 			if (data.ContainsKey ("CashType")) {
-				string parsedType = data["CashType"].ToString();
-				_cashType = (ClickerConstants.CashType)(int)System.Enum.Parse(typeof(ClickerConstants.CashType), parsedType);
+				string typeName = data["CashType"].ToString();
+				_cashType = (ClickerConstants.CashType)System.Enum.Parse(typeof(ClickerConstants.CashType), typeName);
 			}
 		}
 	}
@@ -112,8 +110,7 @@ public class ShopObjectController : MonoBehaviour, IListItem  {
 	/// Adds an empty entry under ObjectId; a duplicate ObjectId in the same dictionary throws.
 	/// </summary>
 	public void ToDictionary(Dictionary<string, object> data) {
-		Dictionary<string, object> objects = new Dictionary<string, object>();
-		data.Add(ObjectId, objects);
+		data.Add(ObjectId, new Dictionary<string, object>());
 	}
 
 	public void FromDictionary(Dictionary<string, object> data) {}
@@ -152,10 +149,10 @@ public class ShopObjectController : MonoBehaviour, IListItem  {
 			double investorsGained = InvestorManager.Instance.InvestorsGainedOnRestart;
 			string title = LocalizationManager.Instance.GetLocalizedText("Dialog_Shares_Claimed_Title", "Claim Shares");
 			string message = LocalizationManager.Instance.GetLocalizedText("Dialog_Do_You_Want", "Are you sure you want to purchase");
-			string message2 = LocalizationManager.Instance.GetLocalizedText("Dialog_Shares_Claimed_Description", "{0} shares without resetting?");
-			message2 = string.Format(message2, ClickerHelpers.PrettyPrintDouble(investorsGained, 2, false).ToString()); 
+			string description = LocalizationManager.Instance.GetLocalizedText("Dialog_Shares_Claimed_Description", "{0} shares without resetting?");
+			description = string.Format(description, ClickerHelpers.PrettyPrintDouble(investorsGained, 2, false)); 
 			
-			PopupDialog.Instance.ShowYesNoDialog(title, message, message2, ()=> {
+			PopupDialog.Instance.ShowYesNoDialog(title, message, description, ()=> {
 				ShopManager.Instance.StartSharesAnimation(investorsGained);
 				cgc.InvestorsClaimed();
 				PurchaseReceipt();
@@ -166,10 +163,10 @@ public class ShopObjectController : MonoBehaviour, IListItem  {
 			double earnings = cgc.EarningsInTimePeriod(604800d);
 			string message = LocalizationManager.Instance.GetLocalizedText("Dialog_Do_You_Want", "Are you sure you want to purchase");
 			string title = LocalizationManager.Instance.GetLocalizedText("Dialog_7_Day_Skip_Title", "7 Day Skip");
-			string message2 = LocalizationManager.Instance.GetLocalizedText ("Dialog_7_Day_Skip_Description", "7 day skip and earn ${0}?");
-			message2 = string.Format(message2, ClickerHelpers.PrettyPrintDouble(earnings, 2, false).ToString()); 
+			string description = LocalizationManager.Instance.GetLocalizedText ("Dialog_7_Day_Skip_Description", "7 day skip and earn ${0}?");
+			description = string.Format(description, ClickerHelpers.PrettyPrintDouble(earnings, 2, false)); 
 			
-			PopupDialog.Instance.ShowYesNoDialog(title, message, message2, ()=> {
+			PopupDialog.Instance.ShowYesNoDialog(title, message, description, ()=> {
 				cgc.AddCash(earnings, false);
 				ShopManager.Instance.StartDaySkipAnimation(earnings);
 				PurchaseReceipt();
@@ -177,9 +174,9 @@ public class ShopObjectController : MonoBehaviour, IListItem  {
 		} else if (this.ObjectId.Equals("Multiplier3x")) {
 			string message = LocalizationManager.Instance.GetLocalizedText("Dialog_Do_You_Want", "Are you sure you want to purchase");
 			string title = LocalizationManager.Instance.GetLocalizedText("Dialog_Multiplier_Title", "Multiplier");
-			string message2 = LocalizationManager.Instance.GetLocalizedText("Dialog_Multiplier_Description", "+3x profit Multiplier?");
+			string description = LocalizationManager.Instance.GetLocalizedText("Dialog_Multiplier_Description", "+3x profit Multiplier?");
 			
-			PopupDialog.Instance.ShowYesNoDialog(title, message, message2, ()=> {
+			PopupDialog.Instance.ShowYesNoDialog(title, message, description, ()=> {
 				ShopManager.Instance.MultiplierPurchased();
 				ShopManager.Instance.StartMultiplierAnimation();
 				PurchaseReceipt();
@@ -187,9 +184,9 @@ public class ShopObjectController : MonoBehaviour, IListItem  {
 		} else if (this.ObjectId.Equals("Wheel4x")) {
 			string message = LocalizationManager.Instance.GetLocalizedText("Dialog_Do_You_Want", "Are you sure you want to purchase");
 			string title = LocalizationManager.Instance.GetLocalizedText("Dialog_Wheel4x_Title", "4x Wheel");
-			string message2 = LocalizationManager.Instance.GetLocalizedText("Dialog_Wheel4x_Description", "improved wheel mulitpliers?");
+			string description = LocalizationManager.Instance.GetLocalizedText("Dialog_Wheel4x_Description", "improved wheel mulitpliers?");
 
-			PopupDialog.Instance.ShowYesNoDialog(title, message, message2, ()=> {
+			PopupDialog.Instance.ShowYesNoDialog(title, message, description, ()=> {
 				ClickerGameController.Instance.HasBought4xWheel = true;
 				ShopManager.Instance.StartWheelAnimation();
 				PurchaseReceipt();
@@ -210,8 +207,8 @@ public class ShopObjectController : MonoBehaviour, IListItem  {
 		if (CashType == ClickerConstants.CashType.Gold) {
 			cgc.RemoveGold(_price);
 		}
-		ItemListController dlc = ShopManager.Instance.listController;
-		if (dlc != null && dlc.Items != null) {
+		ItemListController listController = ShopManager.Instance.listController;
+		if (listController != null && listController.Items != null) {
 			int index = ShopManager.Instance.listController.Items.IndexOf(this);
 			if (index >= 0) {
 				ClickerAnalytics.Instance.ReportGoldShopPurchase(index + 1);

@@ -46,9 +46,9 @@ public class SocialShareFriendComparePopulator : MonoBehaviour
             int spaceIndex = friend.Name.text.IndexOf(" ");
             // Keeps only the first word, e.g. "Ann Lee" becomes "Ann"; a name without a space is
             // used whole.
-            string name = spaceIndex >= 0 ? friend.Name.text.Remove(spaceIndex) : friend.Name.text;
+            string firstName = spaceIndex >= 0 ? friend.Name.text.Remove(spaceIndex) : friend.Name.text;
             // The localized text is a format string, where {0} receives the friend's first name.
-            FinalShareText = string.Format(FinalShareText, name );
+            FinalShareText = string.Format(FinalShareText, firstName );
         gameObject.SetActive(true);
     }
 

@@ -61,9 +61,9 @@ public class SocialShareManager : MelriLor.Core.Singleton<SocialShareManager>
     }
 
     /// <summary>
-    /// oddballID indexes OddballManager's Oddballs directly, so it must be in range.
+    /// oddballIndex is used directly as an index into OddballManager's Oddballs, so it must be in range.
     /// </summary>
-    public void DoNewRoomieShare(int oddballID)
+    public void DoNewRoomieShare(int oddballIndex)
     {
         AdvertisingManager.mLog("DoNewRoomieShare");
 
@@ -76,7 +76,7 @@ public class SocialShareManager : MelriLor.Core.Singleton<SocialShareManager>
             shareType = ShareOpportunityType.NEW_ROOMIE;
 
             ClickerGameController.Instance._clickerUIController.BlockInput();
-            Oddball roomie = OddballManager.Instance.Oddballs[oddballID];
+            Oddball roomie = OddballManager.Instance.Oddballs[oddballIndex];
 
             RoomiePopulator.Populate(roomie);
 
@@ -191,24 +191,24 @@ public class SocialShareManager : MelriLor.Core.Singleton<SocialShareManager>
         yield return new WaitForEndOfFrame();
 
 
-        Vector3[] v = new Vector3[4];
+        Vector3[] corners = new Vector3[4];
 
-        ScreenShotZone.GetWorldCorners(v);
+        ScreenShotZone.GetWorldCorners(corners);
 
         // Get the bottom left and top right corners
-        Vector2 min = RectTransformUtility.WorldToScreenPoint(Canvas.worldCamera, v[0]);
-        Vector2 max = RectTransformUtility.WorldToScreenPoint(Canvas.worldCamera, v[2]);
+        Vector2 min = RectTransformUtility.WorldToScreenPoint(Canvas.worldCamera, corners[0]);
+        Vector2 max = RectTransformUtility.WorldToScreenPoint(Canvas.worldCamera, corners[2]);
 
         Vector3 difference = max - min;
 
         // create a Rect
-        Rect _rect = new Rect(Mathf.Min(min.x, max.x), Mathf.Min(min.y, max.y),
+        Rect captureRect = new Rect(Mathf.Min(min.x, max.x), Mathf.Min(min.y, max.y),
                               Mathf.Abs(difference.x), Mathf.Abs(difference.y));
 
 
         // The size is truncated, e.g. 540.7 by 960.2 pixels gives a 540 by 960 texture.
-        int nWidth = (int)_rect.width;
-        int nHeight = (int)_rect.height;
+        int nWidth = (int)captureRect.width;
+        int nHeight = (int)captureRect.height;
 
         Debug.Log(string.Format("Screenshot: <{0}, {1}, {2}, {3}>", nWidth, nHeight, Mathf.Min(min.x, max.x), Mathf.Min(min.y, max.y)));
 
@@ -216,7 +216,7 @@ public class SocialShareManager : MelriLor.Core.Singleton<SocialShareManager>
 
         textureToShare = new Texture2D(nWidth, nHeight, TextureFormat.RGB24, false);
 
-        textureToShare.ReadPixels(_rect, 0, 0);
+        textureToShare.ReadPixels(captureRect, 0, 0);
 
         textureToShare.Apply();
 
@@ -226,7 +226,7 @@ public class SocialShareManager : MelriLor.Core.Singleton<SocialShareManager>
             // Rotate temp image package
             
             Color32[] pixels = textureToShare.GetPixels32();
-            Color32[] pixels1 = new Color32[pixels.Length];
+            Color32[] rotatedPixels = new Color32[pixels.Length];
             
             // Turns the image a quarter turn: source pixel (i, j) goes to row nWidth-1-i, column
             // j, so a 540x960 capture becomes 960x540.
@@ -235,14 +235,14 @@ public class SocialShareManager : MelriLor.Core.Singleton<SocialShareManager>
                 for (int j = 0; j < nHeight; ++j)
                 {
                     
-                    pixels1[j + nHeight * (nWidth - i - 1)] = pixels[i + nWidth * j];
+                    rotatedPixels[j + nHeight * (nWidth - i - 1)] = pixels[i + nWidth * j];
                 }
             }
             
             // Convert image package to Texture2D
             Destroy(textureToShare);
             textureToShare = new Texture2D(nHeight, nWidth, TextureFormat.RGB24, false);
-            textureToShare.SetPixels32(pixels1);
+            textureToShare.SetPixels32(rotatedPixels);
         }
 
         textureToShare.Apply();

@@ -44,9 +44,9 @@ public class SocialShareRoomiePopulator : MonoBehaviour
 		string shareTextID = SocialTextID.GetRandom();
 		FinalShareText = LocalizationManager.Instance.GetLocalizedText(shareTextID, shareTextID);
 
-			string name = OddballTextData.Name(oddball.Data);
+			string roomieName = OddballTextData.Name(oddball.Data);
 			// {0} in the localized text receives the roommate's display name.
-			FinalShareText = string.Format(FinalShareText, name);
+			FinalShareText = string.Format(FinalShareText, roomieName);
 
 		gameObject.SetActive(true);
 	}

@@ -163,8 +163,7 @@ public class TimedEvent
 			day = DateTime.DaysInMonth( year, month ) + day;
 		}
 
-		DateTime t = new DateTime( year, month, day );
-		return t;
+		return new DateTime( year, month, day );
 	}
 
 }

@@ -116,9 +116,9 @@ public class TouchableRaycaster : GraphicRaycaster
                 }
                 else
                 {
-                    Vector3 cameraFoward = eventCamera.transform.rotation * Vector3.forward;
+                    Vector3 cameraForward = eventCamera.transform.rotation * Vector3.forward;
                     Vector3 dir = go.transform.rotation * Vector3.forward;
-                    appendGraphic = Vector3.Dot(cameraFoward, dir) > 0;
+                    appendGraphic = Vector3.Dot(cameraForward, dir) > 0;
                 }
             }
 
@@ -159,7 +159,7 @@ public class TouchableRaycaster : GraphicRaycaster
                     screenPosition = eventData.position,
 
                     index = resultAppendList.Count,
-                    depth = m_RaycastResults[index].realDepth(),
+                    depth = m_RaycastResults[index].depth,
                     sortingLayer = canvas.sortingLayerID,
                     sortingOrder = canvas.sortingOrder
                 };
@@ -180,7 +180,7 @@ public class TouchableRaycaster : GraphicRaycaster
 
             // -1 means it hasn't been processed by the canvas, which means it isn't actually drawn;
             // another canvas's graphics are left to that canvas's raycaster
-            if (graphic.canvas != canvas || graphic.realDepth() == -1 || !graphic.raycastTarget)
+            if (graphic.canvas != canvas || graphic.depth == -1 || !graphic.raycastTarget)
                 continue;
 
             if (!RectTransformUtility.RectangleContainsScreenPoint(graphic.rectTransform, pointerPosition, eventCamera))
@@ -195,7 +195,7 @@ public class TouchableRaycaster : GraphicRaycaster
         }
 
         // Sorted by descending depth so the frontmost graphic comes first.
-        s_SortedGraphics.Sort((g1, g2) => g2.realDepth().CompareTo(g1.realDepth()));
+        s_SortedGraphics.Sort((g1, g2) => g2.depth.CompareTo(g1.depth));
 
         for (int i = 0; i < s_SortedGraphics.Count; ++i)
             results.Add(s_SortedGraphics[i]);

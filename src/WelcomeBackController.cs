@@ -15,7 +15,7 @@ public class WelcomeBackController : MonoBehaviour {
 	private double TotalSeconds;
 	
 	private bool DoingVideo;
-	private Action<bool> VideoAvailable;
+	private Action<bool> VideoAvailabilityChanged;
 	private bool FromSkip = false;
 	
 	private bool coroutineRunning = false;
@@ -59,8 +59,8 @@ public class WelcomeBackController : MonoBehaviour {
 		TutorialManager.Instance.WelcomeBack = false;
 		
 		// Only non-skip calls to Show subscribe this handler, so only those unsubscribe it.
-		if (VideoAvailable != null && !FromSkip)
-			VideoAvailable -= SetVideoButtonActive;
+		if (VideoAvailabilityChanged != null && !FromSkip)
+			VideoAvailabilityChanged -= SetVideoButtonActive;
 	}
 	
 	void OnExitAnimationEnd ()
@@ -119,7 +119,7 @@ public class WelcomeBackController : MonoBehaviour {
 		if (!fromSkip)
 		{
 			SetVideoButtonActive(allowDouble);
-			VideoAvailable += SetVideoButtonActive;
+			VideoAvailabilityChanged += SetVideoButtonActive;
 
 			if (allowDouble)
 				ClickerAnalytics.Instance.ReportCTAEvent (true, "Double IVI", "IVI", "Premium");
@@ -140,11 +140,11 @@ public class WelcomeBackController : MonoBehaviour {
 		
 		// Only show video as being available after they've finished the video prompt dialog; a button
 		// already shown was reported in Show
-		if (VideoAvailable != null && !DoubleUpButton.interactable && DateTime.Now >= gameController.WelcomeBackVideoNextAvailable)
+		if (VideoAvailabilityChanged != null && !DoubleUpButton.interactable && DateTime.Now >= gameController.WelcomeBackVideoNextAvailable)
 			ClickerAnalytics.Instance.ReportCTAEvent (true, "Double IVI", "IVI", "Premium");
 
-		if (VideoAvailable != null)
-			VideoAvailable(DateTime.Now >= gameController.WelcomeBackVideoNextAvailable);
+		if (VideoAvailabilityChanged != null)
+			VideoAvailabilityChanged(DateTime.Now >= gameController.WelcomeBackVideoNextAvailable);
 
 		coroutineRunning = false;
 	}
@@ -162,7 +162,7 @@ public class WelcomeBackController : MonoBehaviour {
 		if (videoAvailable)
 		{
 			// Detach the exit handler before closing for the video so this close doesn't clear
-			// DoingVideo or WelcomeBack or drop the VideoAvailable listener; VideoWatched
+			// DoingVideo or WelcomeBack or drop the VideoAvailabilityChanged listener; VideoWatched
 			// reattaches it.
 			if (popup.OnExitAnimationStart != null)
 				popup.OnExitAnimationStart -= OnExitAnimationStart;
